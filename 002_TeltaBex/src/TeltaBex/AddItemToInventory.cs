@@ -1,0 +1,12 @@
+using UnityEngine;
+
+namespace TeltaBex
+{
+    /// <summary>
+    /// Empty component.
+    /// </summary>
+    public class AddItemToInventory : MonoBehaviour
+    {
+
+    }
+}

@@ -1,0 +1,13 @@
+using UnityEngine;
+using UnityEngine.UI;
+using VoxelBusters.Utility;
+
+namespace VoxelBusters.NativePlugins.Demo
+{
+	/// <summary>
+	/// Empty placeholder whose behaviour all comes from NPDisabledFeatureDemo.
+	/// </summary>
+	public class CloudServicesDemo : NPDisabledFeatureDemo
+	{
+	}
+}

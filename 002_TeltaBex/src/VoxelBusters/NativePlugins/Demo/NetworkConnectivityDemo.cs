@@ -1,0 +1,12 @@
+using UnityEngine;
+using VoxelBusters.Utility;
+
+namespace VoxelBusters.NativePlugins.Demo
+{
+	/// <summary>
+	/// Empty placeholder whose behaviour all comes from NPDisabledFeatureDemo.
+	/// </summary>
+	public class NetworkConnectivityDemo : NPDisabledFeatureDemo
+	{
+	}
+}
