@@ -19,7 +19,7 @@ public class Globals
     /// <summary>
     /// Created up front so isUserSession can read its fields without first checking user for null.
     /// </summary>
-    public static DorreRel.User user = new DorreRel.User(null);
+    public static DorreRel.User user = new DorreRel.User();
     public static bool isAuthPhone;
     public static bool isFriendListRefreshed;
     public static bool isLostConnection;

@@ -103,7 +103,7 @@ namespace DorreRel {
         public static int MAXIMUM_NUM_OF_PLAYERS = 6;
 
         public static string FEEDBACK_USERID = "1aOEC3PhPnc";
-        public static string[] USERIDS_TEAM_GARNEREX = {"SN65oN3GOys", "Ayii8wUGMOk", "rkEJilgkUgE"};
+        public static string[] USERIDS_TEAM_YAS = {"SN65oN3GOys", "Ayii8wUGMOk", "rkEJilgkUgE"};
 
         /// <summary>
         /// Maps a game key to its scene name; every key used in GAME_LIST needs an entry here and

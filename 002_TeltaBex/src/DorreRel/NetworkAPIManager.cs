@@ -1285,7 +1285,7 @@ namespace DorreRel {
             }
 
             Globals.isCloseWebSocket = true;
-            EventManager.instance.eventPing(false);
+            EventManager.instance.eventPing.Invoke(false);
 
             instance.webSocket.Close();
             instance.webSocket.OnOpen -= instance.onWebSocketOpen;
@@ -1338,7 +1338,7 @@ namespace DorreRel {
             sendEvent("update", data);
 
             if (Config.IS_PING) {
-                EventManager.instance.eventPing(true);
+                EventManager.instance.eventPing.Invoke(true);
             }
 
             if (!TeltaBex.DndConfig.IS_THIRD_PARTY_STREAMING && !Globals.isReconnecting && TeltaBex.UIDndGameController.instance.isGameStart) {
@@ -1349,7 +1349,7 @@ namespace DorreRel {
 
         private void onWebSocketMessage(WebSocket webSocket, string message) {
             Debug.Log("[NetworkAPIManager] onWebSocketMessage: " + message);
-            EventManager.instance.eventActionMessage(message);
+            EventManager.instance.eventActionMessage.Invoke(message);
         }
 
         private void onWebSocketClosed(WebSocket webSocket, ushort code, string message) {

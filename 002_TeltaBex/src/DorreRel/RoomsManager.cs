@@ -359,7 +359,7 @@ public class RoomsManager : MonoBehaviour {
         invalidCodeText.SetActive(false);
         loadingBoxOverlayCanvas.SetActive(true);
         
-        var channelFilter = new ChannelFilter(null);
+        var channelFilter = new ChannelFilter();
         // Codes are lower-cased so matching ignores case; on success init reloads rooms with the
         // new filter.
         channelFilter.channelFilter = this.codeInputField.text.ToLower();

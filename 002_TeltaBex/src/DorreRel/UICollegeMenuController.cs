@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Networking;
 using UnityEngine.UI;
-using static Delegate;
+using static DorreRel.Delegate;
 using TMPro;
 using System.Linq;
 using UnityEngine.SceneManagement;

@@ -1,5 +1,3 @@
-using Byn.Media;
-using NativeWebSocket;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.EventSystems;

@@ -5,9 +5,7 @@ using System.Text.RegularExpressions;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
-using DorreRel.Photo;
 using MEC;
-using NiceScrollFromSocialLikes;
 
 namespace DorreRel
 {

@@ -1,5 +1,5 @@
 using UnityEngine;
-using Delegate;
+using static DorreRel.Delegate;
 using TMPro;
 using UnityEngine.UI;
 using System.Collections.Generic;

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
-using Delegate;
+using static DorreRel.Delegate;
 using UnityEngine.UI;
 using TMPro;
 

@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using DorreRel;
-using BestHTTP.JSON;
 using UnityEngine;
 using UnityEngine.Networking;
 using UnityEngine.UI;
@@ -102,7 +101,7 @@ namespace TeltaBex
 
         public void dmCreateChannel()
         {
-            NetworkAPIManager.addChannel(new Channel(null) { isThirdPartyStreaming = DndConfig.IS_THIRD_PARTY_STREAMING }, (channel) =>
+            NetworkAPIManager.addChannel(new Channel() { isThirdPartyStreaming = DndConfig.IS_THIRD_PARTY_STREAMING }, (channel) =>
             {
                 Debug.Log("addChannel success");
                 roomCode = channel;

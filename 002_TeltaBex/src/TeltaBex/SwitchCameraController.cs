@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using TMPro;
-using awrtc;
 using BNB;
 using BestHTTP;
 using Byn.Awrtc.Unity;

@@ -99,7 +99,7 @@ namespace TeltaBex
 
         void addChannel()
         {
-            NetworkAPIManager.addChannel(new Channel(null), delegate (string channel)
+            NetworkAPIManager.addChannel(new Channel(), delegate (string channel)
             {
                 Debug.Log("addChannel success");
                 Invoke("getChannels", 1);

@@ -2,7 +2,6 @@ using System.Collections;
 using UnityEngine;
 using UnityEngine.Networking;
 using UnityEngine.UI;
-using DG.Tweening;
 
 namespace TeltaBex {
   /// <summary>

@@ -5,7 +5,7 @@ using Newtonsoft.Json;
 using UnityEngine;
 using UnityEngine.Networking;
 using UnityEngine.UI;
-using DorreRel.Delegate;
+using static DorreRel.Delegate;
 using BNB;
 
 namespace TeltaBex

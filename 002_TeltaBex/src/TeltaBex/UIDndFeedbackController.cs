@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using DorreRel;
-using DorreRel.Delegate;
+using static DorreRel.Delegate;
 using TMPro;
 using UnityEngine;
 

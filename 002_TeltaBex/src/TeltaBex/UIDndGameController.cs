@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using TMPro;
 using DorreRel;
-using DorreRel.Delegate;
+using static DorreRel.Delegate;
 using UnityEngine.UI;
 
 namespace TeltaBex {

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using Crosstales.FB;
 using DorreRel;
-using DorreRel.Delegate;
+using static DorreRel.Delegate;
 using UnityEngine;
 using UnityEngine.UI;
 using TMPro;

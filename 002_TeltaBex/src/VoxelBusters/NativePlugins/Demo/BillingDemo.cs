@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 using VoxelBusters.NativePlugins;
-using VoxelBusters.Utility;
 
 namespace VoxelBusters.NativePlugins.Demo
 {

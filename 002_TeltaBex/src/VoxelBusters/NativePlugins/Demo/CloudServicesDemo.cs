@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using VoxelBusters.Utility;
 
 namespace VoxelBusters.NativePlugins.Demo
 {
