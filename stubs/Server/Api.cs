@@ -254,6 +254,8 @@ namespace Server
             return _state.UserJson(user, user, newSession);
         }
 
+        const int MinimumPasswordLength = 6;
+
         Account ConnectEmail(string email, string password, string action)
         {
             if (!email.Contains('@') || email.StartsWith("@") || email.EndsWith("@"))
@@ -270,6 +272,10 @@ namespace Server
                 if (user != null)
                 {
                     throw new ApiException("email already registered");
+                }
+                if (password.Length < MinimumPasswordLength)
+                {
+                    throw new ApiException("password must have at least " + MinimumPasswordLength + " characters");
                 }
                 user = NewAccount();
                 user.Email = email;

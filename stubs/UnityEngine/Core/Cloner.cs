@@ -216,8 +216,7 @@ namespace UnityEngine
         static object FillValue(Component owner, string fieldName, Type type, object value, List<GameObject> scene, int depth)
         {
             if (value is Object o && !(o is null)) return value;
-            if (value != null && !(value is Object)) return FillPlain(type, value, depth);
-            if (value == null && !typeof(Object).IsAssignableFrom(type)) return FillPlain(type, null, depth);
+            if (!typeof(Object).IsAssignableFrom(type)) return FillPlain(owner, type, value, scene, depth);
             if (depth > 3 || type.IsAbstract && type != typeof(Object)) return value;
             bool prefab = fieldName.IndexOf("prefab", StringComparison.OrdinalIgnoreCase) >= 0;
             if (type == typeof(GameObject) || type == typeof(Transform) || type == typeof(RectTransform))
@@ -238,7 +237,7 @@ namespace UnityEngine
                 GameObject holder = prefab ? MakeAsset(fieldName) : MakeChild(owner.gameObject, fieldName, null, scene, depth);
                 return AddFilled(holder, type, scene, depth + 1);
             }
-            if (typeof(Object).IsAssignableFrom(type) && type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null)
+            if (type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null)
             {
                 var asset = (Object)Activator.CreateInstance(type, true);
                 asset.name = fieldName;
@@ -247,18 +246,23 @@ namespace UnityEngine
             return value;
         }
 
-        static object FillPlain(Type type, object value, int depth)
+        // Strings, arrays, lists and events that are null become empty; a [Serializable] class becomes a new
+        // instance, and its own fields are filled the same way.
+        static object FillPlain(Component owner, Type type, object value, List<GameObject> scene, int depth)
         {
             if (type == typeof(string)) return value ?? "";
+            if (value != null && !Serialized.IsSerializableClass(value.GetType())) return value;
             if (value == null && type.IsArray) return Array.CreateInstance(type.GetElementType(), 0);
             if (value == null && Serialized.IsList(type)) return Activator.CreateInstance(type);
             if (value == null && type.Namespace == "UnityEngine.Events" && !type.IsAbstract) return Activator.CreateInstance(type);
-            if (value == null && Serialized.IsSerializableClass(type) && depth < 4)
+            if (depth < 4 && (value != null || Serialized.IsSerializableClass(type)))
             {
-                value = Activator.CreateInstance(type);
-                foreach (FieldInfo f in Serialized.Fields(type, typeof(object)))
+                if (value == null) value = Activator.CreateInstance(type);
+                foreach (FieldInfo f in Serialized.Fields(value.GetType(), typeof(object)))
                 {
-                    if (!typeof(Object).IsAssignableFrom(f.FieldType)) f.SetValue(value, FillPlain(f.FieldType, f.GetValue(value), depth + 1));
+                    object inner = f.GetValue(value);
+                    object filled = FillValue(owner, f.Name, f.FieldType, inner, scene, depth + 1);
+                    if (!ReferenceEquals(inner, filled)) f.SetValue(value, filled);
                 }
             }
             return value;

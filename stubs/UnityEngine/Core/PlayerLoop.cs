@@ -297,7 +297,6 @@ namespace UnityEngine
             objects.Clear();
             components.Clear();
             pendingDestroys.Clear();
-            updaters.Clear();
             while (posted.TryDequeue(out _)) { }
             Coroutines.Clear();
             Invokes.Clear();

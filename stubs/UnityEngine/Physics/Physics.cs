@@ -18,7 +18,7 @@ namespace UnityEngine
 
         public Rigidbody()
         {
-            if (bodies.Count == 0) PlayerLoop.AddUpdater(Simulate);
+            PlayerLoop.AddUpdater(Simulate);
             bodies.Add(this);
         }
 

@@ -534,4 +534,11 @@ namespace UnityEngine.UI
 namespace UnityEngine
 {
     public enum TouchScreenKeyboardType { Default, ASCIICapable, NumbersAndPunctuation, URL, NumberPad, PhonePad, NamePhonePad, EmailAddress }
+
+    // There is no on-screen keyboard: it is never shown and covers nothing.
+    public class TouchScreenKeyboard
+    {
+        public static bool visible => false;
+        public static Rect area => new Rect(0, 0, 0, 0);
+    }
 }
