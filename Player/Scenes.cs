@@ -10,11 +10,18 @@ namespace Player
 {
     // The scenes the start can load, built in code: the objects a saved scene holds, each with the components
     // that find each other with GetComponent; the engine stand-in fills their serialized fields on load.
-    public static class Scenes
+    public static partial class Scenes
     {
+        // Each method named <Name>Scene builds the scene <Name>.
         public static void Register()
         {
-            PlayerLoop.Scenes["TeltaBex"] = TeltaBexScene;
+            foreach (MethodInfo method in typeof(Scenes).GetMethods(BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public))
+            {
+                if (method.Name.EndsWith("Scene") && method.GetParameters().Length == 0)
+                {
+                    PlayerLoop.Scenes[method.Name.Substring(0, method.Name.Length - "Scene".Length)] = (Action)System.Delegate.CreateDelegate(typeof(Action), method);
+                }
+            }
         }
 
         static GameObject Add(string name, params Type[] components)

@@ -48,3 +48,58 @@ namespace Program.Tests
         }
     }
 }
+
+namespace Program.Tests
+{
+    // Another user's side: the start as its own process, on the same stand-in server, fed commands.
+    public sealed class Peer : System.IDisposable
+    {
+        readonly System.Diagnostics.Process process;
+        readonly System.Collections.Concurrent.ConcurrentQueue<string> output = new System.Collections.Concurrent.ConcurrentQueue<string>();
+
+        public Peer(string scene, string data = null)
+        {
+            var info = new System.Diagnostics.ProcessStartInfo("dotnet", "\"" + System.IO.Path.Combine(System.AppContext.BaseDirectory, "Player.dll") + "\" " + scene)
+            {
+                RedirectStandardInput = true,
+                RedirectStandardOutput = true,
+                UseShellExecute = false
+            };
+            info.Environment["STUB_SERVER"] = UnityEngine.Networking.StubNetwork.Server;
+            info.Environment["STUB_DATA"] = data ?? System.IO.Directory.CreateTempSubdirectory("peer").FullName;
+            process = System.Diagnostics.Process.Start(info);
+            process.OutputDataReceived += (sender, e) => { if (e.Data != null) output.Enqueue(e.Data); };
+            process.BeginOutputReadLine();
+        }
+
+        public void Do(string command)
+        {
+            process.StandardInput.WriteLine(command);
+            process.StandardInput.Flush();
+        }
+
+        // Waits, while the test's own side runs its frames, for a line of the peer's output that contains the text.
+        public string WaitForLine(string text, float seconds = 10)
+        {
+            string found = null;
+            UnityEngine.PlayerLoop.RunUntil(() =>
+            {
+                while (found == null && output.TryDequeue(out string line)) if (line.Contains(text)) found = line;
+                return found != null;
+            }, seconds);
+            return found;
+        }
+
+        public void Dispose()
+        {
+            try
+            {
+                process.StandardInput.Close();
+                if (!process.WaitForExit(5000)) process.Kill();
+            }
+            catch (System.InvalidOperationException)
+            {
+            }
+        }
+    }
+}
