@@ -1,10 +1,7 @@
 // Stand-in for the video call's signalling server (Config.WEB_RTC_SIGNALING_SERVER): rooms by address, a connection id per client, and the relay of messages between the clients of a room.
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
-using System.Net.WebSockets;
-using System.Text;
 using System.Text.Json;
 using System.Text.Json.Nodes;
 using System.Threading;
@@ -42,90 +39,11 @@ namespace Server
             _stopping = stopping;
         }
 
-        public async Task Handle(HttpContext context)
+        public Task Handle(HttpContext context)
         {
-            if (!context.WebSockets.IsWebSocketRequest)
-            {
-                context.Response.StatusCode = 400;
-                await context.Response.WriteAsync("web socket expected");
-                return;
-            }
             string path = context.Request.Path.Value ?? "";
-            using WebSocket socket = await context.WebSockets.AcceptWebSocketAsync();
-            using var cancel = CancellationTokenSource.CreateLinkedTokenSource(context.RequestAborted, _stopping);
             var client = new SignallingClient();
-            Task writer = Write(socket, client, cancel.Token);
-            var buffer = new byte[16 * 1024];
-            try
-            {
-                string text;
-                while ((text = await Receive(socket, buffer, cancel.Token)) != null)
-                {
-                    lock (_rooms)
-                    {
-                        OnFrame(client, path, text);
-                    }
-                }
-            }
-            catch (Exception e) when (e is WebSocketException || e is OperationCanceledException)
-            {
-            }
-            finally
-            {
-                lock (_rooms)
-                {
-                    Leave(client);
-                }
-                client.Outbox.Writer.TryComplete();
-            }
-            await writer;
-            try
-            {
-                if (socket.State == WebSocketState.CloseReceived)
-                {
-                    await socket.CloseOutputAsync(WebSocketCloseStatus.NormalClosure, "", cancel.Token);
-                }
-                else if (socket.State == WebSocketState.Open)
-                {
-                    await socket.CloseAsync(WebSocketCloseStatus.EndpointUnavailable, "server stopping", CancellationToken.None);
-                }
-            }
-            catch (Exception e) when (e is WebSocketException || e is OperationCanceledException)
-            {
-            }
-        }
-
-        /// <summary>One whole text message, or null once the peer closes.</summary>
-        static async Task<string> Receive(WebSocket socket, byte[] buffer, CancellationToken cancel)
-        {
-            using var message = new MemoryStream();
-            while (true)
-            {
-                WebSocketReceiveResult result = await socket.ReceiveAsync(buffer, cancel);
-                if (result.MessageType == WebSocketMessageType.Close)
-                {
-                    return null;
-                }
-                message.Write(buffer, 0, result.Count);
-                if (result.EndOfMessage)
-                {
-                    return Encoding.UTF8.GetString(message.GetBuffer(), 0, (int)message.Length);
-                }
-            }
-        }
-
-        static async Task Write(WebSocket socket, SignallingClient client, CancellationToken cancel)
-        {
-            try
-            {
-                await foreach (string frame in client.Outbox.Reader.ReadAllAsync(cancel))
-                {
-                    await socket.SendAsync(Encoding.UTF8.GetBytes(frame), WebSocketMessageType.Text, true, cancel);
-                }
-            }
-            catch (Exception e) when (e is WebSocketException || e is OperationCanceledException || e is ObjectDisposedException)
-            {
-            }
+            return SocketPump.Run(context, _stopping, _rooms, client.Outbox, () => { }, text => OnFrame(client, path, text), () => Leave(client));
         }
 
         void OnFrame(SignallingClient client, string path, string text)

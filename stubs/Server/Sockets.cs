@@ -7,6 +7,7 @@ using System.Text;
 using System.Text.Json;
 using System.Text.Json.Nodes;
 using System.Threading;
+using System.Threading.Channels;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Http;
 
@@ -28,94 +29,17 @@ namespace Server
             _stopping = stopping;
         }
 
-        public async Task Handle(HttpContext context)
+        public Task Handle(HttpContext context)
         {
-            if (!context.WebSockets.IsWebSocketRequest)
-            {
-                context.Response.StatusCode = 400;
-                await context.Response.WriteAsync("web socket expected");
-                return;
-            }
-            using WebSocket socket = await context.WebSockets.AcceptWebSocketAsync();
-            using var cancel = CancellationTokenSource.CreateLinkedTokenSource(context.RequestAborted, _stopping);
             var client = new SocketClient();
-            lock (_state)
-            {
-                _state.Sockets.Add(client);
-            }
-            Task writer = Write(socket, client, cancel.Token);
-            var buffer = new byte[16 * 1024];
-            try
-            {
-                string text;
-                while ((text = await Receive(socket, buffer, cancel.Token)) != null)
-                {
-                    lock (_state)
-                    {
-                        OnFrame(client, text);
-                    }
-                }
-            }
-            catch (Exception e) when (e is WebSocketException || e is OperationCanceledException)
-            {
-            }
-            finally
-            {
-                lock (_state)
+            return SocketPump.Run(context, _stopping, _state, client.Outbox,
+                () => _state.Sockets.Add(client),
+                text => OnFrame(client, text),
+                () =>
                 {
                     _state.Sockets.Remove(client);
                     Place(client, client.UserId, "", "");
-                }
-                client.Outbox.Writer.TryComplete();
-            }
-            await writer;
-            try
-            {
-                if (socket.State == WebSocketState.CloseReceived)
-                {
-                    await socket.CloseOutputAsync(WebSocketCloseStatus.NormalClosure, "", cancel.Token);
-                }
-                else if (socket.State == WebSocketState.Open)
-                {
-                    await socket.CloseAsync(WebSocketCloseStatus.EndpointUnavailable, "server stopping", CancellationToken.None);
-                }
-            }
-            catch (Exception e) when (e is WebSocketException || e is OperationCanceledException)
-            {
-            }
-        }
-
-        /// <summary>One whole text message, or null once the peer closes.</summary>
-        static async Task<string> Receive(WebSocket socket, byte[] buffer, CancellationToken cancel)
-        {
-            using var message = new MemoryStream();
-            while (true)
-            {
-                WebSocketReceiveResult result = await socket.ReceiveAsync(buffer, cancel);
-                if (result.MessageType == WebSocketMessageType.Close)
-                {
-                    return null;
-                }
-                message.Write(buffer, 0, result.Count);
-                if (result.EndOfMessage)
-                {
-                    return Encoding.UTF8.GetString(message.GetBuffer(), 0, (int)message.Length);
-                }
-            }
-        }
-
-        static async Task Write(WebSocket socket, SocketClient client, CancellationToken cancel)
-        {
-            try
-            {
-                await foreach (string frame in client.Outbox.Reader.ReadAllAsync(cancel))
-                {
-                    await socket.SendAsync(Encoding.UTF8.GetBytes(frame), WebSocketMessageType.Text, true, cancel);
-                }
-            }
-            catch (Exception e) when (e is WebSocketException || e is OperationCanceledException || e is ObjectDisposedException)
-            {
-            }
+                });
         }
 
         void OnFrame(SocketClient client, string text)
@@ -193,6 +117,101 @@ namespace Server
                     ["channelId"] = channelId,
                     ["isHere"] = true
                 });
+            }
+        }
+    }
+
+    /// <summary>
+    /// Runs one accepted web socket: each whole text message goes to onFrame and the closing to
+    /// onClosed, both under the gate's lock; the frames put in the outbox go out in order.
+    /// </summary>
+    public static class SocketPump
+    {
+        public static async Task Run(HttpContext context, CancellationToken stopping, object gate, Channel<string> outbox, Action onOpen, Action<string> onFrame, Action onClosed)
+        {
+            if (!context.WebSockets.IsWebSocketRequest)
+            {
+                context.Response.StatusCode = 400;
+                await context.Response.WriteAsync("web socket expected");
+                return;
+            }
+            using WebSocket socket = await context.WebSockets.AcceptWebSocketAsync();
+            using var cancel = CancellationTokenSource.CreateLinkedTokenSource(context.RequestAborted, stopping);
+            lock (gate)
+            {
+                onOpen();
+            }
+            Task writer = Write(socket, outbox, cancel.Token);
+            var buffer = new byte[16 * 1024];
+            try
+            {
+                string text;
+                while ((text = await Receive(socket, buffer, cancel.Token)) != null)
+                {
+                    lock (gate)
+                    {
+                        onFrame(text);
+                    }
+                }
+            }
+            catch (Exception e) when (e is WebSocketException || e is OperationCanceledException)
+            {
+            }
+            finally
+            {
+                lock (gate)
+                {
+                    onClosed();
+                }
+                outbox.Writer.TryComplete();
+            }
+            await writer;
+            try
+            {
+                if (socket.State == WebSocketState.CloseReceived)
+                {
+                    await socket.CloseOutputAsync(WebSocketCloseStatus.NormalClosure, "", cancel.Token);
+                }
+                else if (socket.State == WebSocketState.Open)
+                {
+                    await socket.CloseAsync(WebSocketCloseStatus.EndpointUnavailable, "server stopping", CancellationToken.None);
+                }
+            }
+            catch (Exception e) when (e is WebSocketException || e is OperationCanceledException)
+            {
+            }
+        }
+
+        /// <summary>One whole text message, or null once the peer closes.</summary>
+        static async Task<string> Receive(WebSocket socket, byte[] buffer, CancellationToken cancel)
+        {
+            using var message = new MemoryStream();
+            while (true)
+            {
+                WebSocketReceiveResult result = await socket.ReceiveAsync(buffer, cancel);
+                if (result.MessageType == WebSocketMessageType.Close)
+                {
+                    return null;
+                }
+                message.Write(buffer, 0, result.Count);
+                if (result.EndOfMessage)
+                {
+                    return Encoding.UTF8.GetString(message.GetBuffer(), 0, (int)message.Length);
+                }
+            }
+        }
+
+        static async Task Write(WebSocket socket, Channel<string> outbox, CancellationToken cancel)
+        {
+            try
+            {
+                await foreach (string frame in outbox.Reader.ReadAllAsync(cancel))
+                {
+                    await socket.SendAsync(Encoding.UTF8.GetBytes(frame), WebSocketMessageType.Text, true, cancel);
+                }
+            }
+            catch (Exception e) when (e is WebSocketException || e is OperationCanceledException || e is ObjectDisposedException)
+            {
             }
         }
     }

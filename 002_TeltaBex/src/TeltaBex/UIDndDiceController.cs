@@ -471,9 +471,8 @@ namespace TeltaBex
         }
 
         /// <summary>
-        /// Shows the dice of a roll above the local video, each turned to its rolled face. When
-        /// streaming, the physical dice are already shown in front of the camera, so nothing is
-        /// added here. The dice of the previous roll make room for the new ones.
+        /// Shows the dice of a roll above the local video. When streaming, the physical dice are
+        /// already shown in front of the camera, so nothing is added here.
         /// </summary>
         public void generateDiceAnimOnLocalVideo(string diceResults)
         {
@@ -482,8 +481,15 @@ namespace TeltaBex
                 return;
             }
 
-            var playerDiceContainer = GreenScreenPlayerController.instance.localVideo.GetComponent<VideoProperty>().playerDiceContainer;
+            generateDicesAboveVideo(GreenScreenPlayerController.instance.localVideo.GetComponent<VideoProperty>().playerDiceContainer, diceResults);
+        }
 
+        /// <summary>
+        /// Shows the dice of a roll in a video's dice container, each turned to its rolled face, in
+        /// place of the previous roll's; they go after UI_DICE_DURATION seconds.
+        /// </summary>
+        public void generateDicesAboveVideo(Transform playerDiceContainer, string diceResults)
+        {
             foreach (Transform child in playerDiceContainer)
             {
                 var previousDice = child.GetComponent<Dice>();

@@ -28,14 +28,6 @@ namespace TeltaBex
         public GameObject videoPropertyPrefab;
 
         /// <summary>
-        /// The UI dice shown above a video, one per type (isUI and the flag of its type set);
-        /// generateDicesAbovePlayerVideo picks them by type and clears them after diceDisplayTime
-        /// seconds.
-        /// </summary>
-        public List<Dice> uiDicePrefabs = new List<Dice>();
-        public float diceDisplayTime = 5f;
-
-        /// <summary>
         /// The fog-of-war circle radius the DM last sent, kept for the players' tiles on the map.
         /// </summary>
         public float fogOfWarRadius;
@@ -83,8 +75,6 @@ namespace TeltaBex
         private readonly Dictionary<string, string> _connectionUserIds = new Dictionary<string, string>();
         private readonly Dictionary<string, VideoUser> _videoUsers = new Dictionary<string, VideoUser>();
         private readonly Dictionary<VideoProperty, Texture2D> _frameTextures = new Dictionary<VideoProperty, Texture2D>();
-        private readonly Dictionary<string, List<Dice>> _userDices = new Dictionary<string, List<Dice>>();
-        private readonly Dictionary<string, Coroutine> _diceCoroutines = new Dictionary<string, Coroutine>();
 
         void Awake()
         {
@@ -167,11 +157,6 @@ namespace TeltaBex
                 _call.CallEvent -= onCallEvent;
                 _call.Dispose();
                 _call = null;
-            }
-
-            foreach (string userId in new List<string>(_userDices.Keys))
-            {
-                clearDices(userId);
             }
 
             if (_selfVideo != null)
@@ -319,34 +304,15 @@ namespace TeltaBex
         }
 
         /// <summary>
-        /// Shows the dice of a roll above the user's video, each turned to its value, in place of
-        /// the previous roll's; they go after diceDisplayTime seconds. diceResults is the
-        /// UIDndDiceController format, e.g. "d20:17,d6:3".
+        /// Shows the dice of a roll above the user's video, as the roller's own are shown above
+        /// the local one.
         /// </summary>
         public void generateDicesAbovePlayerVideo(string userId, string diceResults)
         {
             VideoProperty video = findVideo(userId);
             if (video == null) return;
 
-            clearDices(userId);
-            List<Dice> dices = new List<Dice>();
-            _userDices[userId] = dices;
-
-            foreach (KeyValuePair<string, int> diceResult in UIDndDiceController.parseDiceResults(diceResults))
-            {
-                Dice dicePrefab = uiDicePrefabs.Find(prefab => prefab != null && getDiceType(prefab) == diceResult.Key);
-                if (dicePrefab == null)
-                {
-                    Debug.Log("[VirtualConferenceCall] no UI dice for " + diceResult.Key);
-                    continue;
-                }
-
-                Dice dice = Instantiate(dicePrefab, video.playerDiceContainer);
-                dice.rotateToNum(diceResult.Value.ToString());
-                dices.Add(dice);
-            }
-
-            _diceCoroutines[userId] = StartCoroutine(clearingDices(userId));
+            UIDndDiceController.instance.generateDicesAboveVideo(video.playerDiceContainer, diceResults);
         }
 
         public void adjustFogOfWarRadius(float radiusValue)
@@ -439,10 +405,6 @@ namespace TeltaBex
             if (_remoteVideos.TryGetValue(connectionId, out video))
             {
                 _remoteVideos.Remove(connectionId);
-                if (!string.IsNullOrEmpty(video.videoUserId))
-                {
-                    clearDices(video.videoUserId);
-                }
                 removeVideo(video);
             }
             _connectionUserIds.Remove(connectionId);
@@ -638,49 +600,6 @@ namespace TeltaBex
             texture = new Texture2D(frame.Width, frame.Height, TextureFormat.RGBA32, false);
             _frameTextures[video] = texture;
             video.personRawImage.GetComponent<RawImage>().texture = texture;
-        }
-
-        IEnumerator clearingDices(string userId)
-        {
-            yield return new WaitForSeconds(diceDisplayTime);
-            _diceCoroutines.Remove(userId);
-            clearDices(userId);
-        }
-
-        /// <summary>
-        /// A die still playing its 1 or 20 effect destroys itself when the effect ends.
-        /// </summary>
-        void clearDices(string userId)
-        {
-            Coroutine coroutine;
-            if (_diceCoroutines.TryGetValue(userId, out coroutine))
-            {
-                _diceCoroutines.Remove(userId);
-                StopCoroutine(coroutine);
-            }
-
-            List<Dice> dices;
-            if (!_userDices.TryGetValue(userId, out dices)) return;
-
-            _userDices.Remove(userId);
-            foreach (Dice dice in dices)
-            {
-                if (dice != null)
-                {
-                    dice.destroyDice();
-                }
-            }
-        }
-
-        string getDiceType(Dice dice)
-        {
-            if (dice.isD4) return "d4";
-            if (dice.isD6) return "d6";
-            if (dice.isD8) return "d8";
-            if (dice.isD10) return "d10";
-            if (dice.isD12) return "d12";
-            if (dice.isD20) return "d20";
-            return "";
         }
 
         VideoUser getVideoUser(string userId)
