@@ -406,128 +406,62 @@ namespace UnityEngine.UI
         public virtual void OnScroll(PointerEventData data) { }
     }
 
-    public class InputField : Selectable, ISubmitHandler
+    public class InputField : Selectable
     {
-        public enum ContentType { Standard, Autocorrected, IntegerNumber, DecimalNumber, Alphanumeric, Name, EmailAddress, Password, Pin, Custom }
-        public enum LineType { SingleLine, MultiLineSubmit, MultiLineNewline }
-        public enum InputType { Standard, AutoCorrect, Password }
-        public enum CharacterValidation { None, Integer, Decimal, Alphanumeric, Name, EmailAddress }
-
         [Serializable] public class SubmitEvent : UnityEvent<string> { }
         [Serializable] public class OnChangeEvent : UnityEvent<string> { }
-        [Serializable] public class EndEditEvent : UnityEvent<string> { }
 
         [SerializeField] string m_Text = "";
 
         public OnChangeEvent onValueChanged { get; set; } = new OnChangeEvent();
         public SubmitEvent onEndEdit { get; set; } = new SubmitEvent();
-        public Text textComponent { get; set; }
-        public Graphic placeholder { get; set; }
-        public int characterLimit { get; set; }
-        public ContentType contentType { get; set; }
-        public LineType lineType { get; set; }
-        public InputType inputType { get; set; }
-        public TouchScreenKeyboardType keyboardType { get; set; }
-        public CharacterValidation characterValidation { get; set; }
-        public bool readOnly { get; set; }
-        public bool shouldHideMobileInput { get; set; }
-        public int caretPosition { get; set; }
-        public int selectionAnchorPosition { get; set; }
-        public int selectionFocusPosition { get; set; }
-        public bool isFocused { get; private set; }
-        public bool multiLine => lineType != LineType.SingleLine;
 
+        // A change of the text fires onValueChanged.
         public string text
         {
             get => m_Text;
-            set => SetText(value, true);
+            set
+            {
+                value = value ?? "";
+                if (m_Text == value) return;
+                m_Text = value;
+                onValueChanged.Invoke(value);
+            }
         }
-
-        public void SetTextWithoutNotify(string input) => SetText(input, false);
-
-        // The text is cut to the character limit; a change fires onValueChanged.
-        void SetText(string value, bool sendCallback)
-        {
-            value = value ?? "";
-            if (characterLimit > 0 && value.Length > characterLimit) value = value.Substring(0, characterLimit);
-            if (m_Text == value) return;
-            m_Text = value;
-            if (textComponent != null) textComponent.text = value;
-            caretPosition = value.Length;
-            if (sendCallback) onValueChanged.Invoke(value);
-        }
-
-        public void ActivateInputField() => isFocused = true;
-        public void DeactivateInputField() => isFocused = false;
-        public void MoveTextEnd(bool shift) => caretPosition = m_Text.Length;
-        public void MoveTextStart(bool shift) => caretPosition = 0;
-        public void ForceLabelUpdate() { }
-        public override void Select() { base.Select(); isFocused = true; }
-        public virtual void OnSubmit(BaseEventData eventData) => onEndEdit.Invoke(m_Text);
     }
 
-    public class Dropdown : Selectable, IPointerClickHandler
+    public class Dropdown : Selectable
     {
         [Serializable]
         public class OptionData
         {
-            public OptionData() { }
             public OptionData(string text) { this.text = text; }
-            public OptionData(Sprite image) { this.image = image; }
-            public OptionData(string text, Sprite image) { this.text = text; this.image = image; }
             public string text { get; set; }
-            public Sprite image { get; set; }
         }
 
         [Serializable]
         public class DropdownEvent : UnityEvent<int> { }
 
         [SerializeField] int m_Value;
-        List<OptionData> optionsValue = new List<OptionData>();
 
         public DropdownEvent onValueChanged { get; set; } = new DropdownEvent();
-        public Text captionText { get; set; }
-        public Image captionImage { get; set; }
-        public Text itemText { get; set; }
-        public RectTransform template { get; set; }
-        public bool IsExpanded { get; private set; }
+        public List<OptionData> options { get; } = new List<OptionData>();
 
-        public List<OptionData> options
-        {
-            get => optionsValue;
-            set { optionsValue = value ?? new List<OptionData>(); RefreshShownValue(); }
-        }
-
+        // The value is clamped to the options; a change fires onValueChanged.
         public int value
         {
             get => m_Value;
-            set => Set(value, true);
+            set
+            {
+                int v = Mathf.Clamp(value, 0, Math.Max(0, options.Count - 1));
+                if (m_Value == v) return;
+                m_Value = v;
+                onValueChanged.Invoke(v);
+            }
         }
 
-        public void SetValueWithoutNotify(int input) => Set(input, false);
-
-        // The value is clamped to the options; a change fires onValueChanged.
-        void Set(int input, bool sendCallback)
-        {
-            int v = Mathf.Clamp(input, 0, Math.Max(0, optionsValue.Count - 1));
-            if (m_Value == v) return;
-            m_Value = v;
-            RefreshShownValue();
-            if (sendCallback) onValueChanged.Invoke(v);
-        }
-
-        public void RefreshShownValue()
-        {
-            if (captionText != null) captionText.text = m_Value < optionsValue.Count ? optionsValue[m_Value].text ?? "" : "";
-        }
-
-        public void AddOptions(List<OptionData> list) { optionsValue.AddRange(list); RefreshShownValue(); }
-        public void AddOptions(List<string> list) { optionsValue.AddRange(list.Select(s => new OptionData(s))); RefreshShownValue(); }
-        public void AddOptions(List<Sprite> list) { optionsValue.AddRange(list.Select(s => new OptionData(s))); RefreshShownValue(); }
-        public void ClearOptions() { optionsValue.Clear(); m_Value = 0; RefreshShownValue(); }
-        public void Show() => IsExpanded = true;
-        public void Hide() => IsExpanded = false;
-        public virtual void OnPointerClick(PointerEventData eventData) => Show();
+        public void AddOptions(List<string> list) => options.AddRange(list.Select(s => new OptionData(s)));
+        public void ClearOptions() { options.Clear(); m_Value = 0; }
     }
 }
 
