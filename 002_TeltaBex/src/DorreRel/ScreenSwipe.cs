@@ -3,16 +3,16 @@ using UnityEngine;
 namespace DorreRel {
     /// <summary>
     /// Pages sideways through its child screens. Each child is one screen as wide as this object and
-    /// sits that many widths to the right of the one before; going to a screen slides this object
-    /// left until that child is where the first one started, over tweenTime seconds.
+    /// sits one step (a width to the right) from the one before; going to a screen slides this object
+    /// back by as many steps, until that child is where the first one started, over tweenTime seconds.
     /// </summary>
     [RequireComponent(typeof(RectTransform))]
     public class ScreenSwipe : MonoBehaviour {
         public float tweenTime = 0.25f;
 
-        private RectTransform _rectTransform;
+        protected RectTransform _rectTransform;
         private Vector2 _firstScreenPosition;
-        private int _currentScreen;
+        protected int _currentScreen;
 
         private bool _isTweening;
         private float _tweenElapsed;
@@ -45,7 +45,7 @@ namespace DorreRel {
             initIfNeeded();
 
             _currentScreen = Mathf.Clamp(screen, 0, Mathf.Max(0, transform.childCount - 1));
-            Vector2 target = _firstScreenPosition - new Vector2(_currentScreen * screenWidth(), 0f);
+            Vector2 target = _firstScreenPosition - _currentScreen * screenStep();
 
             if (!isActiveAndEnabled || tweenTime <= 0f) {
                 _isTweening = false;
@@ -65,7 +65,7 @@ namespace DorreRel {
 
         /// <summary>
         /// Runs once, on Awake or on the first call if that comes before: remembers where the first
-        /// screen is shown and lays the child screens out side by side.
+        /// screen is shown and lays the child screens out one step apart.
         /// </summary>
         private void initIfNeeded() {
             if (_rectTransform != null) {
@@ -75,17 +75,21 @@ namespace DorreRel {
             _rectTransform = GetComponent<RectTransform>();
             _firstScreenPosition = _rectTransform.anchoredPosition;
 
-            float width = screenWidth();
+            Vector2 step = screenStep();
             for (int i = 0; i < transform.childCount; i++) {
                 RectTransform screen = transform.GetChild(i) as RectTransform;
                 if (screen != null) {
-                    screen.anchoredPosition = new Vector2(i * width, screen.anchoredPosition.y);
+                    Vector2 position = screen.anchoredPosition;
+                    screen.anchoredPosition = new Vector2(step.x == 0f ? position.x : i * step.x, step.y == 0f ? position.y : i * step.y);
                 }
             }
         }
 
-        private float screenWidth() {
-            return _rectTransform.rect.width;
+        /// <summary>
+        /// From one child screen to the next: one width to the right.
+        /// </summary>
+        protected virtual Vector2 screenStep() {
+            return new Vector2(_rectTransform.rect.width, 0f);
         }
     }
 }
