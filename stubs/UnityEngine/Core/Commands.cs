@@ -34,7 +34,7 @@ namespace UnityEngine
             float waitUntil = 0;
             while (!PlayerLoop.QuitRequested)
             {
-                PlayerLoop.RunUntil(() => true, 0);
+                PlayerLoop.RunUntil(() => false, 0);
                 if (Time.realtimeSinceStartup < waitUntil) continue;
                 if (lines.TryTake(out string command, 15))
                 {
@@ -276,6 +276,7 @@ namespace UnityEngine
         {
             Segment first = segments[0];
             Type type = FindType(first.Name) ?? throw new ArgumentException("no type named " + first.Name);
+            if (typeof(Component).IsAssignableFrom(type) && FindComponent(type) is null) type = SceneType(first.Name) ?? type;
             staticType = null;
             object current;
             if (typeof(Component).IsAssignableFrom(type) && FindComponent(type) is Component c)
@@ -350,6 +351,7 @@ namespace UnityEngine
         {
             if (type == typeof(string) || type == typeof(object)) return text;
             if (type.IsEnum) return Enum.Parse(type, text, true);
+            if (type == typeof(Type)) return FindType(text) ?? throw new ArgumentException("no type named " + text);
             if (type == typeof(bool)) return bool.Parse(text);
             if (type == typeof(Vector3) || type == typeof(Vector2))
             {
@@ -357,6 +359,7 @@ namespace UnityEngine
                 return type == typeof(Vector3) ? (object)new Vector3(v[0], v[1], v.Length > 2 ? v[2] : 0) : new Vector2(v[0], v[1]);
             }
             if (typeof(Component).IsAssignableFrom(type) || type == typeof(GameObject) || type == typeof(Transform)) return text == "null" ? null : Evaluate(text);
+            if (text == "null" && !type.IsValueType) return null;
             return System.Convert.ChangeType(text, Nullable.GetUnderlyingType(type) ?? type, CultureInfo.InvariantCulture);
         }
 
@@ -380,6 +383,9 @@ namespace UnityEngine
             }
             return types[name] = found;
         }
+
+        // The type of a component the scene holds by that name, where the game has more than one type of that name.
+        static Type SceneType(string name) => PlayerLoop.SceneObjects().SelectMany(go => go.components).Where(c => !c.destroyed && c.GetType().Name == name).Select(c => c.GetType()).FirstOrDefault();
 
         // The scene's component of that type: an active one first.
         static Component FindComponent(Type type)
