@@ -53,6 +53,28 @@ namespace Player
             }
         }
 
+        // Runs once the scene is loaded and its fields filled, before its first frame: for what a saved scene holds in the
+        // prefabs and dropdowns that the engine makes for the fields only then.
+        static void Loaded(Action action)
+        {
+            UnityEngine.Events.UnityAction<UnityEngine.SceneManagement.Scene, UnityEngine.SceneManagement.LoadSceneMode> loaded = null;
+            loaded = (scene, mode) =>
+            {
+                UnityEngine.SceneManagement.SceneManager.sceneLoaded -= loaded;
+                action();
+            };
+            UnityEngine.SceneManagement.SceneManager.sceneLoaded += loaded;
+        }
+
+        // Gives dropdowns the options that a saved scene holds.
+        static void Options(string[] texts, params TMPro.TMP_Dropdown[] dropdowns)
+        {
+            foreach (TMPro.TMP_Dropdown dropdown in dropdowns)
+            {
+                dropdown.options = System.Linq.Enumerable.ToList(System.Linq.Enumerable.Select(texts, text => new TMPro.TMP_Dropdown.OptionData(text)));
+            }
+        }
+
         // The tabletop: sign-in, the main menu, rooms, sheets, dice, map and video.
         static void TeltaBexScene()
         {
@@ -82,6 +104,32 @@ namespace Player
             Wire("mainCamera", camera);
             Hide<TalmeRixAuth>("updateVersionWarningGroup", "signUpFrame", "signInFrame", "signUpWarning", "incorrectSignInWarning");
             Hide<UIDndGameController>("mainMenu", "authGroup", "settingsWindow", "eraseDataWindow", "quitAppCanvas", "dmLeftWindow", "dmLeftWindowToolbar", "dmToolbarQuitWindow", "playerToolbarQuitWindow");
+            Hide<CharacterController>("deleteCharacterWindow");
+            Hide<UIDndCharacterController>("addCharacterWindow");
+            Hide<UIDndSpellsController>("addRemoveSpellWindow", "deleteSpellLevelWarning");
+            Hide<UIDndInventoryController>("addInventoryWindow");
+            Hide<UIWarningController>("internetWarning", "noWifi");
+            Hide<DndNetworkController>("roomNotFoundText");
+            Hide<UIDndFeedbackController>("playerFeedbackGameFrameForm", "playerFeedbackToolbarForm", "dmFeedbackGameFrameForm", "dmFeedbackToolbarForm");
+            // Typing a room code hides "room not found" again.
+            Loaded(() => UnityEngine.Object.FindObjectOfType<UIDndGameController>().playerRoomCodeInputField.onValueChanged.AddListener(UnityEngine.Object.FindObjectOfType<DndNetworkController>().onPlayerCodeInputValueChange));
+            Loaded(() =>
+            {
+                // The sheet's row prefabs carry the tags its lists are read back by; a reset puts each dropdown on its first option, so d20 comes first.
+                CharacterController sheet = UnityEngine.Object.FindObjectOfType<CharacterController>();
+                UIDndSpellsController spells = UnityEngine.Object.FindObjectOfType<UIDndSpellsController>();
+                UIDndInventoryController inventory = UnityEngine.Object.FindObjectOfType<UIDndInventoryController>();
+                sheet.characterPrefab.tag = "Character";
+                foreach (GameObject row in new[] { sheet.abilityPrefab, sheet.savingThrowPrefab, sheet.skillPrefab, sheet.spellLevelGroupPrefab,
+                    sheet.spellLevelGroupPrefab.GetComponent<CharacterSpellLevel>().spellPrefab, spells.spellPrefab, inventory.inventoryPrefab, inventory.inventoryMiscPrefab })
+                {
+                    row.tag = "CharacterProperty";
+                }
+                Options(new[] { "d20", "d4", "d6", "d8", "d10", "d12" }, sheet.abilityDiceTypeDropdown, sheet.initDiceTypeDropdown, sheet.savingThrowDiceTypeDropdown,
+                    sheet.skillDiceTypeDropdown, spells.saveDiceTypeDropdown, spells.damageDiceTypeDropdown, inventory.damageDiceTypeDropdown);
+                Options(new[] { "STR", "DEX", "CON", "INT", "WIS", "CHA" }, sheet.skillPrefab.GetComponent<CharacterSkill>().skillAbilityDropdown, inventory.hitAbilityDropdown);
+                Options(new[] { "None", "Light", "Finesse", "Versatile", "Two-Handed", "Heavy" }, inventory.inventoryPropertyDropdown);
+            });
         }
     }
 }

@@ -72,7 +72,8 @@ namespace Server
         /// <summary>
         /// Moves the socket to another channel (or out of any with ""). Users subscribed to the
         /// channels and the user's friends get status frames; the user comes online with the first
-        /// socket and goes offline when the last one closes.
+        /// socket and goes offline when the last one closes. As the video call reports its members,
+        /// the channel's others get a "join" or "leave" of the user, and a joiner a "join" of each of them.
         /// </summary>
         void Place(SocketClient client, string userId, string channelId, string roomId)
         {
@@ -94,6 +95,7 @@ namespace Server
                         ["channelId"] = oldChannelId,
                         ["isSelfLeftChannel"] = true
                     });
+                    ServerState.Send(_state.Sockets.Where(s => s.ChannelId == oldChannelId), ServerState.Frame("leave", Member(oldUserId, oldChannelId)));
                 }
                 if (!_state.Sockets.Any(s => s.UserId == oldUserId))
                 {
@@ -117,7 +119,17 @@ namespace Server
                     ["channelId"] = channelId,
                     ["isHere"] = true
                 });
+                foreach (string otherId in _state.ChannelUserIds(channelId).Where(id => id != userId))
+                {
+                    ServerState.Send(_state.Sockets.Where(s => s.UserId == otherId && s.ChannelId == channelId), ServerState.Frame("join", Member(userId, channelId)));
+                    ServerState.Send(new[] { client }, ServerState.Frame("join", Member(otherId, channelId)));
+                }
             }
+        }
+
+        static JsonObject Member(string userId, string channelId)
+        {
+            return new JsonObject { ["userId"] = userId, ["channelId"] = channelId };
         }
     }
 

@@ -296,8 +296,8 @@ namespace DorreRel {
             }
             Debug.Log("[DorreRelRoom] leaveChannel triggered");
 
-                // Because the id is cleared here, the "leave" event sent below always carries an
-                // empty channelId.
+                // The "leave" event sent below names the channel left, kept here before the id is cleared.
+                string channelId = Globals.channelId;
                 Globals.channelId = "";
 
                 // This must run before uids is cleared, because it indexes hostSurfaces through
@@ -329,11 +329,13 @@ namespace DorreRel {
                 Dictionary<string, object> data = new Dictionary<string, object>() {
 
                     {"userId", Globals.user.userId},
-                    {"channelId", Globals.channelId}
+                    {"channelId", channelId}
                 };
 
                 NetworkAPIManager.sendEvent("leave", data);
                 Debug.Log("[DorreRelRoom] left channel");
+
+                OnLeaveChannelHandler();
         }
 
         void sendEventStatusLeaveChannel() {
@@ -469,6 +471,9 @@ namespace DorreRel {
             if(GameObject.Find(userId) != null) {
                 return;
             }
+
+            // The user's video surface, named after the user, as the video engine makes it for a remote user.
+            hostSurfaces[userId] = new GameObject(userId, typeof(RectTransform), typeof(RawImage));
                 
             _playersInChannel++;
             UILobbyController.instance.updateBackground();

@@ -1341,7 +1341,7 @@ namespace DorreRel {
                 EventManager.instance.eventPing.Invoke(true);
             }
 
-            if (!TeltaBex.DndConfig.IS_THIRD_PARTY_STREAMING && !Globals.isReconnecting && TeltaBex.UIDndGameController.instance.isGameStart) {
+            if (!TeltaBex.DndConfig.IS_THIRD_PARTY_STREAMING && !Globals.isReconnecting && TeltaBex.UIDndGameController.instance != null && TeltaBex.UIDndGameController.instance.isGameStart) {
                 TeltaBex.DndNetworkController.instance.joinVirtualConferenceRoom();
             }
             Globals.isReconnecting = false;

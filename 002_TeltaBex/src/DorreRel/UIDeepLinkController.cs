@@ -34,6 +34,11 @@ namespace DorreRel
             if (linkProps.controlParams.Count > 0)
             {
                 Console.WriteLine("Deeplink params : " + buo.ToJsonString() + linkProps.ToJsonString());
+                // The link that opened the app is stored as the app's own share link, for the auto-join to use.
+                if (linkProps.controlParams.ContainsKey("c"))
+                {
+                    Globals.urlDeepLink = "yas://join?c=" + linkProps.controlParams["c"];
+                }
             }
         }
 

@@ -155,7 +155,7 @@ namespace TeltaBex
         public void createCharacter()
         {
             // Clears values left over from the previously open sheet, so the new record starts
-            // from defaults, with null ability, inventory, saving-throw, skill and spell lists.
+            // from defaults, with every list null.
             resetInputFields();
             characterNameInputField.text = sheetNameInputField.text;
 
@@ -360,10 +360,10 @@ namespace TeltaBex
             _savingThrowDiceType = "";
             _skillsDiceType = "";
 
-            // _inventoriesMisc and _props are not nulled here, so they keep the previous
-            // character's list until loadInputFields replaces them.
             _abilities = null;
             _inventories = null;
+            _inventoriesMisc = null;
+            _props = null;
             _savingThrows = null;
             _skills = null;
             _spellLevels = null;

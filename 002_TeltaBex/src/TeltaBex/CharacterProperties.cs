@@ -318,11 +318,12 @@ namespace TeltaBex
 		}
 
 		/// <summary>
-		/// The name is handed to the UI controller before the network send is triggered.
+		/// The name and race are handed to the UI controller before the network send is triggered.
 		/// </summary>
 		private void setValues()
 		{
 			UIDndCharacterController.instance.characterName = characterName;
+			UIDndCharacterController.instance.race = race;
 			DndNetworkController.instance.sendCharacterProperty();
 		}
 	}

@@ -689,7 +689,7 @@ namespace TeltaBex
             NetworkAPIManager.sendEvent("game", content);
         }
 
-        void onApplicationQuit()
+        void OnApplicationQuit()
         {
             sendEventOnUserLeave(UIDndGameController.instance.isDungeonMaster);
         }

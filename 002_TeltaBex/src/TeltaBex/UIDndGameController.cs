@@ -183,6 +183,10 @@ public class UIDndGameController : MonoBehaviour
         yield return new WaitForEndOfFrame();
         yield return new WaitForSeconds(0.25f);
         setUIState(UIState.PlayerGame);
+        // A socket that opened before this state skipped the call; one still connecting joins it
+        // when it opens.
+        if (!DndConfig.IS_THIRD_PARTY_STREAMING && !Globals.isConnecting)
+            DndNetworkController.instance.joinVirtualConferenceRoom();
     }
 
     /// <summary>

@@ -445,12 +445,13 @@ namespace TeltaBex
         }
         
         /// <summary>
-        /// An empty or null id means no kill happened that night, so nobody is removed.
+        /// An empty or null id means no kill happened that night, so nobody is removed. Every
+        /// client sends the kill on, so a player already dead is not killed again.
         /// </summary>
         private IEnumerator<float> _werewolfKillingPlayer(string userId)
         {
             yield return Timing.WaitForSeconds(2f);
-            if (userId != "" && userId != null)
+            if (userId != "" && userId != null && playersAlive.ContainsKey(userId))
             {
                 playersAlive.Remove(userId);
                 enableDeadAnimationByWereWolf(userId);
@@ -476,7 +477,8 @@ namespace TeltaBex
 
         public void killPlayerByVote(string userId)
         {
-            if (userId == "" || userId == null)
+            // Every client sends the result of the vote, so a player already dead is not killed again.
+            if (userId == "" || userId == null || !playersAlive.ContainsKey(userId))
             {
                 return;
             }
@@ -564,8 +566,8 @@ namespace TeltaBex
         }
 
         /// <summary>
-        /// Clears per-room state so a later room starts empty; the alive role counters are not
-        /// cleared.
+        /// Clears per-room state, the alive role counters, this player's role and the last game's
+        /// screen, so a later room starts empty.
         /// </summary>
         public void onTapPlayAgain()
         {
@@ -573,6 +575,26 @@ namespace TeltaBex
             _werewolfNetworkController.userIdAndName.Clear();
             _werewolfNetworkController.playerVotes.Clear();
             _werewolfNetworkController.userIdAndRole.Clear();
+            _werewolfNetworkController.clearPlayersGroup();
+            _bodyguardsAlive = 0;
+            _seersAlive = 0;
+            _villagersAlive = 0;
+            _werewolvesAlive = 0;
+            _isBodyguard = false;
+            _isSeer = false;
+            _isWerewolf = false;
+            _isVillager = false;
+            isDead = false;
+            _isFirstDay = false;
+            gameOverText.gameObject.SetActive(false);
+            playAgainButton.SetActive(false);
+            deadAnimationByWereWolf.SetActive(false);
+            deadAnimationByVote.SetActive(false);
+            werewolfMask.SetActive(false);
+            villagerMask.SetActive(false);
+            selfGameCanvas.SetActive(false);
+            cameraGameCanvas.SetActive(false);
+            mainMenuCanvas.SetActive(true);
             setUIState(UIState.mainMenu);
         }
 

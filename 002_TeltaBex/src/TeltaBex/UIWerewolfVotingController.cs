@@ -60,7 +60,7 @@ namespace TeltaBex
         /// </summary>
         public void sendEventWerewolfKillPlayer()
         {
-            _werewolfNetworkController.sendEventKillPlayerByVote(_userIdVotedFor);
+            _werewolfNetworkController.sendEventVoteToKillPlayer(_userIdVotedFor);
             nameVotedFor = "";
             _userIdVotedFor = "";
             votePanel.SetActive(false);

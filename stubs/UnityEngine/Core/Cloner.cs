@@ -228,7 +228,8 @@ namespace UnityEngine
             {
                 if (!prefab)
                 {
-                    foreach (GameObject go in scene)
+                    // A window the scene holds closed belongs to the field it was given to, not to every field of its type.
+                    foreach (GameObject go in scene.Where(g => g.activeSelf))
                     {
                         Component found = go.Find(type);
                         if (!(found is null)) return found;

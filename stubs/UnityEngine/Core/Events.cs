@@ -15,6 +15,9 @@ namespace UnityEngine.Events
         public abstract int ListenerCount { get; }
         public int GetPersistentEventCount() => 0;
         public abstract void RemoveAllListeners();
+
+        // As the engine does, a listener on a destroyed object is not called.
+        protected static bool Live(Delegate call) => !(call.Target is UnityEngine.Object target) || target != null;
     }
 
     [Serializable]
@@ -25,7 +28,7 @@ namespace UnityEngine.Events
         public void RemoveListener(UnityAction call) => listeners.Remove(call);
         public override void RemoveAllListeners() => listeners.Clear();
         public override int ListenerCount => listeners.Count;
-        public void Invoke() { foreach (UnityAction l in listeners.ToArray()) l(); }
+        public void Invoke() { foreach (UnityAction l in listeners.ToArray()) { if (Live(l)) l(); } }
     }
 
     [Serializable]
@@ -36,7 +39,7 @@ namespace UnityEngine.Events
         public void RemoveListener(UnityAction<T0> call) => listeners.Remove(call);
         public override void RemoveAllListeners() => listeners.Clear();
         public override int ListenerCount => listeners.Count;
-        public void Invoke(T0 arg0) { foreach (UnityAction<T0> l in listeners.ToArray()) l(arg0); }
+        public void Invoke(T0 arg0) { foreach (UnityAction<T0> l in listeners.ToArray()) { if (Live(l)) l(arg0); } }
     }
 
     [Serializable]
@@ -47,7 +50,7 @@ namespace UnityEngine.Events
         public void RemoveListener(UnityAction<T0, T1> call) => listeners.Remove(call);
         public override void RemoveAllListeners() => listeners.Clear();
         public override int ListenerCount => listeners.Count;
-        public void Invoke(T0 arg0, T1 arg1) { foreach (UnityAction<T0, T1> l in listeners.ToArray()) l(arg0, arg1); }
+        public void Invoke(T0 arg0, T1 arg1) { foreach (UnityAction<T0, T1> l in listeners.ToArray()) { if (Live(l)) l(arg0, arg1); } }
     }
 
     [Serializable]
@@ -58,6 +61,6 @@ namespace UnityEngine.Events
         public void RemoveListener(UnityAction<T0, T1, T2> call) => listeners.Remove(call);
         public override void RemoveAllListeners() => listeners.Clear();
         public override int ListenerCount => listeners.Count;
-        public void Invoke(T0 arg0, T1 arg1, T2 arg2) { foreach (UnityAction<T0, T1, T2> l in listeners.ToArray()) l(arg0, arg1, arg2); }
+        public void Invoke(T0 arg0, T1 arg1, T2 arg2) { foreach (UnityAction<T0, T1, T2> l in listeners.ToArray()) { if (Live(l)) l(arg0, arg1, arg2); } }
     }
 }

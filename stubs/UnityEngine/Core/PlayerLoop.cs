@@ -133,15 +133,16 @@ namespace UnityEngine
             if (obj.destroyed) return;
             if (obj is GameObject go)
             {
-                foreach (Transform child in go.transform.children.ToArray()) DestroyNow(child.gameObject);
+                // The object's own OnDestroy comes before its children's, so it still reaches them.
                 bool awake = go.activeInHierarchy;
                 foreach (Component c in go.components.ToArray())
                 {
                     if (awake) Disable(c);
                     if (c is MonoBehaviour mb) { Coroutines.StopAll(mb); Invokes.Cancel(mb, null); }
                     if (c.awoken) Messages.Call(c, "OnDestroy", null);
-                    c.destroyed = true;
                 }
+                foreach (Transform child in go.transform.children.ToArray()) DestroyNow(child.gameObject);
+                foreach (Component c in go.components.ToArray()) c.destroyed = true;
                 go.transform.parentValue?.children.Remove(go.transform);
                 go.transform.parentValue = null;
                 go.destroyed = true;
@@ -234,6 +235,8 @@ namespace UnityEngine
             Invokes.Step();
             foreach (Action update in updaters.ToArray()) Messages.Guard(update);
             foreach (Component c in snapshot) if (Running(c)) Messages.Call(c, "LateUpdate", null);
+            // The frame's destroys are done before it is drawn, so the coroutines that wait for its end no longer find them.
+            DestroyDue();
             Coroutines.Step(true);
             EndOfFrame();
             Time.frameCount++;
@@ -241,7 +244,7 @@ namespace UnityEngine
 
         static bool Running(Component c) => c.started && c.enabledCalled && !c.destroyed;
 
-        static void EndOfFrame()
+        static void DestroyDue()
         {
             foreach (KeyValuePair<Object, float> d in pendingDestroys.ToArray())
             {
@@ -251,6 +254,11 @@ namespace UnityEngine
                     DestroyNow(d.Key);
                 }
             }
+        }
+
+        static void EndOfFrame()
+        {
+            DestroyDue();
             if (pendingScene != null)
             {
                 string name = pendingScene;

@@ -130,7 +130,7 @@ namespace UnityEngine
         public static string unityVersion => "stand-in";
         public static int targetFrameRate { get; set; } = -1;
         public static bool runInBackground { get; set; }
-        public static NetworkReachability internetReachability => NetworkReachability.ReachableViaLocalAreaNetwork;
+        public static NetworkReachability internetReachability => Networking.StubNetwork.Reachable ? NetworkReachability.ReachableViaLocalAreaNetwork : NetworkReachability.NotReachable;
         public static SystemLanguage systemLanguage => SystemLanguage.English;
 
         public static event Action quitting;

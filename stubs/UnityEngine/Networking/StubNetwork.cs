@@ -85,6 +85,27 @@ namespace UnityEngine.Networking
             return Path.IsPathRooted(url) ? url : null;
         }
 
+        // Whether the stand-in server takes a connection now: it is the whole network, so the engine's
+        // reachability reads it.
+        public static bool Reachable
+        {
+            get
+            {
+                try
+                {
+                    var uri = new Uri(Server);
+                    using (var client = new System.Net.Sockets.TcpClient())
+                    {
+                        return client.ConnectAsync(uri.Host, uri.Port).Wait(1000) && client.Connected;
+                    }
+                }
+                catch (Exception e) when (e is AggregateException || e is System.Net.Sockets.SocketException || e is UriFormatException)
+                {
+                    return false;
+                }
+            }
+        }
+
         // What a fetch brought back: Reached is false when no answer came (Error says why); otherwise StatusCode
         // and Data hold the answer (a local file answers 200, or reads as unreached when it is missing).
         public sealed class Reply

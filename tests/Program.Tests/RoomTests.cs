@@ -1,0 +1,299 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net.WebSockets;
+using System.Text;
+using System.Text.Json;
+using System.Threading;
+using System.Threading.Tasks;
+using DorreRel;
+using Microsoft.AspNetCore.Builder;
+using TeltaBex;
+using TMPro;
+using UnityEngine;
+using UnityEngine.Networking;
+using Xunit;
+
+namespace Program.Tests
+{
+    // Campaign rooms from the start: the game master hosts, a player joins by code, the rosters, chat, leaving,
+    // feedback and the reconnect. The other side is a Peer process or a web socket spoken by hand.
+    [Collection("PlayerLoop")]
+    public class RoomTests : IDisposable
+    {
+        // Each test is a fresh start of the app: no socket or connection state is left from the one before.
+        public RoomTests() => Reset();
+
+        // The room a test hosted leaves the shared server, as the game master's leaving removes it.
+        public void Dispose()
+        {
+            string code = DndNetworkController.instance != null ? DndNetworkController.instance.roomCode : "";
+            bool removed = code == "";
+            if (!removed) NetworkAPIManager.removeChannel(code, _ => removed = true, _ => removed = true);
+            PlayerLoop.RunUntil(() => removed, 5);
+            Reset();
+        }
+
+        static void Reset()
+        {
+            NetworkAPIManager.disconnect();
+            Globals.isConnecting = Globals.isReconnect = Globals.isReconnecting = Globals.isLostConnection = false;
+            Globals.channelId = "";
+            TestPing.isStarted = false;
+        }
+
+        static IEnumerable<string> SignUpCommands() => new[] { "TalmeRixAuth.onTapShowSignUp()", "TalmeRixAuth.signUpEmailInputField = " + Guid.NewGuid().ToString("N") + "@example.com",
+            "TalmeRixAuth.signUpPasswordInputField = secret123", "TalmeRixAuth.onTapEmailSignUp()" };
+
+        static Start SignUp(Start start)
+        {
+            start.WaitFor("? TalmeRixAuth.splashScreenCanvas", "False");
+            foreach (string command in SignUpCommands()) start.Do(command);
+            Assert.Equal("True", start.WaitFor("? UIDndGameController.mainMenu", "True"));
+            return start;
+        }
+
+        static string Host(Start start)
+        {
+            start.Do("UIDndGameController.onTapHostOrJoinButton(true)");
+            start.Do("UIDndGameController.dungeonMasterNameInputField = Gandalf");
+            start.Do("UIDndGameController.onTapEnterServer()");
+            PlayerLoop.RunUntil(() => DndNetworkController.instance.roomCode != "" && !Globals.isConnecting, 5);
+            return DndNetworkController.instance.roomCode;
+        }
+
+        // A player's side in its own process: signs up, then joins the room by its code.
+        static Peer Join(string code)
+        {
+            var peer = new Peer("TeltaBex");
+            foreach (string command in new[] { "wait 2" }.Concat(SignUpCommands()).Concat(new[] { "wait 2", "UIDndGameController.onTapHostOrJoinButton(false)",
+                "UIDndGameController.playerRoomCodeInputField = " + code, "UIDndGameController.onTapEnterServer()" })) peer.Do(command);
+            return peer;
+        }
+
+        static Peer HostAndJoin(Start start, out string code)
+        {
+            code = Host(SignUp(start));
+            Peer peer = Join(code);
+            Assert.True(PlayerLoop.RunUntil(() => DndNetworkController.instance.userIds.Count == 2, 30));
+            Assert.NotNull(Shown(peer, "DndNetworkController.dmUserId", Globals.user.userId));
+            return peer;
+        }
+
+        // Asks the peer for a value until it shows the expected one, for ten seconds at most.
+        static string Shown(Peer peer, string query, string expected)
+        {
+            string line = null;
+            for (int i = 0; i < 10 && line == null; i++)
+            {
+                peer.Do("? " + query);
+                line = peer.WaitForLine("= " + expected, 1);
+            }
+            return line;
+        }
+
+        static string Text(Transform container, int i) => container.GetChild(i).GetComponent<TextMeshProUGUI>().text;
+
+        static Dictionary<string, object> Game(string state, string userId, string code, string name = "") =>
+            new Dictionary<string, object> { { "game", "DND" }, { "state", state }, { "isDM", false }, { "userId", userId }, { "characterName", name }, { "channelId", code } };
+
+        [Fact]
+        public void TheGameMasterCreatesARoomJoinsItsChannelAndPings()
+        {
+            Start start = SignUp(new Start("TeltaBex"));
+            string code = Host(start);
+            Assert.Matches("^[A-Z0-9]{4}$", code);
+            Assert.Equal("Room Code: " + code, start.Do("? UIDndGameController.dmRoomCodeText.text"));
+            Assert.Equal("True", start.Do("? UIDndGameController.dungeonMasterCanvas"));
+            Assert.Equal(code, PlayerPrefs.GetString("currentChannel"));
+            using var socket = new Socket("listener", code);
+            Assert.NotNull(socket.WaitFor("\"state\":\"ping\"", "\"isDM\":true", "\"userId\":\"" + Globals.user.userId + "\""));
+        }
+
+        [Fact]
+        public void APlayerJoinsByCodeAndEachSideSeesTheOther()
+        {
+            using Peer peer = HostAndJoin(new Start("TeltaBex"), out string code);
+            string playerId = DndNetworkController.instance.userIds.Single(id => id != Globals.user.userId);
+            Assert.Equal(playerId, DndNetworkController.instance.playersContainer.GetChild(0).GetComponent<PlayerPanelSelection>().userId);
+            Assert.Equal(1, DndNetworkController.instance.playersToolbarContainer.childCount);
+            Assert.Equal("Player", UIDndCombatController.instance.combatPlayersContainer.GetChild(0).GetComponent<CombatPlayer>().combatNameInputField.text);
+            Assert.NotNull(Shown(peer, "UIDndGameController.playerRoomCodeText.text", "Room Code: " + code));
+            Assert.NotNull(Shown(peer, "VirtualConferenceCall.ConnectionCount", "1"));
+            Assert.True(PlayerLoop.RunUntil(() => VirtualConferenceCall.instance.ConnectionCount == 1, 5));
+        }
+
+        [Fact]
+        public void AShortOrUnknownCodeIsRefusedAndTheEmptyRoomPlaysAlone()
+        {
+            Start start = SignUp(new Start("TeltaBex"));
+            start.Do("UIDndGameController.onTapHostOrJoinButton(false)");
+            start.Do("UIDndGameController.playerRoomCodeInputField = ab");
+            start.Do("UIDndGameController.onTapEnterServer()");
+            Assert.Equal("True", start.Do("? DndNetworkController.roomNotFoundText"));
+
+            start.Do("UIDndGameController.playerRoomCodeInputField = QQQQQ");
+            Assert.Equal("False", start.Do("? DndNetworkController.roomNotFoundText"));
+            start.Do("UIDndGameController.onTapEnterServer()");
+            Assert.Equal("True", start.WaitFor("? DndNetworkController.roomNotFoundText", "True"));
+            Assert.Equal("False", start.Do("? UIDndGameController.isGameStart"));
+
+            start.Do("UIDndGameController.onTapJoinEmptyRoom()");
+            Assert.Equal("True", start.Do("? UIDndGameController.isGameStart"));
+            Assert.Equal("True", start.Do("? UIDndGameController.gameCanvas"));
+            Assert.Equal("", Globals.channelId);
+        }
+
+        [Fact]
+        public void PingsKeepTheRosterAndCharacterPropertyRenames()
+        {
+            Start start = SignUp(new Start("TeltaBex"));
+            string code = Host(start);
+            using var socket = new Socket("rogue", code);
+            socket.Send("game", Game("ping", "rogue", code, "Rogue"));
+            Assert.NotNull(socket.WaitFor("\"state\":\"join\"", "\"isDM\":true"));
+            socket.Send("game", Game("ping", "rogue", code, "Rogue"));
+            socket.Send("game", Game("characterProperty", "rogue", code, "Shadow"));
+            Transform combat = UIDndCombatController.instance.combatPlayersContainer;
+            Assert.True(PlayerLoop.RunUntil(() => combat.GetChild(0).GetComponent<CombatPlayer>().combatNameInputField.text == "Shadow", 5));
+            Assert.Equal(1, combat.childCount);
+            Assert.Equal(1, DndNetworkController.instance.playersContainer.childCount);
+            Assert.Contains("rogue", DndNetworkController.instance.userIds);
+        }
+
+        [Fact]
+        public void LeavingDropsTheUserAndTheGameMasterLeavingShowsTheWindow()
+        {
+            var start = new Start("TeltaBex");
+            using Peer peer = HostAndJoin(start, out string code);
+            peer.Do("UIDndGameController.onTapConfirmReturnToHomeScreen()");
+            Assert.True(PlayerLoop.RunUntil(() => DndNetworkController.instance.userIds.Count == 1, 10));
+            start.Wait(0.1f);
+            Assert.Equal(0, DndNetworkController.instance.playersContainer.childCount);
+            Assert.Equal(0, UIDndCombatController.instance.combatPlayersContainer.childCount);
+            Assert.NotNull(Shown(peer, "UIDndGameController.mainMenu", "True"));
+
+            foreach (string command in new[] { "UIDndGameController.onTapHostOrJoinButton(false)", "UIDndGameController.playerRoomCodeInputField = " + code, "UIDndGameController.onTapEnterServer()" }) peer.Do(command);
+            Assert.True(PlayerLoop.RunUntil(() => DndNetworkController.instance.userIds.Count == 2, 10));
+            start.Do("UIDndGameController.onTapConfirmReturnToHomeScreen()");
+            Assert.Equal("True", start.Do("? UIDndGameController.mainMenu"));
+            start.Wait(1);
+            Assert.NotNull(Shown(peer, "UIDndGameController.dmLeftWindow", "True"));
+            peer.Do("UIDndGameController.onTapConfirmDMLeft()");
+            Assert.NotNull(Shown(peer, "UIDndGameController.mainMenu", "True"));
+        }
+
+        [Fact]
+        public void QuittingTheAppInARoomTellsTheRoom()
+        {
+            Start start = SignUp(new Start("TeltaBex"));
+            using var socket = new Socket("listener", Host(start));
+            PlayerLoop.Shutdown();
+            Assert.NotNull(socket.WaitFor("\"state\":\"userLeft\"", "\"isDM\":true", "\"userId\":\"" + Globals.user.userId + "\""));
+        }
+
+        [Fact]
+        public void ChatShowsOnBothSidesWithTheSendersCharacterName()
+        {
+            var start = new Start("TeltaBex");
+            using Peer peer = HostAndJoin(start, out _);
+            peer.Do("UIDndMessageController.playerMessageInputField = hello");
+            peer.Do("UIDndMessageController.onTapSendMessage()");
+            Transform messages = UIDndMessageController.instance.dmMessageContainer;
+            Assert.True(PlayerLoop.RunUntil(() => messages.childCount == 1, 10));
+            Assert.Equal("Player: hello", Text(messages, 0));
+
+            start.Do("UIDndMessageController.dmMessageInputField = welcome");
+            start.Do("UIDndMessageController.onTapSendMessage()");
+            Assert.Equal("Gandalf(DM): welcome", Text(messages, 1));
+            Assert.Equal(2, UIDndMessageController.instance.dmToolbarMessageContainer.childCount);
+            Assert.NotNull(peer.WaitForLine("\"characterName\":\"Gandalf(DM)\",\"thing\":\"welcome\""));
+            Assert.NotNull(Shown(peer, "UIDndMessageController.playerMessageContainer.childCount", "2"));
+        }
+
+        [Fact]
+        public void FeedbackGoesToTheFeedbackUserAndAnEmptyFieldKeepsTheFormOpen()
+        {
+            Start start = SignUp(new Start("TeltaBex"));
+            using var support = new Socket(Config.FEEDBACK_USERID, "");
+            start.Do("UIDndFeedbackController.showFeedbackForm(true)");
+            start.Do("UIDndFeedbackController.playerFeedbackToolbarFormSubjectInputField = Dice");
+            start.Do("UIDndFeedbackController.onTapSubmitForm()");
+            Assert.Equal("True", start.Do("? UIDndFeedbackController.playerFeedbackToolbarForm"));
+
+            start.Do("UIDndFeedbackController.playerFeedbackToolbarFormDetailInputField = The d20 rolls low");
+            start.Do("UIDndFeedbackController.onTapSubmitForm()");
+            Assert.Equal("False", start.Do("? UIDndFeedbackController.playerFeedbackToolbarForm"));
+            Assert.NotNull(support.WaitFor("\"action\":\"message\"", "From: " + Globals.user.userId, "Subject: Dice", "Message: The d20 rolls low"));
+        }
+
+        [Fact]
+        public void WithTheServerStoppedTheWarningShowsAndTheSocketRejoinsTheChannelWhenItReturns()
+        {
+            var start = new Start("TeltaBex");
+            string shared = StubNetwork.Server;
+            WebApplication server = global::Server.StubServer.Start("http://127.0.0.1:0");
+            string url = server.Urls.First();
+            StubNetwork.Server = url;
+            try
+            {
+                string code = Host(SignUp(start));
+                server.StopAsync().Wait();
+                Assert.Equal("True", start.WaitFor("? UIWarningController.internetWarning", "True", 10));
+
+                server = global::Server.StubServer.Start(url);
+                Assert.Equal("False", start.WaitFor("? UIWarningController.internetWarning", "False", 10));
+                var state = (global::Server.ServerState)server.Services.GetService(typeof(global::Server.ServerState));
+                Assert.True(PlayerLoop.RunUntil(() => { lock (state) return state.Sockets.Any(s => s.UserId == Globals.user.userId && s.ChannelId == code); }, 10));
+            }
+            finally
+            {
+                StubNetwork.Server = shared;
+                server.StopAsync().Wait();
+            }
+        }
+
+        // A user's web socket spoken by hand: it joins a channel with "update", sends frames and keeps those that arrive.
+        sealed class Socket : IDisposable
+        {
+            readonly ClientWebSocket socket = new ClientWebSocket();
+            readonly ConcurrentQueue<string> frames = new ConcurrentQueue<string>();
+
+            public Socket(string userId, string channelId)
+            {
+                socket.ConnectAsync(new Uri(StubNetwork.Rewrite(Config.URL_WEBSOCKET_DORREREL)), CancellationToken.None).Wait();
+                Task.Run(async () =>
+                {
+                    var buffer = new byte[64 * 1024];
+                    try
+                    {
+                        WebSocketReceiveResult result;
+                        while ((result = await socket.ReceiveAsync(buffer, CancellationToken.None)).MessageType != WebSocketMessageType.Close) frames.Enqueue(Encoding.UTF8.GetString(buffer, 0, result.Count));
+                    }
+                    catch (Exception e) when (e is WebSocketException || e is ObjectDisposedException)
+                    {
+                    }
+                });
+                Send("update", new Dictionary<string, object> { { "channelId", channelId }, { "userId", userId } });
+            }
+
+            public void Send(string action, Dictionary<string, object> data) =>
+                socket.SendAsync(Encoding.UTF8.GetBytes(JsonSerializer.Serialize(new Dictionary<string, object> { { "action", action }, { "data", data } })), WebSocketMessageType.Text, true, CancellationToken.None).Wait();
+
+            // Runs the game's frames until a frame holding every text arrives, for ten seconds at most.
+            public string WaitFor(params string[] texts)
+            {
+                string found = null;
+                PlayerLoop.RunUntil(() =>
+                {
+                    while (found == null && frames.TryDequeue(out string frame)) if (texts.All(frame.Contains)) found = frame;
+                    return found != null;
+                }, 10);
+                return found;
+            }
+
+            public void Dispose() => socket.Dispose();
+        }
+    }
+}
