@@ -51,14 +51,20 @@ namespace Player
                 Wire(warning, overlay);
             }
 
-            // A friend's profile and an incoming invite, shut until one is opened.
-            foreach ((string window, Type type) in new[] { ("friendProfile", typeof(UserProfile)), ("userInvite", typeof(UserInvite)) })
+            // A friend's profile, an incoming invite and the splash's closing circle, shut until one is opened.
+            foreach ((string window, Type type) in new[] { ("friendProfile", typeof(UserProfile)), ("userInvite", typeof(UserInvite)), ("circleTransition", typeof(CircleTransition)) })
             {
                 GameObject shut = Add(window, type);
                 shut.SetActive(false);
                 Wire(window, shut);
             }
             Wire("userProfile", UnityEngine.Object.FindObjectOfType<UserProfile>(true));
+            Loaded(() =>
+            {
+                // A game's root object is given by the game's scene once it loads; the room's title shows in two texts.
+                UnityEngine.Object.FindObjectOfType<GamesController>().gameRootObject = null;
+                UnityEngine.Object.FindObjectOfType<DorreRelRoom>().roomTitleText.GetChild(1);
+            });
 
             // One "room is full" text serves the lobby and the games button.
             GameObject roomFull = Add("roomFullText");
@@ -72,7 +78,8 @@ namespace Player
                 "updateVersionWarningGroup", "lobbyCanvas", "loadingBoxAuthCanvas", "emailVerificationPage", "forgotPasswordScreen",
                 "forgetPasswordNewPasswordScreen", "connectLoadingScreen", "contactsList", "emailCheck", "passwordCheck", "usernameCheck", "fullNameCheck",
                 "ageCheck", "usernameLoginCheck", "passwordLoginCheck", "phoneWarning", "phoneLoginWarning", "notificationDot", "loadingBoxOverlayCanvas",
-                "leaveChannelWarning", "lutBar", "profile", "invitesList", "blockedUsersList", "endGameWarning"
+                "leaveChannelWarning", "lutBar", "profile", "invitesList", "blockedUsersList", "endGameWarning", "ratingsPrompt", "leaveFeedbackGroup",
+                "rateUsGroup", "thankYou", "instructionsToolTip", "lobbyToolTips", "lutsToolTips"
             })
             {
                 GameObject shut = Add(window);

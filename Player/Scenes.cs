@@ -95,7 +95,7 @@ namespace Player
                 typeof(UIDndTooltipController), typeof(UIDndImagesController), typeof(UIDndLayoutController), typeof(UIDndWeatherController),
                 typeof(UIDndAudioController), typeof(DndAudioController), typeof(UIDndCameraController), typeof(UIDndSetUpCameraController),
                 typeof(UIDndVideoConferenceController), typeof(GreenScreenPlayerController), typeof(UIDndFeedbackController), typeof(UploadManager),
-                typeof(ReadyPlayerMeLoadAvatar), typeof(RightClickNPCMenu), typeof(TokenRightClickCanvas)
+                typeof(ReadyPlayerMeLoadAvatar), typeof(RightClickNPCMenu), typeof(TokenRightClickCanvas), typeof(TransparentWindow)
             })
             {
                 Add(controller.Name, controller);
@@ -111,6 +111,18 @@ namespace Player
             Hide<UIWarningController>("internetWarning", "noWifi");
             Hide<DndNetworkController>("roomNotFoundText");
             Hide<UIDndFeedbackController>("playerFeedbackGameFrameForm", "playerFeedbackToolbarForm", "dmFeedbackGameFrameForm", "dmFeedbackToolbarForm");
+            Hide<UIDndDiceController>("diceRightClickMenu");
+            DiceButtons();
+            MediaWindows();
+            MapTools();
+            Costumes();
+            Loaded(() =>
+            {
+                // The green-screen sliders' ranges as the saved scene holds them: scale from half to three times, spin a full turn.
+                GreenScreenPlayerController greenScreen = UnityEngine.Object.FindObjectOfType<GreenScreenPlayerController>();
+                foreach (UnityEngine.UI.Slider scale in new[] { greenScreen.dmGreenScreenScaleSlider, greenScreen.playerGreenScreenScaleSlider }) { scale.minValue = 0.5f; scale.maxValue = 3; }
+                foreach (UnityEngine.UI.Slider spin in new[] { greenScreen.dmGreenScreenSpinSlider, greenScreen.playerGreenScreenSpinSlider }) { spin.minValue = -180; spin.maxValue = 180; }
+            });
             // Typing a room code hides "room not found" again.
             Loaded(() => UnityEngine.Object.FindObjectOfType<UIDndGameController>().playerRoomCodeInputField.onValueChanged.AddListener(UnityEngine.Object.FindObjectOfType<DndNetworkController>().onPlayerCodeInputValueChange));
             Loaded(() =>
@@ -130,6 +142,92 @@ namespace Player
                 Options(new[] { "STR", "DEX", "CON", "INT", "WIS", "CHA" }, sheet.skillPrefab.GetComponent<CharacterSkill>().skillAbilityDropdown, inventory.hitAbilityDropdown);
                 Options(new[] { "None", "Light", "Finesse", "Versatile", "Two-Handed", "Heavy" }, inventory.inventoryPropertyDropdown);
             });
+            Loaded(() =>
+            {
+                // The scene-shortcut form's choices: the built-in backgrounds, weathers, items and clips, and "Custom" for a typed link.
+                UIDndShortcutsController shortcuts = UnityEngine.Object.FindObjectOfType<UIDndShortcutsController>();
+                Options(new[] { "--Select--", "Room", "Cave", "Desert", "Forest", "Mountain", "Shop", "Town", "Throne", "3D Crypt", "3D Inn", "3D Forest", "3D Ship", "3D Winter Forest", "Custom" },
+                    shortcuts.backgroundDropdown, shortcuts.toolbarBackgroundDropdown);
+                Options(new[] { "--Select--", "Fog", "Rain", "Snow" }, shortcuts.weatherDropdown, shortcuts.toolbarWeatherDropdown);
+                Options(new[] { "--Select--", "Potion", "Scroll", "Steel Sword", "Custom" }, shortcuts.itemDropdown, shortcuts.toolbarItemDropdown);
+                Options(new[] { "--Select--", "Cave", "Harbor", "Haunted Forest", "Swamp", "Tavern", "Town" }, shortcuts.musicDropdown, shortcuts.toolbarMusicDropdown);
+            });
+            Loaded(() =>
+            {
+                // The thrown dice and the dice shown above the videos, as their saved prefabs hold them.
+                UIDndDiceController dice = UnityEngine.Object.FindObjectOfType<UIDndDiceController>();
+                GameObject[] prefabs = { dice.d4Prefab, dice.d6Prefab, dice.d8Prefab, dice.d10Prefab, dice.d12Prefab, dice.d20Prefab };
+                GameObject[] uiPrefabs = { dice.d4UIPrefab, dice.d6UIPrefab, dice.d8UIPrefab, dice.d10UIPrefab, dice.d12UIPrefab, dice.d20UIPrefab };
+                for (int i = 0; i < prefabs.Length; i++)
+                {
+                    DicePrefab(prefabs[i], new[] { 4, 6, 8, 10, 12, 20 }[i], false);
+                    DicePrefab(uiPrefabs[i], new[] { 4, 6, 8, 10, 12, 20 }[i], true);
+                }
+            });
+        }
+
+        // The sheet's dice buttons that a right click opens the dice menu on: a d20, an ability check, an attack, initiative,
+        // a saving throw and a skill, the skill's bonus shown in its child bonusSkillButton/skillModifierText.
+        static void DiceButtons()
+        {
+            Transform diceButtons = Add("DiceButtons").transform;
+            foreach (string kind in new[] { "isD20", "isAbilityCheck", "isAttack", "isRollInit", "isSave", "isSkill" })
+            {
+                GameObject button = Add(kind.Substring(2) + "DiceButton", typeof(RightClickDiceButton));
+                button.transform.SetParent(diceButtons, false);
+                typeof(RightClickDiceButton).GetField(kind).SetValue(button.GetComponent<RightClickDiceButton>(), true);
+            }
+            RightClickDiceButton[] buttons = diceButtons.GetComponentsInChildren<RightClickDiceButton>();
+            buttons[1].ability = "STR";
+            buttons[4].saveAbility = "DEX";
+            buttons[5].skill = "Stealth";
+            // Made once the fields are filled, so that no other field of the scene is given this text.
+            Loaded(() =>
+            {
+                GameObject bonus = Add("bonusSkillButton");
+                bonus.transform.SetParent(buttons[5].transform, false);
+                GameObject text = Add("skillModifierText", typeof(TMPro.TextMeshProUGUI));
+                text.transform.SetParent(bonus.transform, false);
+                buttons[5].skillModifierText = text.GetComponent<TMPro.TextMeshProUGUI>();
+            });
+        }
+
+        // A die's prefab: its Dice with the flag of its type and its face table, where entry n turns face n straight up
+        // (faces n and N+1-n opposite), its DiceHighlight, Rigidbody, collider and renderer.
+        static void DicePrefab(GameObject prefab, int faces, bool isUI)
+        {
+            float phi = (1 + Mathf.Sqrt(5)) / 2;
+            Vector3[] half = faces == 6 ? new[] { Vector3.up, Vector3.forward, Vector3.right }
+                : faces == 8 ? new[] { new Vector3(1, 1, 1), new Vector3(-1, 1, 1), new Vector3(-1, 1, -1), new Vector3(1, 1, -1) }
+                : faces == 10 ? System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Select(System.Linq.Enumerable.Range(0, 5), k => new Vector3(Mathf.Cos(k * 72 * Mathf.Deg2Rad), 0.5f, Mathf.Sin(k * 72 * Mathf.Deg2Rad))))
+                : faces == 12 ? new[] { new Vector3(0, 1, phi), new Vector3(0, -1, phi), new Vector3(1, phi, 0), new Vector3(-1, phi, 0), new Vector3(phi, 0, 1), new Vector3(phi, 0, -1) }
+                : faces == 20 ? new[] { new Vector3(1, 1, 1), new Vector3(1, 1, -1), new Vector3(1, -1, 1), new Vector3(-1, 1, 1), new Vector3(0, 1 / phi, phi),
+                    new Vector3(0, -1 / phi, phi), new Vector3(1 / phi, phi, 0), new Vector3(-1 / phi, phi, 0), new Vector3(phi, 0, 1 / phi), new Vector3(phi, 0, -1 / phi) }
+                : new Vector3[0];
+            var normals = new System.Collections.Generic.List<Vector3>(half);
+            for (int i = half.Length - 1; i >= 0; i--) normals.Add(-half[i]);
+            if (faces == 4) normals.AddRange(new[] { new Vector3(1, 1, 1), new Vector3(1, -1, -1), new Vector3(-1, 1, -1), new Vector3(-1, -1, 1) });
+            var angles = System.Linq.Enumerable.ToList(System.Linq.Enumerable.Select(normals, normal => Quaternion.FromToRotation(normal.normalized, Vector3.up).eulerAngles));
+
+            Dice dice = prefab.GetComponent<Dice>();
+            dice.isUI = isUI;
+            dice.isD4 = faces == 4;
+            dice.isD6 = faces == 6;
+            dice.isD8 = faces == 8;
+            dice.isD10 = faces == 10;
+            dice.isD12 = faces == 12;
+            dice.isD20 = faces == 20;
+            dice.d4Angles = dice.isD4 ? angles : dice.d4Angles;
+            dice.d6Angles = dice.isD6 ? angles : dice.d6Angles;
+            dice.d8Angles = dice.isD8 ? angles : dice.d8Angles;
+            dice.d10Angles = dice.isD10 ? angles : dice.d10Angles;
+            dice.d12Angles = dice.isD12 ? angles : dice.d12Angles;
+            dice.d20Angles = dice.isD20 ? angles : dice.d20Angles;
+            prefab.GetComponent<DiceHighlight>();
+            prefab.GetComponent<Rigidbody>();
+            if (faces == 6) prefab.GetComponent<BoxCollider>();
+            else prefab.GetComponent<MeshCollider>();
+            prefab.GetComponent<MeshRenderer>();
         }
     }
 }

@@ -107,8 +107,7 @@ public class UnityCapture : MonoBehaviour
     }
 
     /// <summary>
-    /// Must run before streaming is enabled, because OnRenderImage calls CaptureInterface without a
-    /// null check.
+    /// The capture interface is made at the end of the frame; OnRenderImage sends nothing until then.
     /// </summary>
     public void initUnityCapture()
     {
@@ -151,7 +150,7 @@ public class UnityCapture : MonoBehaviour
     void OnRenderImage(RenderTexture source, RenderTexture destination)
     {
         // Blit comes before sending so the displayed frame never depends on the capture result.
-        if (!TeltaBex.DndConfig.IS_THIRD_PARTY_STREAMING)
+        if (!TeltaBex.DndConfig.IS_THIRD_PARTY_STREAMING || CaptureInterface == null)
             return;
         // Pass through image unchanged
         Graphics.Blit(source, destination);

@@ -73,7 +73,7 @@ namespace Server
         /// Moves the socket to another channel (or out of any with ""). Users subscribed to the
         /// channels and the user's friends get status frames; the user comes online with the first
         /// socket and goes offline when the last one closes. As the video call reports its members,
-        /// the channel's others get a "join" or "leave" of the user, and a joiner a "join" of each of them.
+        /// the channel's others get a "join" of a joiner, and the joiner a "join" of each of them.
         /// </summary>
         void Place(SocketClient client, string userId, string channelId, string roomId)
         {
@@ -95,7 +95,6 @@ namespace Server
                         ["channelId"] = oldChannelId,
                         ["isSelfLeftChannel"] = true
                     });
-                    ServerState.Send(_state.Sockets.Where(s => s.ChannelId == oldChannelId), ServerState.Frame("leave", Member(oldUserId, oldChannelId)));
                 }
                 if (!_state.Sockets.Any(s => s.UserId == oldUserId))
                 {

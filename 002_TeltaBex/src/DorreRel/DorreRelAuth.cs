@@ -546,8 +546,8 @@ namespace DorreRel {
       profileContinueButton.GetComponent<Button>().enabled = false;
       if (Convert.ToInt32(ageInput) >= 13) {
         ageCheck.SetActive(true);
-        checkIfProfileComplete();
         _ageIsCorrect = true;
+        checkIfProfileComplete();
       } else {
         ageWarning.GetComponent<Animator>().Play("textWarning", -1, 0);
         if (_ageIsCorrect) {

@@ -472,8 +472,10 @@ namespace DorreRel {
                 return;
             }
 
-            // The user's video surface, named after the user, as the video engine makes it for a remote user.
+            // The user's video surface, named after the user, in the selfie container until it is laid out, as the
+            // video engine makes it for a remote user.
             hostSurfaces[userId] = new GameObject(userId, typeof(RectTransform), typeof(RawImage));
+            hostSurfaces[userId].transform.SetParent(selfieContainer, false);
                 
             _playersInChannel++;
             UILobbyController.instance.updateBackground();

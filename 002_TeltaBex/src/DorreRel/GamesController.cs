@@ -402,7 +402,7 @@ namespace DorreRel
         private void destroyGame() {
             if (gameRootObject != null) {
                 Debug.Log("[GamesController] destroyGame _game: " + _game);
-                SceneManager.UnloadSceneAsync(_game);
+                SceneManager.UnloadSceneAsync(Config.GAME_SCENES[_game]);
             }
         }
         
@@ -620,13 +620,13 @@ namespace DorreRel
         }
 
         /// <summary>
-        /// _game is replaced by the scene name, so destroyGame and analytics use the scene name,
-        /// not the game id. An unknown id throws KeyNotFoundException.
+        /// _game keeps the game id, which the repeated loadGame sends and destroyGame maps to its
+        /// scene. An unknown id throws KeyNotFoundException.
         /// </summary>
         private void loadGame(string game) {
             Resources.UnloadUnusedAssets();
 
-            _game = Config.GAME_SCENES[game];
+            _game = game;
             SceneManager.LoadSceneAsync(Config.GAME_SCENES[game], LoadSceneMode.Additive);
             
             Dictionary<string, object> analyticsData = new Dictionary<string, object>();

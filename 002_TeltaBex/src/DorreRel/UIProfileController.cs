@@ -6,6 +6,7 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using MEC;
+using Crosstales.FB;
 
 namespace DorreRel
 {
@@ -72,6 +73,13 @@ namespace DorreRel
         public void onTapProfilePhoto()
         {
             _isImportedPhoto = false;
+            // The photo is picked with the file browser; a cancelled pick or a file that is no image changes nothing.
+            string path = FileBrowser.Instance.OpenSingleFile("*");
+            Texture2D texture = new Texture2D(1, 1);
+            if (!string.IsNullOrEmpty(path) && texture.LoadImage(File.ReadAllBytes(path)))
+            {
+                onPickImage(texture);
+            }
         }
 
         private void onPickImage(Texture2D texture2D)

@@ -502,6 +502,9 @@ namespace TeltaBex
                 case "spell":
                     saveSpells();
                     break;
+                case "prop":
+                    saveProps();
+                    break;
             }
 
             modifiedCategory = "";
@@ -755,10 +758,43 @@ namespace TeltaBex
         }
 
         /// <summary>
-        /// Props are not rebuilt into the UI; _props is passed through to the record unchanged.
+        /// Rebuilds _props from the props the player wears, clearing the existing list instance
+        /// rather than replacing it.
+        /// </summary>
+        void saveProps()
+        {
+            if (_props != null)
+            {
+                _props.Clear();
+            }
+            else
+            {
+                _props = new List<CharacterProperties.Prop>();
+            }
+
+            foreach (UIDndPropController.Prop prop in UIDndPropController.instance.selectedProps)
+            {
+                _props.Add(new CharacterProperties.Prop(prop.PropName, prop.Scale, (int)prop.RotX, (int)prop.RotY, (int)prop.RotZ, (int)prop.PosX, (int)prop.PosY, 0, prop.Color));
+            }
+        }
+
+        /// <summary>
+        /// Takes off the props worn before, then wears the character's saved props.
         /// </summary>
         void loadProps()
         {
+            List<UIDndPropController.Prop> props = new List<UIDndPropController.Prop>();
+
+            if (_props != null)
+            {
+                foreach (CharacterProperties.Prop prop in _props)
+                {
+                    props.Add(new UIDndPropController.Prop(prop.PropName, prop.Scale, prop.RotX, prop.RotY, prop.RotZ, prop.PosX, prop.PosY, prop.Color));
+                }
+            }
+
+            UIDndPropController.instance.hideAllProps();
+            UIDndPropController.instance.loadProps(props);
         }
 
         public void onTapAddSavingThrow()

@@ -31,6 +31,14 @@ namespace TeltaBex {
         }
 
         public void applyShortcut(){
+            UIDndPlayerPanelController.instance.backgroundSelected = background;
+            UIDndPlayerPanelController.instance.weatherSelected = weather;
+            UIDndPlayerPanelController.instance.itemSelected = items;
+            UIDndPlayerPanelController.instance.musicSelected = music;
+            // The form never sets the volume, so a saved 0 leaves the current level.
+            if (musicVolume > 0) DndAudioController.instance.onDMVolumeChange(musicVolume);
+            UIDndPlayerPanelController.instance.applyEnvironmentsToAll();
+            DndNetworkController.instance.sendEventShowItem("", items);
         }
 
         //SceneSelectMenu

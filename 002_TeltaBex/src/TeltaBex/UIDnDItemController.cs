@@ -21,6 +21,10 @@ namespace TeltaBex {
 
     private Texture _currentItemTexture;
 
+    void Start() {
+      instance = this;
+    }
+
     public void showItem(string item) {
       switch (item) {
         case "potion":

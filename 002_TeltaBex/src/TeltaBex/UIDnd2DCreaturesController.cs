@@ -58,7 +58,7 @@ namespace TeltaBex
         }
         public void onTapUploadBackgroundFile()
         {
-            UploadManager.instance.showUploadingInProgressWindow(true);
+            UploadManager.instance.onTapUploadFile();
         }
         /// <summary>
         /// Called once an upload finishes: closes both upload windows and reloads the creature grid
@@ -80,6 +80,7 @@ namespace TeltaBex
             Debug.Log("[UIDndCreatureController] getCustomCreature");
             loading2DCreaturesText.SetActive(true);
             clearContainer();
+            load2DCreatures();
 
             UserContentManager.getUserContent("creature", new DorreRel.Delegate.MediasDelegate(delegate (List<Media> medias)
             {

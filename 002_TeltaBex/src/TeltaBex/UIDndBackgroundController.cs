@@ -126,7 +126,7 @@ namespace TeltaBex
 
         public void onTapUploadBackgroundFile()
         {
-            UploadManager.instance.showUploadingInProgressWindow(true);
+            UploadManager.instance.onTapUploadFile();
         }
         
         public void refreshSelectBackgroundWindow()

@@ -189,15 +189,17 @@ namespace TeltaBex
 			npcCombatToolbarItem.GetComponent<CombatPlayer>().panelIndex = _combatPanelIndex;			
 		}
 		/// <summary>
-		/// Creates only a narrow-list entry, with no wide twin and no new panelIndex, placed at
+		/// Creates only a narrow-list entry, with no wide twin but a panelIndex of its own, placed at
 		/// childPosition among its siblings. The child names "npcInitInputField" and
 		/// "npcHPInputfield" must match the prefab exactly, or Find returns null and the text
 		/// assignment throws.
 		/// </summary>
 		public void onDuplicateCombatNPC(string npcNameIn, string initIn, string hpIn, int childPosition) {
+			_combatPanelIndex ++;
 			GameObject npcCombatItem = Instantiate(npcPrefab);
 			npcCombatItem.transform.SetParent(combatPlayersContainer, false);
 			npcCombatItem.GetComponent<CombatPlayer>().combatNameInputField.text = npcNameIn;
+			npcCombatItem.GetComponent<CombatPlayer>().panelIndex = _combatPanelIndex;
 			npcCombatItem.transform.Find("npcInitInputField").GetComponent<TMP_InputField>().text = initIn;
 			npcCombatItem.transform.Find("npcHPInputfield").GetComponent<TMP_InputField>().text = hpIn;
 			npcCombatItem.transform.SetSiblingIndex(childPosition);

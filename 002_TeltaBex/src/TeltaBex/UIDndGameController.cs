@@ -716,6 +716,7 @@ public class UIDndGameController : MonoBehaviour
                 playerJoinRoomButton.SetActive(false);
                 showPlayerJoinRoomWindow(false);
                 UIDndHotkeyController.instance.canHotkey = true;
+                UIDndNotesController.instance.loadCharacterNotes(UIDndCharacterController.instance.characterName);
                 DndAudioController.instance.resetVolumeLevel();
                 
             
@@ -763,6 +764,8 @@ public class UIDndGameController : MonoBehaviour
 
                 UIDndNotesController.instance.loadDMNotes();
                 UIDndNPCController.instance.loadDmNPCs();
+                UIDndShortcutsController.instance.loadShortCuts();
+                UIDndShortcutsController.instance.refreshShortcutContainer();
                 DndAudioController.instance.resetVolumeLevel();
                 FogOfWarController.instance.setFogTransparency();
 

@@ -532,7 +532,8 @@ namespace TeltaBex
         }
 
         /// <summary>
-        /// Rebuilds the list from the active layout's container, in top-to-bottom order.
+        /// Rebuilds the list from the active layout's container, in top-to-bottom order, and writes
+        /// it under "_playerNotes" and the character's name.
         /// </summary>
         void savingPlayerNotes()
         {
@@ -562,6 +563,8 @@ namespace TeltaBex
                     _playerNotes.Add(slot);
                 }
             }
+
+            ES3.Save("_playerNotes" + _characterName, _playerNotes);
         }
 
         /// <summary>
@@ -680,8 +683,42 @@ namespace TeltaBex
             }
         }
 
+        /// <summary>
+        /// Works like loadDMNotes, with the notes saved under the character's name.
+        /// </summary>
         public void loadCharacterNotes(string characterName)
         {
+            _characterName = characterName;
+
+            if (ES3.KeyExists("_playerNotes" + characterName))
+            {
+                foreach (Transform playerNotesInChild in playerNotesContainer)
+                {
+                    Destroy(playerNotesInChild.gameObject);
+                }
+
+                foreach (Transform playerNotesToolbarInChild in playerNotesToolbarContainer)
+                {
+                    Destroy(playerNotesToolbarInChild.gameObject);
+                }
+
+                var playerNotes = ES3.Load<List<NoteSlot>>("_playerNotes" + characterName);
+                foreach (NoteSlot note in playerNotes)
+                {
+                    GameObject noteOBJ = Instantiate(notePrefab);
+                    GameObject noteWide = Instantiate(noteWidePrefab);
+
+                    noteOBJ.transform.SetParent(playerNotesContainer, false);
+                    noteWide.transform.SetParent(playerNotesToolbarContainer, false);
+
+                    noteOBJ.GetComponent<Note>().title = note.Title;
+                    noteOBJ.GetComponent<Note>().noteTitleText.text = note.Title;
+                    noteWide.GetComponent<Note>().title = note.Title;
+                    noteWide.GetComponent<Note>().noteTitleText.text = note.Title;
+                    noteOBJ.GetComponent<Note>().description = note.Description;
+                    noteWide.GetComponent<Note>().description = note.Description;
+                }
+            }
         }
     }
 }

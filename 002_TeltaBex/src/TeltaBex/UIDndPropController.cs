@@ -1317,6 +1317,10 @@ namespace TeltaBex
                     UIDndCharacterController.instance.facemesh.SetActive(true);
                 }
             }
+
+            // The worn props are kept with the player's open character.
+            CharacterController.instance.modifiedCategory = "prop";
+            CharacterController.instance.saveCharacterPropertiesOnEdit();
         }
 
         /// <summary>

@@ -96,7 +96,24 @@ namespace TeltaBex {
       InvokeRepeating("showRejoinConferenceCallButton", DorreRel.Config.INTERVAL_REJOIN_CONFERENCE, DorreRel.Config.INTERVAL_REJOIN_CONFERENCE);
     }
 
+    /// <summary>
+    /// Each check counts while the call has fewer peers than the room has other users; after
+    /// THRESHOLD_REJOIN_CONFERENCE checks in a row the rejoin button shows, and it is not shown
+    /// again by the monitor until as long has passed once more.
+    /// </summary>
     public void showRejoinConferenceCallButton() {
+      if (VirtualConferenceCall.instance.ConnectionCount >= DndNetworkController.instance.userIds.Count - 1) {
+        _rejoinCounter = 0;
+        return;
+      }
+
+      _rejoinCounter++;
+      if (_rejoinCounter < DorreRel.Config.THRESHOLD_REJOIN_CONFERENCE || !_showRejoinConferenceCallButton) return;
+
+      _rejoinCounter = 0;
+      _showRejoinConferenceCallButton = false;
+      rejoinConferenceCallButton.SetActive(true);
+      Invoke("enableShowRejoinConferenceCallButton", DorreRel.Config.THRESHOLD_REJOIN_CONFERENCE * DorreRel.Config.INTERVAL_REJOIN_CONFERENCE);
     }
 
     void enableShowRejoinConferenceCallButton() {

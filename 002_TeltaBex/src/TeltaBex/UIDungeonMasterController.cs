@@ -167,6 +167,14 @@ namespace TeltaBex
             // The static instance is assigned in Start, so other scripts' Awake or OnEnable calls
             // made earlier see it unset.
             instance = this;
+
+            // The custom links saved by onTapEnterCustomLink come back into their lists.
+            if (ES3.KeyExists("_savedOnlineBackgrounds"))
+                foreach (string urlLink in ES3.Load<List<string>>("_savedOnlineBackgrounds")) loadSavedOnlineTexturesToContainer(urlLink, "background");
+            if (ES3.KeyExists("_savedOnlineItems"))
+                foreach (string urlLink in ES3.Load<List<string>>("_savedOnlineItems")) loadSavedOnlineTexturesToContainer(urlLink, "image");
+            if (ES3.KeyExists("_savedOnlineMaps"))
+                foreach (string urlLink in ES3.Load<List<string>>("_savedOnlineMaps")) loadSavedOnlineTexturesToContainer(urlLink, "map");
         }
 
 
@@ -971,12 +979,14 @@ namespace TeltaBex
                     GameObject imagePanel = Instantiate(UIDndImagesController.instance.imagePanelPrefab);
                     GameObject emptyPanelForToolbarImage = Instantiate(moreItemPrefab);
 
-                    // Outside toolbar mode the item link stays empty. The saved and displayed URL
-                    // is then an empty string.
                     string txtImage = "";
                     if (DndConfig.IS_TRANSPARENT_WINDOW)
                     {
                         txtImage = customToolbarItemLinkInputField.text;
+                    }
+                    else
+                    {
+                        txtImage = customItemLinkInputField.text;
                     }
 
                     loadCustomPanel(emptyPanelForToolbarImage, type);

@@ -770,6 +770,14 @@ namespace TeltaBex
             votingPlayersScroll.SetActive(true);
             UIWerewolfVotingController.instance.updateVoteToExecuteText();
             generatePlayersToVoteFor();
+            // Each vote counts from no votes for the players still alive, so an earlier day's votes
+            // do not add to it.
+            _werewolfNetworkController.playerVotes.Clear();
+            foreach (var p in playersAlive)
+            {
+                _werewolfNetworkController.playerVotes[p.Key] = 0;
+            }
+
             // Sets how many votes the network controller waits for. Every alive player counts,
             // including dead-free clients who may not vote.
             _werewolfNetworkController.numOfPlayersVoting = playersAlive.Count;

@@ -261,7 +261,7 @@ namespace TeltaBex {
 				uploadMediaButtonToolbar.interactable = false;
 				return;
 			}
-			string fileExtension = Path.GetExtension(path);
+			string fileExtension = Path.GetExtension(path).ToLower();
 			// 25000000 bytes is the 25 MB limit shown to the user; the size check runs before the
 			// type checks, so an oversized file of a wrong type reports only the size message.
 			if ((new FileInfo(path)).Length > 25000000) {
@@ -356,7 +356,7 @@ namespace TeltaBex {
 		}
 
 		public string getFileExtension(string filePathIn) {
-			string fileExtension = Path.GetExtension(filePathIn);
+			string fileExtension = Path.GetExtension(filePathIn).ToLower();
 			if (_mediaType == "music") {
 				if (fileExtension == ".mp3") {
 					return "mp3";

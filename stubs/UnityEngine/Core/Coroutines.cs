@@ -261,6 +261,8 @@ namespace UnityEngine
             return m;
         }
 
+        internal static bool Has(Type type, string name, int arguments) => Find(type, name, arguments) != null;
+
         // Calls a script's message by name; an IEnumerator result runs as a coroutine. Tells whether one was found.
         internal static bool Call(Component target, string name, object[] args)
         {

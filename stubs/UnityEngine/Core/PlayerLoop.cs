@@ -230,11 +230,22 @@ namespace UnityEngine
                 }
             }
             foreach (Component c in snapshot) if (Running(c)) Messages.Call(c, "FixedUpdate", null);
+            MouseMessages();
             foreach (Component c in snapshot) if (Running(c)) Messages.Call(c, "Update", null);
             Coroutines.Step(false);
             Invokes.Step();
             foreach (Action update in updaters.ToArray()) Messages.Guard(update);
             foreach (Component c in snapshot) if (Running(c)) Messages.Call(c, "LateUpdate", null);
+            // Each enabled camera's picture goes through the OnRenderImage of the scripts beside it: the source has the
+            // camera's size, the destination is its target texture (null for the screen).
+            foreach (Component c in snapshot)
+            {
+                if (!Running(c) || !Messages.Has(c.GetType(), "OnRenderImage", 2)) continue;
+                Camera camera = c.GetComponent<Camera>();
+                if (camera != null && camera.isActiveAndEnabled) Messages.Call(c, "OnRenderImage", new object[] { RenderTexture.GetTemporary(camera.pixelWidth, camera.pixelHeight), camera.targetTexture });
+            }
+            // The frame's immediate-mode GUI, which draws nothing here.
+            foreach (Component c in snapshot) if (Running(c)) Messages.Call(c, "OnGUI", null);
             // The frame's destroys are done before it is drawn, so the coroutines that wait for its end no longer find them.
             DestroyDue();
             Coroutines.Step(true);
@@ -243,6 +254,30 @@ namespace UnityEngine
         }
 
         static bool Running(Component c) => c.started && c.enabledCalled && !c.destroyed;
+
+        static GameObject mouseOver, mousePressed;
+
+        // The mouse's messages to the scripts of the collider under the mouse, as the first enabled camera by depth
+        // that sees one through the mouse position finds it: over, exit, down, drag while the left button is held, up.
+        static void MouseMessages()
+        {
+            GameObject over = null;
+            foreach (Camera camera in Camera.allCameras.Where(c => c.targetTexture == null).OrderByDescending(c => c.depth))
+            {
+                if (Physics.Raycast(camera.ScreenPointToRay(Input.mousePosition), out RaycastHit hit)) { over = hit.collider.gameObject; break; }
+            }
+            if (mouseOver != null && mouseOver != over) SendMouse(mouseOver, "OnMouseExit");
+            mouseOver = over;
+            if (over != null) SendMouse(over, "OnMouseOver");
+            if (over != null && Input.GetMouseButtonDown(0)) SendMouse(mousePressed = over, "OnMouseDown");
+            if (mousePressed != null && Input.GetMouseButton(0)) SendMouse(mousePressed, "OnMouseDrag");
+            if (mousePressed != null && Input.GetMouseButtonUp(0)) { SendMouse(mousePressed, "OnMouseUp"); mousePressed = null; }
+        }
+
+        static void SendMouse(GameObject target, string message)
+        {
+            foreach (Component c in target.components.ToArray()) if (Running(c)) Messages.Call(c, message, null);
+        }
 
         static void DestroyDue()
         {
@@ -311,6 +346,7 @@ namespace UnityEngine
             QuitRequested = false;
             HasQuit = false;
             pendingScene = null;
+            mouseOver = mousePressed = null;
             MainThreadId = Thread.CurrentThread.ManagedThreadId;
         }
 

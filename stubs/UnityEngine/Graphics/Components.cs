@@ -52,7 +52,8 @@ namespace UnityEngine
 
     public class LineRenderer : Renderer
     {
-        Vector3[] positions = new Vector3[0];
+        // A new line has the engine's two points.
+        Vector3[] positions = { Vector3.zero, Vector3.forward };
         public int positionCount { get => positions.Length; set => Array.Resize(ref positions, value); }
         public float startWidth { get; set; } = 1f;
         public float endWidth { get; set; } = 1f;

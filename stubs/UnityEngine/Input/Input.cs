@@ -1,5 +1,5 @@
 // Stand-in for the engine's Input: keys, mouse buttons, the mouse position and the wheel, as the start's
-// commands set them (a key is held for one frame); there is no touch screen.
+// commands set them (a key is held for one frame, or from Hold to Release); there is no touch screen.
 using System;
 using System.Collections.Generic;
 
@@ -32,6 +32,7 @@ namespace UnityEngine
         static readonly HashSet<KeyCode> held = new HashSet<KeyCode>();
         static readonly HashSet<KeyCode> down = new HashSet<KeyCode>();
         static readonly HashSet<KeyCode> up = new HashSet<KeyCode>();
+        static readonly HashSet<KeyCode> holding = new HashSet<KeyCode>();
         static int pressedFrame = -1;
         static int releasedFrame = -1;
         static readonly Dictionary<string, float> axes = new Dictionary<string, float>();
@@ -59,6 +60,21 @@ namespace UnityEngine
             pressedFrame = Time.frameCount;
         }
 
+        // Holds a key (or a mouse button) from the current frame until Release: a drag.
+        public static void Hold(KeyCode key)
+        {
+            Press(key);
+            holding.Add(key);
+        }
+
+        // Lets go of a held key: it is up in the next frame.
+        public static void Release(KeyCode key)
+        {
+            Sync();
+            holding.Remove(key);
+            pressedFrame = Time.frameCount;
+        }
+
         // Sets an axis (such as "Mouse ScrollWheel") for the current frame.
         public static void SetAxis(string name, float value)
         {
@@ -72,7 +88,8 @@ namespace UnityEngine
             {
                 up.Clear();
                 up.UnionWith(held);
-                held.Clear();
+                up.ExceptWith(holding);
+                held.IntersectWith(holding);
                 down.Clear();
                 axes.Clear();
                 releasedFrame = Time.frameCount;

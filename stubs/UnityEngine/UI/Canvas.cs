@@ -35,15 +35,20 @@ namespace UnityEngine
         // The point in the rectangle's local space under a screen point (overlay canvases map screen to world 1:1).
         public static bool ScreenPointToLocalPointInRectangle(RectTransform rect, Vector2 screenPoint, Camera cam, out Vector2 localPoint)
         {
-            Vector3 world = cam != null ? cam.ScreenToWorldPoint(new Vector3(screenPoint.x, screenPoint.y, cam.nearClipPlane)) : (Vector3)screenPoint;
+            bool hit = ScreenPointToWorldPointInRectangle(rect, screenPoint, cam, out Vector3 world);
             localPoint = rect.InverseTransformPoint(world);
-            return true;
+            return hit;
         }
 
+        // Where the camera's ray through the screen point meets the rectangle's plane.
         public static bool ScreenPointToWorldPointInRectangle(RectTransform rect, Vector2 screenPoint, Camera cam, out Vector3 worldPoint)
         {
-            worldPoint = cam != null ? cam.ScreenToWorldPoint(new Vector3(screenPoint.x, screenPoint.y, cam.nearClipPlane)) : (Vector3)screenPoint;
-            return true;
+            worldPoint = screenPoint;
+            if (cam == null) return true;
+            Ray ray = cam.ScreenPointToRay(screenPoint);
+            bool hit = new Plane(rect.rotation * Vector3.back, rect.position).Raycast(ray, out float enter);
+            worldPoint = ray.GetPoint(enter);
+            return hit;
         }
 
         public static bool RectangleContainsScreenPoint(RectTransform rect, Vector2 screenPoint) => RectangleContainsScreenPoint(rect, screenPoint, null);

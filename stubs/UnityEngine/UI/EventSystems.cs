@@ -1,7 +1,8 @@
 // Stand-in for the engine's UnityEngine.EventSystems: the event system, event data, the handler interfaces
-// and EventTrigger; clicks come from the start's commands, not from a pointer.
+// and EventTrigger; clicks come from the start's commands, and a raycast finds the graphics under the pointer.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine.Events;
 
 namespace UnityEngine.EventSystems
@@ -35,7 +36,30 @@ namespace UnityEngine.EventSystems
         // No pointer is over the interface: the start's clicks go to the scripts directly.
         public bool IsPointerOverGameObject() => false;
         public bool IsPointerOverGameObject(int pointerId) => false;
-        public void RaycastAll(PointerEventData eventData, List<RaycastResult> raycastResults) => raycastResults.Clear();
+
+        // The graphics under the pointer, topmost first: the active raycast targets whose rectangle holds the point,
+        // in the order the hierarchy draws them (parents before children, siblings in order), reversed.
+        public void RaycastAll(PointerEventData eventData, List<RaycastResult> raycastResults)
+        {
+            raycastResults.Clear();
+            foreach (GameObject root in PlayerLoop.SceneObjects().Where(go => go.transform.parent == null)) Raycast(root.transform, eventData.position, raycastResults);
+            raycastResults.Reverse();
+        }
+
+        static void Raycast(Transform t, Vector2 point, List<RaycastResult> hits)
+        {
+            if (!t.gameObject.activeInHierarchy) return;
+            foreach (UI.Graphic graphic in t.GetComponents<UI.Graphic>())
+            {
+                Canvas canvas = graphic.canvas;
+                Camera cam = canvas == null || canvas.renderMode == RenderMode.ScreenSpaceOverlay ? null : canvas.worldCamera;
+                if (graphic.enabled && graphic.raycastTarget && RectTransformUtility.RectangleContainsScreenPoint(graphic.rectTransform, point, cam))
+                {
+                    hits.Add(new RaycastResult { gameObject = graphic.gameObject, screenPosition = point });
+                }
+            }
+            for (int i = 0; i < t.childCount; i++) Raycast(t.GetChild(i), point, hits);
+        }
     }
 
     public abstract class BaseInputModule : UIBehaviour { }
