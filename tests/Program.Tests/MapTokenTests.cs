@@ -1,0 +1,183 @@
+using System;
+using System.Globalization;
+using System.Linq;
+using DorreRel;
+using ScaleTool;
+using TeltaBex;
+using UnityEngine;
+using Xunit;
+
+namespace Program.Tests
+{
+    // The rest of the map's tokens from the start: the game master scales a creature with the corner handles, places a
+    // 3D creature, moves a player's token and sets the spawn point; the players get them.
+    [Collection("PlayerLoop")]
+    public class MapTokenTests : IDisposable
+    {
+        public MapTokenTests() => Reset();
+
+        // The room a test hosted leaves the shared server.
+        public void Dispose()
+        {
+            Input.Release(KeyCode.Mouse0);
+            string code = DndNetworkController.instance != null ? DndNetworkController.instance.roomCode : "";
+            bool removed = code == "";
+            if (!removed) NetworkAPIManager.removeChannel(code, _ => removed = true, _ => removed = true);
+            PlayerLoop.RunUntil(() => removed, 5);
+            DndConfig.IS_THIRD_PARTY_STREAMING = false;
+            Reset();
+        }
+
+        static void Reset()
+        {
+            NetworkAPIManager.disconnect();
+            Globals.isConnecting = Globals.isReconnect = Globals.isReconnecting = Globals.isLostConnection = false;
+            Globals.channelId = "";
+            TestPing.isStarted = false;
+        }
+
+        static string[] SignUp() => new[] { "TalmeRixAuth.onTapShowSignUp()", "TalmeRixAuth.signUpEmailInputField = " + Guid.NewGuid().ToString("N") + "@example.com",
+            "TalmeRixAuth.signUpPasswordInputField = secret123", "TalmeRixAuth.onTapEmailSignUp()" };
+
+        // The game master hosts and a player joins by the code.
+        static Start Host(out Peer peer, bool thirdParty = false)
+        {
+            var start = new Start("TeltaBex");
+            start.WaitFor("? TalmeRixAuth.splashScreenCanvas", "False");
+            foreach (string command in SignUp()) start.Do(command);
+            Assert.Equal("True", start.WaitFor("? UIDndGameController.mainMenu", "True"));
+            start.Do("UIDndGameController.onTapHostOrJoinButton(true)");
+            start.Do("UIDndGameController.dungeonMasterNameInputField = Gandalf");
+            start.Do("UIDndGameController.onTapEnterServer()");
+            PlayerLoop.RunUntil(() => DndNetworkController.instance.roomCode != "" && !Globals.isConnecting, 5);
+            if (thirdParty) start.Do("UIDndGameController.onTapThirdPartyVideoMode()");
+            peer = new Peer("TeltaBex");
+            foreach (string command in new[] { "wait 2" }.Concat(SignUp()).Concat(new[] { "wait 2", "UIDndGameController.onTapHostOrJoinButton(false)",
+                "UIDndGameController.playerRoomCodeInputField = " + DndNetworkController.instance.roomCode, "UIDndGameController.onTapEnterServer()" })) peer.Do(command);
+            Assert.True(PlayerLoop.RunUntil(() => DndNetworkController.instance.userIds.Count == 2, 30));
+            return start;
+        }
+
+        static string Shown(Peer peer, string query, string expected)
+        {
+            string line = null;
+            for (int i = 0; i < 10 && line == null; i++)
+            {
+                peer.Do("? " + query);
+                line = peer.WaitForLine("= " + expected, 1);
+            }
+            return line;
+        }
+
+        static void SetMap(Start start, string map)
+        {
+            start.Do("UIDndPlayerPanelController.mapSelected = " + map);
+            start.Do("UIDndPlayerPanelController.applyEnvironmentsToAll()");
+            start.WaitFor("? UIDndMapController._currentMap", map);
+            start.Wait(0.1f);
+        }
+
+        static Vector3 Screen(Vector3 world) => MapController.instance.mapCamera.WorldToScreenPoint(world);
+
+        static void Mouse(Start start, Vector3 at) => start.Do("Input.mousePosition = (" + at.x.ToString(CultureInfo.InvariantCulture) + "," + at.y.ToString(CultureInfo.InvariantCulture) + ",0)");
+
+        static void Drag(Start start, Vector3 from, Vector3 to)
+        {
+            Mouse(start, Screen(from));
+            start.Wait(0.05f);
+            start.Do("Input.Hold(Mouse0)");
+            start.Wait(0.1f);
+            Mouse(start, Screen(to));
+            start.Wait(0.1f);
+            start.Do("Input.Release(Mouse0)");
+            start.Wait(0.2f);
+        }
+
+        static void Click(Start start, Vector3 at)
+        {
+            Mouse(start, at);
+            start.Wait(0.05f);
+            start.Do("key Mouse0");
+            start.Wait(0.1f);
+        }
+
+        // Placed with the two clicks: the first where it stands, the second to its right, where it looks.
+        static MapCreatureToken Place(Start start, string command, Vector3 where)
+        {
+            start.Do("MapController." + command);
+            start.Wait(0.1f);
+            Click(start, Screen(where));
+            Click(start, Screen(where) + new Vector3(200, 0, 0));
+            return MapController.instance.currentMapTokensContainer.GetComponentsInChildren<MapCreatureToken>().Last();
+        }
+
+        [Fact]
+        public void ACreatureScaledWithACornerHandleReachesThePlayerAndIsSaved()
+        {
+            Start start = Host(out Peer peer);
+            using (peer)
+            {
+                SetMap(start, "dungeon");
+                MapCreatureToken token = Place(start, "addCreatureURLToken(goblin)", new Vector3(4.5f, 0, -2));
+                start.Wait(1);
+                Click(start, Screen(token.transform.position));
+                Corner corner = CornerController.instance.topRightCorner;
+                Assert.True(corner.gameObject.activeInHierarchy);
+                // The handle goes twice as far from the token's centre; the opposite corner stays: 6 units wide where it was 4.
+                Vector3 from = corner.transform.position, to = token.transform.position + (from - token.transform.position) * 2;
+                Drag(start, from, to);
+                float scale = token.transform.localScale.x;
+                Assert.Equal(1.5f, scale, 2);
+                Assert.Equal(scale, ES3.Load<SavedCreature.Creature>("_mapdungeon").CreatureScales.Single().x, 2);
+                Assert.NotNull(Shown(peer, "MapController.currentMapTokensContainer.GetComponentInChildren(MapCreatureToken).transform.localScale", "(" + (scale * 1.55f).ToString("0.00", CultureInfo.InvariantCulture) + ","));
+            }
+        }
+
+        [Fact]
+        public void A3DCreaturePlacedWithTwoClicksReachesThePlayerAndIsSaved()
+        {
+            Start start = Host(out Peer peer);
+            using (peer)
+            {
+                SetMap(start, "3d crypt");
+                Vector3 below = MapController.instance.mapCamera.transform.position;
+                MapCreatureToken token = Place(start, "onTapAdd3DCreature(goblin)", new Vector3(below.x + 2, 0, below.z));
+                Assert.Equal("goblin", token.creatureName);
+                Assert.True(token.is3DCreature);
+                Assert.Equal(below.x + 2, token.transform.position.x, 1);
+                Assert.False(MapController.instance.isPlacingCreature);
+                var saved = ES3.Load<SavedCreature.Creature>("_map3d crypt");
+                Assert.Equal(token.creatureID, saved.CreatureIDs.Single());
+                Assert.Equal("goblin", saved.CreatureNames.Single());
+                Assert.NotNull(Shown(peer, "MapController.currentMapTokensContainer.GetComponentInChildren(MapCreatureToken).creatureID", token.creatureID));
+            }
+        }
+
+        // Player tokens are made only when the game is streamed to a third-party app.
+        [Fact]
+        public void TheGameMasterMovesAPlayersTokenThePlayersViewFollowsAndSetsTheSpawnPoint()
+        {
+            Start start = Host(out Peer peer, true);
+            using (peer)
+            {
+                SetMap(start, "dungeon");
+                MapPlayerToken token = MapController.instance.currentMapTokensContainer.GetComponentsInChildren<MapPlayerToken>().Single(player => player.userId != "");
+                Assert.Equal(DndNetworkController.instance.userIds.Single(id => id != Globals.user.userId), token.userId);
+                // It is picked on its top, near the far edge, where no corner handle of the scaler shown on it lies.
+                Vector3 grip = token.transform.position + new Vector3(0, 0.5f, 0.45f);
+                Drag(start, grip, grip + new Vector3(3, 0, 0));
+                Assert.True(token.transform.localPosition.x > -3);
+                string moved = token.transform.localPosition.x.ToString("0.00", CultureInfo.InvariantCulture);
+                Assert.NotNull(Shown(peer, "UIDndMapController.player2DControllerToken.transform.localPosition", "(" + moved + ", "));
+
+                // The spawn point follows the mouse and is set where the button comes up.
+                start.Do("MapController.onTapSpawnPointButton()");
+                start.Wait(0.1f);
+                Click(start, Screen(new Vector3(-10, 0, 10)));
+                Assert.False(MapController.instance.isPlacingSpawnPoint);
+                Assert.Equal(-10, MapController.instance.playersSpawnPoint.position.x, 0);
+                Assert.Equal(10, MapController.instance.playersSpawnPoint.position.z, 0);
+            }
+        }
+    }
+}
