@@ -12,7 +12,8 @@ namespace Player
         // scene of the map and its floor, which a click on the map hits; the one fog the game master and the players
         // share; the scaler with its four corner handles, shown on a picked token; the closed creature windows and the menu
         // of a right-clicked token; the map scale sliders wired; the token prefabs tagged and with the colliders a click
-        // picks them by; the icons of the conditions bar.
+        // picks them by; a player's own token, which the player drags to move their view; the frame of the "more" map panel,
+        // lit when an uploaded map is picked; the icons of the conditions bar.
         static void MapTools()
         {
             GameObject mapCamera = Add("Map Camera", typeof(Camera), typeof(MoveAndZoomController));
@@ -66,6 +67,12 @@ namespace Player
                 map.playerTokenPrefab.GetComponent<MapPlayerToken>();
                 map.playerTokenPrefab.GetComponent<BoxCollider>();
                 UIDndMapController mapScale = UnityEngine.Object.FindObjectOfType<UIDndMapController>();
+                mapScale.player2DControllerToken.tag = "backgroundCamera";
+                mapScale.player2DControllerToken.GetComponent<BoxCollider>();
+                Transform moreMapPanel = UnityEngine.Object.FindObjectOfType<UIDndPlayerPanelController>().moreMapPanel;
+                GameObject moreMapFrame = Add("moreMapFrame", typeof(UnityEngine.UI.RawImage));
+                moreMapFrame.transform.SetParent(moreMapPanel.parent, false);
+                moreMapPanel.SetParent(moreMapFrame.transform, false);
                 mapScale.inAppmapScaleSlider.minValue = 0.5f;
                 mapScale.inAppmapScaleSlider.maxValue = 2f;
                 mapScale.inAppmapScaleSlider.value = 1f;

@@ -12,37 +12,8 @@ namespace Program.Tests
     // Costumes from the start: the game master's NPCs made of props, listed, worn, edited and deleted; a player's own
     // props kept with the player's character.
     [Collection("PlayerLoop")]
-    public class CostumeTests : IDisposable
+    public class CostumeTests : RoomTest
     {
-        public CostumeTests() => Reset();
-
-        // The room a test hosted leaves the shared server.
-        public void Dispose()
-        {
-            string code = DndNetworkController.instance != null ? DndNetworkController.instance.roomCode : "";
-            bool removed = code == "";
-            if (!removed) NetworkAPIManager.removeChannel(code, _ => removed = true, _ => removed = true);
-            PlayerLoop.RunUntil(() => removed, 5);
-            Reset();
-        }
-
-        static void Reset()
-        {
-            NetworkAPIManager.disconnect();
-            Globals.isConnecting = Globals.isReconnect = Globals.isReconnecting = Globals.isLostConnection = false;
-            Globals.channelId = "";
-            TestPing.isStarted = false;
-        }
-
-        static Start SignUp(Start start)
-        {
-            start.WaitFor("? TalmeRixAuth.splashScreenCanvas", "False");
-            foreach (string command in new[] { "TalmeRixAuth.onTapShowSignUp()", "TalmeRixAuth.signUpEmailInputField = " + Guid.NewGuid().ToString("N") + "@example.com",
-                "TalmeRixAuth.signUpPasswordInputField = secret123", "TalmeRixAuth.onTapEmailSignUp()" }) start.Do(command);
-            Assert.Equal("True", start.WaitFor("? UIDndGameController.mainMenu", "True"));
-            return start;
-        }
-
         static Start Host(Start start)
         {
             start.Do("UIDndGameController.onTapHostOrJoinButton(true)");

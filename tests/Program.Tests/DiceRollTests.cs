@@ -15,40 +15,17 @@ namespace Program.Tests
     // The dice jobs from the start: a roll from a sheet row, the right-click dice menu, a roll in a room, the effects of
     // a natural 1 or 20 and clearing the dice. The totals and the face reading themselves are DiceTests'.
     [Collection("PlayerLoop")]
-    public class DiceRollTests : IDisposable
+    public class DiceRollTests : RoomTest
     {
         const string Sheet = "CharacterController.";
 
-        public DiceRollTests() => Reset();
+        // The dice's effects run in their own runner, which outlives a start.
+        public DiceRollTests() => Timing.KillCoroutines();
 
-        // The room a test hosted leaves the shared server, as in RoomTests; the dice's effects run in their own runner.
-        public void Dispose()
+        public override void Dispose()
         {
-            string code = DndNetworkController.instance != null ? DndNetworkController.instance.roomCode : "";
-            bool removed = code == "";
-            if (!removed) NetworkAPIManager.removeChannel(code, _ => removed = true, _ => removed = true);
-            PlayerLoop.RunUntil(() => removed, 5);
-            Reset();
-        }
-
-        static void Reset()
-        {
+            base.Dispose();
             Timing.KillCoroutines();
-            NetworkAPIManager.disconnect();
-            Globals.isConnecting = Globals.isReconnect = Globals.isReconnecting = Globals.isLostConnection = false;
-            Globals.channelId = "";
-            TestPing.isStarted = false;
-        }
-
-        static IEnumerable<string> SignUpCommands() => new[] { "TalmeRixAuth.onTapShowSignUp()", "TalmeRixAuth.signUpEmailInputField = " + Guid.NewGuid().ToString("N") + "@example.com",
-            "TalmeRixAuth.signUpPasswordInputField = secret123", "TalmeRixAuth.onTapEmailSignUp()" };
-
-        static Start SignUp(Start start)
-        {
-            start.WaitFor("? TalmeRixAuth.splashScreenCanvas", "False");
-            foreach (string command in SignUpCommands()) start.Do(command);
-            Assert.Equal("True", start.WaitFor("? UIDndGameController.mainMenu", "True"));
-            return start;
         }
 
         // Signs up and opens a new character, Aria.

@@ -13,39 +13,8 @@ namespace Program.Tests
     // The game master's tools from the start: effects sent to the players, backgrounds, weather, music, custom links,
     // scene shortcuts, notes and 2D creatures.
     [Collection("PlayerLoop")]
-    public class GameMasterToolTests : IDisposable
+    public class GameMasterToolTests : RoomTest
     {
-        public GameMasterToolTests() => Reset();
-
-        // The room a test hosted leaves the shared server.
-        public void Dispose()
-        {
-            string code = DndNetworkController.instance != null ? DndNetworkController.instance.roomCode : "";
-            bool removed = code == "";
-            if (!removed) NetworkAPIManager.removeChannel(code, _ => removed = true, _ => removed = true);
-            PlayerLoop.RunUntil(() => removed, 5);
-            Reset();
-        }
-
-        static void Reset()
-        {
-            NetworkAPIManager.disconnect();
-            Globals.isConnecting = Globals.isReconnect = Globals.isReconnecting = Globals.isLostConnection = false;
-            Globals.channelId = "";
-            TestPing.isStarted = false;
-        }
-
-        static IEnumerable<string> SignUpCommands() => new[] { "TalmeRixAuth.onTapShowSignUp()", "TalmeRixAuth.signUpEmailInputField = " + Guid.NewGuid().ToString("N") + "@example.com",
-            "TalmeRixAuth.signUpPasswordInputField = secret123", "TalmeRixAuth.onTapEmailSignUp()" };
-
-        static Start SignUp(Start start)
-        {
-            start.WaitFor("? TalmeRixAuth.splashScreenCanvas", "False");
-            foreach (string command in SignUpCommands()) start.Do(command);
-            Assert.Equal("True", start.WaitFor("? UIDndGameController.mainMenu", "True"));
-            return start;
-        }
-
         static Start Host(Start start)
         {
             start.Do("UIDndGameController.onTapHostOrJoinButton(true)");

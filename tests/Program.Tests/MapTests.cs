@@ -12,34 +12,17 @@ namespace Program.Tests
     // The map from the start: the game master sets it, places, moves, turns, scales and deletes tokens, measures, scales
     // the map, runs the combat tracker, shows conditions and items and drives the fog; the player's side mirrors it.
     [Collection("PlayerLoop")]
-    public class MapTests : IDisposable
+    public class MapTests : RoomTest
     {
         const string Map = "MapController.";
         const string Combat = "UIDndCombatController.combatPlayersContainer";
 
-        public MapTests() => Reset();
-
         // The room a test hosted leaves the shared server.
-        public void Dispose()
+        public override void Dispose()
         {
             Input.Release(KeyCode.Mouse0);
-            string code = DndNetworkController.instance != null ? DndNetworkController.instance.roomCode : "";
-            bool removed = code == "";
-            if (!removed) NetworkAPIManager.removeChannel(code, _ => removed = true, _ => removed = true);
-            PlayerLoop.RunUntil(() => removed, 5);
-            Reset();
+            base.Dispose();
         }
-
-        static void Reset()
-        {
-            NetworkAPIManager.disconnect();
-            Globals.isConnecting = Globals.isReconnect = Globals.isReconnecting = Globals.isLostConnection = false;
-            Globals.channelId = "";
-            TestPing.isStarted = false;
-        }
-
-        static IEnumerable<string> SignUpCommands() => new[] { "TalmeRixAuth.onTapShowSignUp()", "TalmeRixAuth.signUpEmailInputField = " + Guid.NewGuid().ToString("N") + "@example.com",
-            "TalmeRixAuth.signUpPasswordInputField = secret123", "TalmeRixAuth.onTapEmailSignUp()" };
 
         // The game master hosts; with a player, the player joins by the code.
         static Start Host(out Peer peer, bool withPlayer = true)

@@ -12,28 +12,13 @@ namespace Program.Tests
     // The rest of the map's tokens from the start: the game master scales a creature with the corner handles, places a
     // 3D creature, moves a player's token and sets the spawn point; the players get them.
     [Collection("PlayerLoop")]
-    public class MapTokenTests : IDisposable
+    public class MapTokenTests : RoomTest
     {
-        public MapTokenTests() => Reset();
-
         // The room a test hosted leaves the shared server.
-        public void Dispose()
+        public override void Dispose()
         {
             Input.Release(KeyCode.Mouse0);
-            string code = DndNetworkController.instance != null ? DndNetworkController.instance.roomCode : "";
-            bool removed = code == "";
-            if (!removed) NetworkAPIManager.removeChannel(code, _ => removed = true, _ => removed = true);
-            PlayerLoop.RunUntil(() => removed, 5);
-            DndConfig.IS_THIRD_PARTY_STREAMING = false;
-            Reset();
-        }
-
-        static void Reset()
-        {
-            NetworkAPIManager.disconnect();
-            Globals.isConnecting = Globals.isReconnect = Globals.isReconnecting = Globals.isLostConnection = false;
-            Globals.channelId = "";
-            TestPing.isStarted = false;
+            base.Dispose();
         }
 
         static string[] SignUp() => new[] { "TalmeRixAuth.onTapShowSignUp()", "TalmeRixAuth.signUpEmailInputField = " + Guid.NewGuid().ToString("N") + "@example.com",
@@ -177,6 +162,79 @@ namespace Program.Tests
                 Assert.False(MapController.instance.isPlacingSpawnPoint);
                 Assert.Equal(-10, MapController.instance.playersSpawnPoint.position.x, 0);
                 Assert.Equal(10, MapController.instance.playersSpawnPoint.position.z, 0);
+            }
+        }
+
+        // What the peer's screen shows for a vector query: "(x, y, z)".
+        static Vector3 Ask(Peer peer, string query)
+        {
+            peer.Do("? " + query);
+            float[] v = peer.WaitForLine("= (", 5).Substring(2).Trim('(', ')').Split(',').Select(s => float.Parse(s, CultureInfo.InvariantCulture)).ToArray();
+            return new Vector3(v[0], v[1], v[2]);
+        }
+
+        static string Text(Vector3 v) => "(" + v.x.ToString(CultureInfo.InvariantCulture) + "," + v.y.ToString(CultureInfo.InvariantCulture) + "," + v.z.ToString(CultureInfo.InvariantCulture) + ")";
+
+        [Fact]
+        public void APlayerDragsTheirOwnTokenAndTheGameMasterSeesItMove()
+        {
+            Start start = Host(out Peer peer, true);
+            using (peer)
+            {
+                SetMap(start, "dungeon");
+                Assert.NotNull(Shown(peer, "UIDndMapController._currentMap", "dungeon"));
+                Vector3 from = Ask(peer, "UIDndMapController.player2DControllerToken.transform.position");
+                Vector3 at = Ask(peer, "MapController.mapCamera.WorldToScreenPoint(" + Text(from) + ")");
+                Vector3 to = Ask(peer, "MapController.mapCamera.WorldToScreenPoint(" + Text(from + new Vector3(3, 0, 0)) + ")");
+                foreach (string command in new[] { "Input.mousePosition = " + Text(at), "wait 0.1", "Input.Hold(Mouse0)", "wait 0.1",
+                    "Input.mousePosition = " + Text(to), "wait 0.2", "Input.Release(Mouse0)", "wait 0.2" }) peer.Do(command);
+                MapPlayerToken token = MapController.instance.currentMapTokensContainer.GetComponentsInChildren<MapPlayerToken>().Single(player => player.userId != "");
+                Assert.True(PlayerLoop.RunUntil(() => Mathf.Abs(token.transform.localPosition.x - (from.x + 3)) < 0.1f, 10), "at " + token.transform.localPosition);
+            }
+        }
+
+        [Fact]
+        public void AnUploadedMapIsListedAndSettingItReachesThePlayer()
+        {
+            Start start = Host(out Peer peer);
+            using (peer)
+            {
+                string file = System.IO.Path.Combine(System.IO.Directory.CreateTempSubdirectory("map").FullName, "cave.png");
+                System.IO.File.WriteAllBytes(file, Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAQAAAACCAIAAADwyuo0AAAAEElEQVR4nGP4z8AARwzIHABvqgf5gNwAKAAAAABJRU5ErkJggg=="));
+                start.Do("UIDndMapController.showUploadCustomMapWindow(true)");
+                start.Do("answer " + file);
+                start.Do("UploadManager.openFile()");
+                start.Do("click UploadManager.uploadMediaButton");
+                Assert.True(PlayerLoop.RunUntil(() => UIDndMapController.instance.customMapContainer.childCount == 1, 5));
+                start.Do("UIDndMapController.showSelectCustomMapWindow(true)");
+                Assert.Equal("False", start.WaitFor("? UploadManager.moreWindowLoadingSelectCustomMedia", "False"));
+                start.Wait(0.1f);
+                PanelSelection panel = UIDndMapController.instance.customMapContainer.GetChild(0).GetChild(0).GetComponent<PanelSelection>();
+                Assert.EndsWith(".png", panel.effectName);
+                panel.onTapPanel();
+                start.Do("UIDndPlayerPanelController.applyEnvironmentsToAll()");
+                Assert.Equal(panel.effectName, start.WaitFor("? UIDndMapController._currentMap", panel.effectName));
+                Assert.NotNull(Shown(peer, "UIDndMapController._currentMap", panel.effectName));
+            }
+        }
+
+        [Fact]
+        public void TheWheelZoomsTheMapCameraAndADragPansIt()
+        {
+            Start start = Host(out Peer peer);
+            using (peer)
+            {
+                SetMap(start, "dungeon");
+                Transform camera = MapController.instance.mapCamera.transform;
+                Vector3 before = camera.position;
+                Mouse(start, Screen(new Vector3(before.x, 0, before.z)));
+                start.Do("Input.SetAxis(Mouse ScrollWheel, 0.1)");
+                start.Wait(0.1f);
+                Assert.True(camera.position.y < before.y - 1 && camera.position.y > before.y - 5, "at " + camera.position);
+                Vector3 zoomed = camera.position;
+                Drag(start, new Vector3(zoomed.x, 0, zoomed.z), new Vector3(zoomed.x + 2, 0, zoomed.z));
+                Assert.Equal(zoomed.x - 2, camera.position.x, 1);
+                Assert.Equal(zoomed.y, camera.position.y, 1);
             }
         }
     }

@@ -12,29 +12,15 @@ namespace Program.Tests
     // left click on a piece runs it: Delete (above) removes the media from the library or the shared image from the
     // room, Close (lower right) only closes, Copy (lower left) places a copy beside the media.
     [Collection("PlayerLoop")]
-    public class RingMenuTests : IDisposable
+    public class RingMenuTests : RoomTest
     {
         readonly string files = Directory.CreateTempSubdirectory("ringmenu").FullName;
 
-        public RingMenuTests() => Reset();
-
         // The room a test hosted leaves the shared server, as the game master's leaving removes it.
-        public void Dispose()
+        public override void Dispose()
         {
-            string code = DndNetworkController.instance != null ? DndNetworkController.instance.roomCode : "";
-            bool removed = code == "";
-            if (!removed) NetworkAPIManager.removeChannel(code, _ => removed = true, _ => removed = true);
-            PlayerLoop.RunUntil(() => removed, 5);
-            Reset();
+            base.Dispose();
             Directory.Delete(files, true);
-        }
-
-        static void Reset()
-        {
-            NetworkAPIManager.disconnect();
-            Globals.isConnecting = Globals.isReconnect = Globals.isReconnecting = Globals.isLostConnection = false;
-            Globals.channelId = "";
-            TestPing.isStarted = false;
         }
 
         static Start Host()

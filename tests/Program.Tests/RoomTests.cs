@@ -20,39 +20,8 @@ namespace Program.Tests
     // Campaign rooms from the start: the game master hosts, a player joins by code, the rosters, chat, leaving,
     // feedback and the reconnect. The other side is a Peer process or a web socket spoken by hand.
     [Collection("PlayerLoop")]
-    public class RoomTests : IDisposable
+    public class RoomTests : RoomTest
     {
-        // Each test is a fresh start of the app: no socket or connection state is left from the one before.
-        public RoomTests() => Reset();
-
-        // The room a test hosted leaves the shared server, as the game master's leaving removes it.
-        public void Dispose()
-        {
-            string code = DndNetworkController.instance != null ? DndNetworkController.instance.roomCode : "";
-            bool removed = code == "";
-            if (!removed) NetworkAPIManager.removeChannel(code, _ => removed = true, _ => removed = true);
-            PlayerLoop.RunUntil(() => removed, 5);
-            Reset();
-        }
-
-        static void Reset()
-        {
-            NetworkAPIManager.disconnect();
-            Globals.isConnecting = Globals.isReconnect = Globals.isReconnecting = Globals.isLostConnection = false;
-            Globals.channelId = "";
-            TestPing.isStarted = false;
-        }
-
-        static IEnumerable<string> SignUpCommands() => new[] { "TalmeRixAuth.onTapShowSignUp()", "TalmeRixAuth.signUpEmailInputField = " + Guid.NewGuid().ToString("N") + "@example.com",
-            "TalmeRixAuth.signUpPasswordInputField = secret123", "TalmeRixAuth.onTapEmailSignUp()" };
-
-        static Start SignUp(Start start)
-        {
-            start.WaitFor("? TalmeRixAuth.splashScreenCanvas", "False");
-            foreach (string command in SignUpCommands()) start.Do(command);
-            Assert.Equal("True", start.WaitFor("? UIDndGameController.mainMenu", "True"));
-            return start;
-        }
 
         static string Host(Start start)
         {

@@ -12,34 +12,15 @@ namespace Program.Tests
     // Uploads from the start: a file picked through the file dialog goes through content/new and the signed S3
     // upload into the user's media library ("teltabex"), which lists it per category and keeps it on the server.
     [Collection("PlayerLoop")]
-    public class UploadTests : IDisposable
+    public class UploadTests : RoomTest
     {
         readonly string files = Directory.CreateTempSubdirectory("uploads").FullName;
 
-        public UploadTests() => Reset();
-
         // The room a test hosted leaves the shared server, as the game master's leaving removes it.
-        public void Dispose()
+        public override void Dispose()
         {
-            Leave();
+            base.Dispose();
             Directory.Delete(files, true);
-        }
-
-        static void Leave()
-        {
-            string code = DndNetworkController.instance != null ? DndNetworkController.instance.roomCode : "";
-            bool removed = code == "";
-            if (!removed) NetworkAPIManager.removeChannel(code, _ => removed = true, _ => removed = true);
-            PlayerLoop.RunUntil(() => removed, 5);
-            Reset();
-        }
-
-        static void Reset()
-        {
-            NetworkAPIManager.disconnect();
-            Globals.isConnecting = Globals.isReconnect = Globals.isReconnecting = Globals.isLostConnection = false;
-            Globals.channelId = "";
-            TestPing.isStarted = false;
         }
 
         static Start Host(Start start)
@@ -197,7 +178,7 @@ namespace Program.Tests
             Assert.True(PlayerLoop.RunUntil(() => Library("music").Length == 1, 5));
             string url = Library("music")[0].url;
 
-            Leave();
+            LeaveRoom();
             start = new Start("TeltaBex", start.Data);
             start.WaitFor("? UIDndGameController.mainMenu", "True");
             start.Do("UploadManager.setMediaType(music)");

@@ -12,32 +12,8 @@ namespace Program.Tests
     // The room's video call and what rides on it (tiles, green screen, devices), the camera toggles, face tracking,
     // the avatar, streaming to the virtual webcam and the toolbar window, from the start.
     [Collection("PlayerLoop")]
-    public class VideoTests : IDisposable
+    public class VideoTests : RoomTest
     {
-        public VideoTests() => Reset();
-
-        // The room a test hosted leaves the shared server.
-        public void Dispose()
-        {
-            string code = DndNetworkController.instance != null ? DndNetworkController.instance.roomCode : "";
-            bool removed = code == "";
-            if (!removed) NetworkAPIManager.removeChannel(code, _ => removed = true, _ => removed = true);
-            PlayerLoop.RunUntil(() => removed, 5);
-            Reset();
-        }
-
-        static void Reset()
-        {
-            NetworkAPIManager.disconnect();
-            Globals.isConnecting = Globals.isReconnect = Globals.isReconnecting = Globals.isLostConnection = false;
-            Globals.channelId = "";
-            TestPing.isStarted = false;
-            DndConfig.IS_THIRD_PARTY_STREAMING = false;
-        }
-
-        static IEnumerable<string> SignUpCommands() => new[] { "TalmeRixAuth.onTapShowSignUp()", "TalmeRixAuth.signUpEmailInputField = " + Guid.NewGuid().ToString("N") + "@example.com",
-            "TalmeRixAuth.signUpPasswordInputField = secret123", "TalmeRixAuth.onTapEmailSignUp()" };
-
         static Start Host()
         {
             var start = new Start("TeltaBex");

@@ -1,0 +1,48 @@
+using System;
+using System.Collections.Generic;
+using DorreRel;
+using TeltaBex;
+using UnityEngine;
+using Xunit;
+
+namespace Program.Tests
+{
+    // A test of the tabletop's rooms: each is a fresh start of the app with no socket or connection state left
+    // from the one before, and the room it hosted leaves the shared server at its end, as the game master's
+    // leaving removes it.
+    public abstract class RoomTest : IDisposable
+    {
+        protected RoomTest() => Reset();
+
+        public virtual void Dispose() => LeaveRoom();
+
+        protected static void LeaveRoom()
+        {
+            string code = DndNetworkController.instance != null ? DndNetworkController.instance.roomCode : "";
+            bool removed = code == "";
+            if (!removed) NetworkAPIManager.removeChannel(code, _ => removed = true, _ => removed = true);
+            PlayerLoop.RunUntil(() => removed, 5);
+            Reset();
+        }
+
+        protected static void Reset()
+        {
+            NetworkAPIManager.disconnect();
+            Globals.isConnecting = Globals.isReconnect = Globals.isReconnecting = Globals.isLostConnection = false;
+            Globals.channelId = "";
+            TestPing.isStarted = false;
+            DndConfig.IS_THIRD_PARTY_STREAMING = false;
+        }
+
+        protected static IEnumerable<string> SignUpCommands() => new[] { "TalmeRixAuth.onTapShowSignUp()", "TalmeRixAuth.signUpEmailInputField = " + Guid.NewGuid().ToString("N") + "@example.com",
+            "TalmeRixAuth.signUpPasswordInputField = secret123", "TalmeRixAuth.onTapEmailSignUp()" };
+
+        protected static Start SignUp(Start start)
+        {
+            start.WaitFor("? TalmeRixAuth.splashScreenCanvas", "False");
+            foreach (string command in SignUpCommands()) start.Do(command);
+            Assert.Equal("True", start.WaitFor("? UIDndGameController.mainMenu", "True"));
+            return start;
+        }
+    }
+}
