@@ -652,35 +652,7 @@ namespace TeltaBex
         /// </summary>
         public void loadDMNotes()
         {
-            if (ES3.KeyExists("_dmNotes"))
-            {
-                foreach (Transform dmNotesInChild in dmNotesContainer)
-                {
-                    Destroy(dmNotesInChild.gameObject);
-                }
-
-                foreach (Transform dmNotesToolbarInChild in dmNotesToolbarContainer)
-                {
-                    Destroy(dmNotesToolbarInChild.gameObject);
-                }
-
-                var dmNotes = ES3.Load<List<NoteSlot>>("_dmNotes");
-                foreach (NoteSlot note in dmNotes)
-                {
-                    GameObject noteOBJ = Instantiate(notePrefab);
-                    GameObject noteWide = Instantiate(noteWidePrefab);
-
-                    noteOBJ.transform.SetParent(dmNotesContainer, false);
-                    noteWide.transform.SetParent(dmNotesToolbarContainer, false);
-
-                    noteOBJ.GetComponent<Note>().title = note.Title;
-                    noteOBJ.GetComponent<Note>().noteTitleText.text = note.Title;
-                    noteWide.GetComponent<Note>().title = note.Title;
-                    noteWide.GetComponent<Note>().noteTitleText.text = note.Title;
-                    noteOBJ.GetComponent<Note>().description = note.Description;
-                    noteWide.GetComponent<Note>().description = note.Description;
-                }
-            }
+            loadNotes("_dmNotes", dmNotesContainer, dmNotesToolbarContainer);
         }
 
         /// <summary>
@@ -689,27 +661,31 @@ namespace TeltaBex
         public void loadCharacterNotes(string characterName)
         {
             _characterName = characterName;
+            loadNotes("_playerNotes" + characterName, playerNotesContainer, playerNotesToolbarContainer);
+        }
 
-            if (ES3.KeyExists("_playerNotes" + characterName))
+        void loadNotes(string key, Transform notesContainer, Transform notesToolbarContainer)
+        {
+            if (ES3.KeyExists(key))
             {
-                foreach (Transform playerNotesInChild in playerNotesContainer)
+                foreach (Transform notesInChild in notesContainer)
                 {
-                    Destroy(playerNotesInChild.gameObject);
+                    Destroy(notesInChild.gameObject);
                 }
 
-                foreach (Transform playerNotesToolbarInChild in playerNotesToolbarContainer)
+                foreach (Transform notesToolbarInChild in notesToolbarContainer)
                 {
-                    Destroy(playerNotesToolbarInChild.gameObject);
+                    Destroy(notesToolbarInChild.gameObject);
                 }
 
-                var playerNotes = ES3.Load<List<NoteSlot>>("_playerNotes" + characterName);
-                foreach (NoteSlot note in playerNotes)
+                var notes = ES3.Load<List<NoteSlot>>(key);
+                foreach (NoteSlot note in notes)
                 {
                     GameObject noteOBJ = Instantiate(notePrefab);
                     GameObject noteWide = Instantiate(noteWidePrefab);
 
-                    noteOBJ.transform.SetParent(playerNotesContainer, false);
-                    noteWide.transform.SetParent(playerNotesToolbarContainer, false);
+                    noteOBJ.transform.SetParent(notesContainer, false);
+                    noteWide.transform.SetParent(notesToolbarContainer, false);
 
                     noteOBJ.GetComponent<Note>().title = note.Title;
                     noteOBJ.GetComponent<Note>().noteTitleText.text = note.Title;
