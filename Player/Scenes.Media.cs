@@ -45,13 +45,16 @@ namespace Player
                 thumbnail.aspctRatio = thumbnail.imageTexture.GetComponent<UnityEngine.UI.AspectRatioFitter>();
                 CustomImage image = images.imagePrefab.GetComponent<CustomImage>();
                 image.aspctRatio = image.customImageTexture.GetComponent<UnityEngine.UI.AspectRatioFitter>();
-                // Its resize and rotate handles send the image's new size and turn when their drag ends.
+                // Its resize and rotate handles size and turn the image itself and send that when their drag ends.
                 ScaleUI resize = image.scaleIcon.GetComponent<ScaleUI>();
                 resize.isCustomImage = true;
                 resize.customImage = image;
+                resize.tarToScale = image.GetComponent<RectTransform>();
+                resize.imageSelector = image.imageSelector.GetComponent<RectTransform>();
                 RotateUI rotate = image.rotateIcon.GetComponent<RotateUI>();
                 rotate.isCustomImage = true;
                 rotate.customImage = image;
+                rotate.tarToRotate = image.GetComponent<RectTransform>();
             });
             RightClickMenus();
         }

@@ -240,5 +240,43 @@ namespace Program.Tests
             DndNetworkController.instance.sendEventDeleteImage(image.mediaId);
             Assert.NotNull(Shown(peer, "GreenScreenPlayerController.greenScreenGroup.childCount", "0"));
         }
+
+        [Fact]
+        public void TheGameMasterMovesAndRotatesASharedImageThroughItsDragsAndThePlayerSeesEach()
+        {
+            Start start = Host(new Start("TeltaBex"));
+            using Peer peer = Join(DndNetworkController.instance.roomCode);
+            start.Do("UIDndImagesController.showUploadCustomBGWindow(true)");
+            Upload(start, File("door.png"));
+            Transform library = UIDndImagesController.instance.dmImagesContainer;
+            Assert.True(PlayerLoop.RunUntil(() => library.childCount == 1, 5));
+            library.GetChild(0).GetComponent<CustomImagePanel>().onTapCustomImage();
+            start.Do("key Mouse0");
+            start.Wait(0.1f);
+            CustomImage image = GreenScreenPlayerController.instance.greenScreenGroup.Cast<Transform>().Single(child => child.tag == "media").GetComponent<CustomImage>();
+            RectTransform placed = image.GetComponent<RectTransform>();
+            Vector2 before = placed.anchoredPosition;
+            image.onTapImageSelection(true);
+
+            // Moving: the image keeps its offset from the pointer and follows it.
+            Input.mousePosition = new Vector3(300, 200, 0);
+            image.OnBeginDrag();
+            Input.mousePosition = new Vector3(400, 250, 0);
+            image.OnDrag();
+            image.OnEndDrag();
+            Assert.True(placed.anchoredPosition.x > before.x && placed.anchoredPosition.y > before.y);
+            Assert.NotNull(Shown(peer, "GreenScreenPlayerController.greenScreenGroup.GetChild(0).anchoredPosition", placed.anchoredPosition.ToString()));
+
+            // Rotating: the handle turns the image toward the pointer, less 45 degrees.
+            RotateUI rotate = image.rotateIcon.GetComponent<RotateUI>();
+            Input.mousePosition = new Vector3(600, 250, 0);
+            rotate.OnDrag(new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current));
+            rotate.OnEndDrag();
+            float turn = image.transform.localEulerAngles.z;
+            Assert.NotEqual(0f, turn);
+            // The turn travels with two decimals.
+            Assert.NotNull(Shown(peer, "GreenScreenPlayerController.greenScreenGroup.GetChild(0).localEulerAngles.z",
+                ((float)Math.Round(turn, 2)).ToString(System.Globalization.CultureInfo.InvariantCulture)));
+        }
     }
 }
