@@ -24,18 +24,6 @@ namespace Program.Tests
             return start;
         }
 
-        // Asks the peer for a value until it shows the expected one, for ten seconds at most.
-        static string Shown(Peer peer, string query, string expected)
-        {
-            string line = null;
-            for (int i = 0; i < 10 && line == null; i++)
-            {
-                peer.Do("? " + query);
-                line = peer.WaitForLine("= " + expected, 1);
-            }
-            return line;
-        }
-
         // A file on another web host, as the network stand-in fetches it: a PNG of a size, or any bytes.
         static string Served(string name, byte[] bytes = null)
         {

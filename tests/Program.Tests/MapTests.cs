@@ -9,15 +9,10 @@ using Xunit;
 
 namespace Program.Tests
 {
-    // The map from the start: the game master sets it, places, moves, turns, scales and deletes tokens, measures, scales
-    // the map, runs the combat tracker, shows conditions and items and drives the fog; the player's side mirrors it.
-    [Collection("PlayerLoop")]
-    public class MapTests : RoomTest
+    // A test of the map: the game master hosts, with a player who joins by the code, and the mouse is let go at
+    // the end.
+    public abstract class MapTest : RoomTest
     {
-        const string Map = "MapController.";
-        const string Combat = "UIDndCombatController.combatPlayersContainer";
-
-        // The room a test hosted leaves the shared server.
         public override void Dispose()
         {
             Input.Release(KeyCode.Mouse0);
@@ -25,7 +20,7 @@ namespace Program.Tests
         }
 
         // The game master hosts; with a player, the player joins by the code.
-        static Start Host(out Peer peer, bool withPlayer = true)
+        protected static Start Host(out Peer peer, bool withPlayer = true, bool thirdParty = false)
         {
             var start = new Start("TeltaBex");
             start.WaitFor("? TalmeRixAuth.splashScreenCanvas", "False");
@@ -35,6 +30,7 @@ namespace Program.Tests
             start.Do("UIDndGameController.dungeonMasterNameInputField = Gandalf");
             start.Do("UIDndGameController.onTapEnterServer()");
             PlayerLoop.RunUntil(() => DndNetworkController.instance.roomCode != "" && !Globals.isConnecting, 5);
+            if (thirdParty) start.Do("UIDndGameController.onTapThirdPartyVideoMode()");
             peer = null;
             if (!withPlayer) return start;
             peer = new Peer("TeltaBex");
@@ -44,19 +40,7 @@ namespace Program.Tests
             return start;
         }
 
-        // Asks the peer for a value until it shows the expected one, for ten seconds at most.
-        static string Shown(Peer peer, string query, string expected)
-        {
-            string line = null;
-            for (int i = 0; i < 10 && line == null; i++)
-            {
-                peer.Do("? " + query);
-                line = peer.WaitForLine("= " + expected, 1);
-            }
-            return line;
-        }
-
-        static void SetMap(Start start, string map)
+        protected static void SetMap(Start start, string map)
         {
             start.Do("UIDndPlayerPanelController.mapSelected = " + map);
             start.Do("UIDndPlayerPanelController.applyEnvironmentsToAll()");
@@ -65,18 +49,27 @@ namespace Program.Tests
         }
 
         // Where the map camera shows a point of the map.
-        static Vector3 Screen(Vector3 world) => MapController.instance.mapCamera.WorldToScreenPoint(world);
+        protected static Vector3 Screen(Vector3 world) => MapController.instance.mapCamera.WorldToScreenPoint(world);
 
-        static void Mouse(Start start, Vector3 at, float right = 0) => start.Do("Input.mousePosition = (" + (at.x + right).ToString(CultureInfo.InvariantCulture) + "," + at.y.ToString(CultureInfo.InvariantCulture) + ",0)");
+        protected static void Mouse(Start start, Vector3 at, float right = 0) => start.Do("Input.mousePosition = (" + (at.x + right).ToString(CultureInfo.InvariantCulture) + "," + at.y.ToString(CultureInfo.InvariantCulture) + ",0)");
 
         // A click there: the mouse goes there, then the left button goes down and comes up.
-        static void Click(Start start, Vector3 at, float right = 0)
+        protected static void Click(Start start, Vector3 at, float right = 0)
         {
             Mouse(start, at, right);
             start.Wait(0.05f);
             start.Do("key Mouse0");
             start.Wait(0.1f);
         }
+    }
+
+    // The map from the start: the game master sets it, places, moves, turns, scales and deletes tokens, measures, scales
+    // the map, runs the combat tracker, shows conditions and items and drives the fog; the player's side mirrors it.
+    [Collection("PlayerLoop")]
+    public class MapTests : MapTest
+    {
+        const string Map = "MapController.";
+        const string Combat = "UIDndCombatController.combatPlayersContainer";
 
         [Fact]
         public void TheGameMastersMapReachesThePlayerAndNoneClearsIt()

@@ -12,60 +12,8 @@ namespace Program.Tests
     // The rest of the map's tokens from the start: the game master scales a creature with the corner handles, places a
     // 3D creature, moves a player's token and sets the spawn point; the players get them.
     [Collection("PlayerLoop")]
-    public class MapTokenTests : RoomTest
+    public class MapTokenTests : MapTest
     {
-        // The room a test hosted leaves the shared server.
-        public override void Dispose()
-        {
-            Input.Release(KeyCode.Mouse0);
-            base.Dispose();
-        }
-
-        static string[] SignUp() => new[] { "TalmeRixAuth.onTapShowSignUp()", "TalmeRixAuth.signUpEmailInputField = " + Guid.NewGuid().ToString("N") + "@example.com",
-            "TalmeRixAuth.signUpPasswordInputField = secret123", "TalmeRixAuth.onTapEmailSignUp()" };
-
-        // The game master hosts and a player joins by the code.
-        static Start Host(out Peer peer, bool thirdParty = false)
-        {
-            var start = new Start("TeltaBex");
-            start.WaitFor("? TalmeRixAuth.splashScreenCanvas", "False");
-            foreach (string command in SignUp()) start.Do(command);
-            Assert.Equal("True", start.WaitFor("? UIDndGameController.mainMenu", "True"));
-            start.Do("UIDndGameController.onTapHostOrJoinButton(true)");
-            start.Do("UIDndGameController.dungeonMasterNameInputField = Gandalf");
-            start.Do("UIDndGameController.onTapEnterServer()");
-            PlayerLoop.RunUntil(() => DndNetworkController.instance.roomCode != "" && !Globals.isConnecting, 5);
-            if (thirdParty) start.Do("UIDndGameController.onTapThirdPartyVideoMode()");
-            peer = new Peer("TeltaBex");
-            foreach (string command in new[] { "wait 2" }.Concat(SignUp()).Concat(new[] { "wait 2", "UIDndGameController.onTapHostOrJoinButton(false)",
-                "UIDndGameController.playerRoomCodeInputField = " + DndNetworkController.instance.roomCode, "UIDndGameController.onTapEnterServer()" })) peer.Do(command);
-            Assert.True(PlayerLoop.RunUntil(() => DndNetworkController.instance.userIds.Count == 2, 30));
-            return start;
-        }
-
-        static string Shown(Peer peer, string query, string expected)
-        {
-            string line = null;
-            for (int i = 0; i < 10 && line == null; i++)
-            {
-                peer.Do("? " + query);
-                line = peer.WaitForLine("= " + expected, 1);
-            }
-            return line;
-        }
-
-        static void SetMap(Start start, string map)
-        {
-            start.Do("UIDndPlayerPanelController.mapSelected = " + map);
-            start.Do("UIDndPlayerPanelController.applyEnvironmentsToAll()");
-            start.WaitFor("? UIDndMapController._currentMap", map);
-            start.Wait(0.1f);
-        }
-
-        static Vector3 Screen(Vector3 world) => MapController.instance.mapCamera.WorldToScreenPoint(world);
-
-        static void Mouse(Start start, Vector3 at) => start.Do("Input.mousePosition = (" + at.x.ToString(CultureInfo.InvariantCulture) + "," + at.y.ToString(CultureInfo.InvariantCulture) + ",0)");
-
         static void Drag(Start start, Vector3 from, Vector3 to)
         {
             Mouse(start, Screen(from));
@@ -76,14 +24,6 @@ namespace Program.Tests
             start.Wait(0.1f);
             start.Do("Input.Release(Mouse0)");
             start.Wait(0.2f);
-        }
-
-        static void Click(Start start, Vector3 at)
-        {
-            Mouse(start, at);
-            start.Wait(0.05f);
-            start.Do("key Mouse0");
-            start.Wait(0.1f);
         }
 
         // Placed with the two clicks: the first where it stands, the second to its right, where it looks.
@@ -142,7 +82,7 @@ namespace Program.Tests
         [Fact]
         public void TheGameMasterMovesAPlayersTokenThePlayersViewFollowsAndSetsTheSpawnPoint()
         {
-            Start start = Host(out Peer peer, true);
+            Start start = Host(out Peer peer, thirdParty: true);
             using (peer)
             {
                 SetMap(start, "dungeon");
@@ -178,7 +118,7 @@ namespace Program.Tests
         [Fact]
         public void APlayerDragsTheirOwnTokenAndTheGameMasterSeesItMove()
         {
-            Start start = Host(out Peer peer, true);
+            Start start = Host(out Peer peer, thirdParty: true);
             using (peer)
             {
                 SetMap(start, "dungeon");

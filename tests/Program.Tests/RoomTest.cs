@@ -44,5 +44,17 @@ namespace Program.Tests
             Assert.Equal("True", start.WaitFor("? UIDndGameController.mainMenu", "True"));
             return start;
         }
+
+        // Asks the peer for a value until it shows the expected one, for ten seconds at most.
+        protected static string Shown(Peer peer, string query, string expected)
+        {
+            string line = null;
+            for (int i = 0; i < 10 && line == null; i++)
+            {
+                peer.Do("? " + query);
+                line = peer.WaitForLine("= " + expected, 1);
+            }
+            return line;
+        }
     }
 }

@@ -22,7 +22,6 @@ namespace Program.Tests
     [Collection("PlayerLoop")]
     public class RoomTests : RoomTest
     {
-
         static string Host(Start start)
         {
             start.Do("UIDndGameController.onTapHostOrJoinButton(true)");
@@ -48,18 +47,6 @@ namespace Program.Tests
             Assert.True(PlayerLoop.RunUntil(() => DndNetworkController.instance.userIds.Count == 2, 30));
             Assert.NotNull(Shown(peer, "DndNetworkController.dmUserId", Globals.user.userId));
             return peer;
-        }
-
-        // Asks the peer for a value until it shows the expected one, for ten seconds at most.
-        static string Shown(Peer peer, string query, string expected)
-        {
-            string line = null;
-            for (int i = 0; i < 10 && line == null; i++)
-            {
-                peer.Do("? " + query);
-                line = peer.WaitForLine("= " + expected, 1);
-            }
-            return line;
         }
 
         static string Text(Transform container, int i) => container.GetChild(i).GetComponent<TextMeshProUGUI>().text;

@@ -200,18 +200,6 @@ namespace Program.Tests
             return peer;
         }
 
-        // Asks the peer for a value until it shows the expected one, for ten seconds at most.
-        static string Shown(Peer peer, string query, string expected)
-        {
-            string line = null;
-            for (int i = 0; i < 10 && line == null; i++)
-            {
-                peer.Do("? " + query);
-                line = peer.WaitForLine("= " + expected, 1);
-            }
-            return line;
-        }
-
         [Fact]
         public void TheGameMasterPlacesResizesAndDeletesASharedImageAndThePlayerSeesEachChange()
         {

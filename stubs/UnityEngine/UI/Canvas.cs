@@ -82,11 +82,6 @@ namespace UnityEngine.UI
         public void Raycast(PointerEventData eventData, List<RaycastResult> resultAppendList) { }
     }
 
-    public class Mask : UIBehaviour
-    {
-        public bool showMaskGraphic { get; set; } = true;
-    }
-
     public class RectMask2D : UIBehaviour { }
 
     public abstract class BaseMeshEffect : UIBehaviour { }
