@@ -15,12 +15,17 @@ namespace Program.Tests
         const string Row = "ExpandItemToVariableSizeExample._VisibleItems[0].";
 
         // What the scripts log while the action runs.
-        static string Logged(Action action)
+        // What the action logs; with a line to wait for, the frames run on until it is logged.
+        static string Logged(Action action, string until = null)
         {
             TextWriter console = Console.Out;
             var log = new StringWriter();
             Console.SetOut(log);
-            try { action(); }
+            try
+            {
+                action();
+                if (until != null) PlayerLoop.RunUntil(() => log.ToString().Contains(until), 10);
+            }
             finally { Console.SetOut(console); }
             return log.ToString();
         }
@@ -266,8 +271,7 @@ namespace Program.Tests
             string log = Logged(() =>
             {
                 start.Do("Test.initUser()");
-                start.Wait(3);
-            });
+            }, "[Test] updatingChannel");
             Assert.Contains("[Test] connectUser user: {\"userId\":\"" + userId, log);
             Assert.Contains("[Test] updatingChannel", log);
         }
@@ -280,8 +284,7 @@ namespace Program.Tests
                 var start = new Start("TeltaBexTest");
                 start.Wait(0.5f);
                 start.Do("Test.initUser()");
-                start.Wait(3);
-            });
+            }, "[Test] getChannels count:");
             Assert.Contains("[TEST] checkversion onError", log);
             Assert.Contains("[Test] connectAnonymousUser user:", log);
             Assert.Contains("addChannel success", log);

@@ -46,6 +46,8 @@ namespace Program.Tests
             Peer peer = Join(code);
             Assert.True(PlayerLoop.RunUntil(() => DndNetworkController.instance.userIds.Count == 2, 30));
             Assert.NotNull(Shown(peer, "DndNetworkController.dmUserId", Globals.user.userId));
+            // The player's join comes back to it and is sent once more; a leave before that settles is joined again.
+            start.Wait(1);
             return peer;
         }
 

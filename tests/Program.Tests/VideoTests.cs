@@ -139,7 +139,7 @@ namespace Program.Tests
             Assert.Equal("Desk Cam", PlayerPrefs.GetString("SavedCamera"));
 
             int fullScreen = PlayerPrefs.GetInt("!FullScreen");
-            start.Wait(1);
+            start.WaitFor("? SwitchCameraController._isInit", "False");
             start.Do("SwitchCameraController.onToggleFullScreen()");
             Assert.Equal(1 - fullScreen, PlayerPrefs.GetInt("!FullScreen"));
 
