@@ -234,6 +234,9 @@ namespace Program.Tests
                     }
                 });
                 Send("update", new Dictionary<string, object> { { "channelId", channelId }, { "userId", userId } });
+                // The server takes a socket's frames in order: once a later frame comes back to it, it is placed.
+                Send("placed", new Dictionary<string, object> { { "channelId", "nobody's" } });
+                Assert.NotNull(WaitFor("\"action\":\"placed\""));
             }
 
             public void Send(string action, Dictionary<string, object> data) =>
