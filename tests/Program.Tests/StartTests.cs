@@ -39,8 +39,14 @@ namespace Program.Tests
         {
             Start start = SignUp("signup@example.com");
             Assert.Equal("True", start.WaitFor("? UIDndGameController.mainMenu", "True"));
-            start.Do("UIDndGameController.showingSettingsWindow(true)");
-            Assert.Equal("ann#1234", start.WaitFor("? TalmeRixAuth.settingsDiscordInputField", "ann#1234"));
+            // The name is saved by a request of its own after the sign-up; the window reads it each time it opens.
+            string discord = "";
+            for (int i = 0; i < 5 && discord != "ann#1234"; i++)
+            {
+                start.Do("UIDndGameController.showingSettingsWindow(true)");
+                discord = start.WaitFor("? TalmeRixAuth.settingsDiscordInputField", "ann#1234", 1);
+            }
+            Assert.Equal("ann#1234", discord);
         }
 
         [Theory]
