@@ -288,7 +288,8 @@ namespace Program.Tests
             Assert.Contains("[TEST] checkversion onError", log);
             Assert.Contains("[Test] connectAnonymousUser user:", log);
             Assert.Contains("addChannel success", log);
-            Assert.Contains("[Test] getChannels count: 1", log);
+            // The server is shared by every test of the run, so channels of others may be listed too.
+            Assert.Matches(@"\[Test\] getChannels count: [1-9]", log);
         }
     }
 }
