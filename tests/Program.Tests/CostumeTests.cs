@@ -14,15 +14,6 @@ namespace Program.Tests
     [Collection("PlayerLoop")]
     public class CostumeTests : RoomTest
     {
-        static Start Host(Start start)
-        {
-            start.Do("UIDndGameController.onTapHostOrJoinButton(true)");
-            start.Do("UIDndGameController.dungeonMasterNameInputField = Gandalf");
-            start.Do("UIDndGameController.onTapEnterServer()");
-            PlayerLoop.RunUntil(() => DndNetworkController.instance.roomCode != "" && !Globals.isConnecting, 5);
-            return start;
-        }
-
         // The NPC rows of the game master's list, the add button left out.
         static List<RightClickNPCSelectionButton> Rows() => UIDndNPCController.instance.dmNPCContainer.Cast<Transform>()
             .Where(row => row.name != "addNPCButton").Select(row => row.GetComponent<RightClickNPCSelectionButton>()).ToList();

@@ -175,15 +175,8 @@ namespace Program.Tests
         [Fact]
         public void InARoomTheRollGoesToTheOthersAboveTheRollersVideoAndInitiativeToTheCombatTracker()
         {
-            var start = SignUp(new Start("TeltaBex"));
-            start.Do("UIDndGameController.onTapHostOrJoinButton(true)");
-            start.Do("UIDndGameController.dungeonMasterNameInputField = Gandalf");
-            start.Do("UIDndGameController.onTapEnterServer()");
-            Assert.True(PlayerLoop.RunUntil(() => DndNetworkController.instance.roomCode != "" && !Globals.isConnecting, 5));
-            using var peer = new Peer("TeltaBex");
-            foreach (string command in new[] { "wait 2" }.Concat(SignUpCommands()).Concat(new[] { "wait 2", "UIDndGameController.onTapHostOrJoinButton(false)",
-                "UIDndGameController.playerRoomCodeInputField = " + DndNetworkController.instance.roomCode, "UIDndGameController.onTapEnterServer()" })) peer.Do(command);
-            Assert.True(PlayerLoop.RunUntil(() => DndNetworkController.instance.userIds.Count == 2, 30));
+            var start = Host(SignUp(new Start("TeltaBex")));
+            using Peer peer = Join();
             string playerId = DndNetworkController.instance.userIds.Single(id => id != Globals.user.userId);
             Assert.True(PlayerLoop.RunUntil(() => FindVideo(playerId) != null, 10));
 

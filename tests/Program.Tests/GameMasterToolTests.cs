@@ -15,15 +15,6 @@ namespace Program.Tests
     [Collection("PlayerLoop")]
     public class GameMasterToolTests : RoomTest
     {
-        static Start Host(Start start)
-        {
-            start.Do("UIDndGameController.onTapHostOrJoinButton(true)");
-            start.Do("UIDndGameController.dungeonMasterNameInputField = Gandalf");
-            start.Do("UIDndGameController.onTapEnterServer()");
-            PlayerLoop.RunUntil(() => DndNetworkController.instance.roomCode != "" && !Globals.isConnecting, 5);
-            return start;
-        }
-
         // A file on another web host, as the network stand-in fetches it: a PNG of a size, or any bytes.
         static string Served(string name, byte[] bytes = null)
         {
@@ -37,10 +28,7 @@ namespace Program.Tests
         public void EffectsReachAllPlayersOrOneAndItemsAndConditionsOnlyTheirTarget()
         {
             Start start = Host(SignUp(new Start("TeltaBex")));
-            using var peer = new Peer("TeltaBex");
-            foreach (string command in new[] { "wait 2" }.Concat(SignUpCommands()).Concat(new[] { "wait 2", "UIDndGameController.onTapHostOrJoinButton(false)",
-                "UIDndGameController.playerRoomCodeInputField = " + DndNetworkController.instance.roomCode, "UIDndGameController.onTapEnterServer()" })) peer.Do(command);
-            Assert.True(PlayerLoop.RunUntil(() => DndNetworkController.instance.userIds.Count == 2, 30));
+            using Peer peer = Join();
 
             start.Do("UIDndPlayerPanelController.onTapCategory(environments)");
             start.Do("UIDndPlayerPanelController.backgroundSelected = forest");

@@ -22,21 +22,11 @@ namespace Program.Tests
         // The game master hosts; with a player, the player joins by the code.
         protected static Start Host(out Peer peer, bool withPlayer = true, bool thirdParty = false)
         {
-            var start = new Start("TeltaBex");
-            start.WaitFor("? TalmeRixAuth.splashScreenCanvas", "False");
-            foreach (string command in SignUpCommands()) start.Do(command);
-            Assert.Equal("True", start.WaitFor("? UIDndGameController.mainMenu", "True"));
-            start.Do("UIDndGameController.onTapHostOrJoinButton(true)");
-            start.Do("UIDndGameController.dungeonMasterNameInputField = Gandalf");
-            start.Do("UIDndGameController.onTapEnterServer()");
-            PlayerLoop.RunUntil(() => DndNetworkController.instance.roomCode != "" && !Globals.isConnecting, 5);
+            Start start = Host(SignUp(new Start("TeltaBex")));
             if (thirdParty) start.Do("UIDndGameController.onTapThirdPartyVideoMode()");
             peer = null;
             if (!withPlayer) return start;
-            peer = new Peer("TeltaBex");
-            foreach (string command in new[] { "wait 2" }.Concat(SignUpCommands()).Concat(new[] { "wait 2", "UIDndGameController.onTapHostOrJoinButton(false)",
-                "UIDndGameController.playerRoomCodeInputField = " + DndNetworkController.instance.roomCode, "UIDndGameController.onTapEnterServer()" })) peer.Do(command);
-            Assert.True(PlayerLoop.RunUntil(() => DndNetworkController.instance.userIds.Count == 2, 30));
+            peer = Join();
             return start;
         }
 

@@ -23,20 +23,6 @@ namespace Program.Tests
             Directory.Delete(files, true);
         }
 
-        static Start Host()
-        {
-            var start = new Start("TeltaBex");
-            start.WaitFor("? TalmeRixAuth.splashScreenCanvas", "False");
-            foreach (string command in new[] { "TalmeRixAuth.onTapShowSignUp()", "TalmeRixAuth.signUpEmailInputField = " + Guid.NewGuid().ToString("N") + "@example.com",
-                "TalmeRixAuth.signUpPasswordInputField = secret123", "TalmeRixAuth.onTapEmailSignUp()" }) start.Do(command);
-            Assert.Equal("True", start.WaitFor("? UIDndGameController.mainMenu", "True"));
-            start.Do("UIDndGameController.onTapHostOrJoinButton(true)");
-            start.Do("UIDndGameController.dungeonMasterNameInputField = Gandalf");
-            start.Do("UIDndGameController.onTapEnterServer()");
-            Assert.True(PlayerLoop.RunUntil(() => DndNetworkController.instance.roomCode != "" && !Globals.isConnecting, 5));
-            return start;
-        }
-
         // Picks a 4x2 PNG in the open upload window and uploads it with the window's own button.
         void Upload(Start start, string upload = "click UploadManager.uploadMediaButton")
         {
@@ -73,7 +59,7 @@ namespace Program.Tests
         [Fact]
         public void DeleteRemovesAnUploadedImageFromTheLibraryAndItsList()
         {
-            Start start = Host();
+            Start start = Host(SignUp(new Start("TeltaBex")));
             start.Do("UIDndImagesController.showUploadCustomBGWindow(true)");
             Upload(start);
             Assert.Equal("1", start.WaitFor("? UIDndImagesController.dmImagesContainer.childCount", "1"));
@@ -86,7 +72,7 @@ namespace Program.Tests
         [Fact]
         public void CopyPlacesACopyBesideItCloseDoesNothingAndAClickBesideOpensNoMenu()
         {
-            Start start = Host();
+            Start start = Host(SignUp(new Start("TeltaBex")));
             start.Do("UIDnd2DCreaturesController.showUploadCustomCreatureWindow(true)");
             Upload(start, "UIDnd2DCreaturesController.onTapUploadBackgroundFile()");
             Assert.Equal("1", start.WaitFor("? UIDnd2DCreaturesController.monster2DGrid.childCount", "1"));
@@ -110,7 +96,7 @@ namespace Program.Tests
         [Fact]
         public void DeleteRemovesABackgroundOrAMapFromItsLibrary()
         {
-            Start start = Host();
+            Start start = Host(SignUp(new Start("TeltaBex")));
             start.Do("UIDndBackgroundController.showUploadCustomBGWindow(true)");
             Upload(start, "UIDndBackgroundController.onTapUploadBackgroundFile()");
             Assert.Equal("1", start.WaitFor("? UIDndBackgroundController.customBGContainer.childCount", "1"));
@@ -129,14 +115,9 @@ namespace Program.Tests
         [Fact]
         public void DeleteRemovesASharedImageFromTheRoomForThePlayers()
         {
-            Start start = Host();
-            var peer = new Peer("TeltaBex");
-            using (peer)
+            Start start = Host(SignUp(new Start("TeltaBex")));
+            using (Peer peer = Join())
             {
-                foreach (string command in new[] { "wait 2", "TalmeRixAuth.onTapShowSignUp()", "TalmeRixAuth.signUpEmailInputField = " + Guid.NewGuid().ToString("N") + "@example.com",
-                    "TalmeRixAuth.signUpPasswordInputField = secret123", "TalmeRixAuth.onTapEmailSignUp()", "wait 2", "UIDndGameController.onTapHostOrJoinButton(false)",
-                    "UIDndGameController.playerRoomCodeInputField = " + DndNetworkController.instance.roomCode, "UIDndGameController.onTapEnterServer()" }) peer.Do(command);
-                Assert.True(PlayerLoop.RunUntil(() => DndNetworkController.instance.userIds.Count == 2, 30));
                 start.Do("UIDndImagesController.showUploadCustomBGWindow(true)");
                 Upload(start);
                 Assert.Equal("1", start.WaitFor("? UIDndImagesController.dmImagesContainer.childCount", "1"));

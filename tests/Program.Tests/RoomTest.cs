@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using DorreRel;
 using TeltaBex;
 using UnityEngine;
@@ -43,6 +44,26 @@ namespace Program.Tests
             foreach (string command in SignUpCommands()) start.Do(command);
             Assert.Equal("True", start.WaitFor("? UIDndGameController.mainMenu", "True"));
             return start;
+        }
+
+        // The game master hosts a room from the main menu.
+        protected static Start Host(Start start)
+        {
+            start.Do("UIDndGameController.onTapHostOrJoinButton(true)");
+            start.Do("UIDndGameController.dungeonMasterNameInputField = Gandalf");
+            start.Do("UIDndGameController.onTapEnterServer()");
+            Assert.True(PlayerLoop.RunUntil(() => DndNetworkController.instance.roomCode != "" && !Globals.isConnecting, 5));
+            return start;
+        }
+
+        // A player's side in its own process: signs up, then joins the room hosted here by its code.
+        protected static Peer Join()
+        {
+            var peer = new Peer("TeltaBex");
+            foreach (string command in new[] { "wait 2" }.Concat(SignUpCommands()).Concat(new[] { "wait 2", "UIDndGameController.onTapHostOrJoinButton(false)",
+                "UIDndGameController.playerRoomCodeInputField = " + DndNetworkController.instance.roomCode, "UIDndGameController.onTapEnterServer()" })) peer.Do(command);
+            Assert.True(PlayerLoop.RunUntil(() => DndNetworkController.instance.userIds.Count == 2, 30));
+            return peer;
         }
 
         // Asks the peer for a value until it shows the expected one, for ten seconds at most.

@@ -22,29 +22,11 @@ namespace Program.Tests
     [Collection("PlayerLoop")]
     public class RoomTests : RoomTest
     {
-        static string Host(Start start)
-        {
-            start.Do("UIDndGameController.onTapHostOrJoinButton(true)");
-            start.Do("UIDndGameController.dungeonMasterNameInputField = Gandalf");
-            start.Do("UIDndGameController.onTapEnterServer()");
-            PlayerLoop.RunUntil(() => DndNetworkController.instance.roomCode != "" && !Globals.isConnecting, 5);
-            return DndNetworkController.instance.roomCode;
-        }
-
-        // A player's side in its own process: signs up, then joins the room by its code.
-        static Peer Join(string code)
-        {
-            var peer = new Peer("TeltaBex");
-            foreach (string command in new[] { "wait 2" }.Concat(SignUpCommands()).Concat(new[] { "wait 2", "UIDndGameController.onTapHostOrJoinButton(false)",
-                "UIDndGameController.playerRoomCodeInputField = " + code, "UIDndGameController.onTapEnterServer()" })) peer.Do(command);
-            return peer;
-        }
-
         static Peer HostAndJoin(Start start, out string code)
         {
-            code = Host(SignUp(start));
-            Peer peer = Join(code);
-            Assert.True(PlayerLoop.RunUntil(() => DndNetworkController.instance.userIds.Count == 2, 30));
+            Host(SignUp(start));
+            code = DndNetworkController.instance.roomCode;
+            Peer peer = Join();
             Assert.NotNull(Shown(peer, "DndNetworkController.dmUserId", Globals.user.userId));
             // The player's join comes back to it and is sent once more; a leave before that settles is joined again.
             start.Wait(1);
@@ -59,8 +41,8 @@ namespace Program.Tests
         [Fact]
         public void TheGameMasterCreatesARoomJoinsItsChannelAndPings()
         {
-            Start start = SignUp(new Start("TeltaBex"));
-            string code = Host(start);
+            Start start = Host(SignUp(new Start("TeltaBex")));
+            string code = DndNetworkController.instance.roomCode;
             Assert.Matches("^[A-Z0-9]{4}$", code);
             Assert.Equal("Room Code: " + code, start.Do("? UIDndGameController.dmRoomCodeText.text"));
             Assert.Equal("True", start.Do("? UIDndGameController.dungeonMasterCanvas"));
@@ -106,8 +88,8 @@ namespace Program.Tests
         [Fact]
         public void PingsKeepTheRosterAndCharacterPropertyRenames()
         {
-            Start start = SignUp(new Start("TeltaBex"));
-            string code = Host(start);
+            Host(SignUp(new Start("TeltaBex")));
+            string code = DndNetworkController.instance.roomCode;
             using var socket = new Socket("rogue", code);
             socket.Send("game", Game("ping", "rogue", code, "Rogue"));
             Assert.NotNull(socket.WaitFor("\"state\":\"join\"", "\"isDM\":true"));
@@ -145,8 +127,8 @@ namespace Program.Tests
         [Fact]
         public void QuittingTheAppInARoomTellsTheRoom()
         {
-            Start start = SignUp(new Start("TeltaBex"));
-            using var socket = new Socket("listener", Host(start));
+            Host(SignUp(new Start("TeltaBex")));
+            using var socket = new Socket("listener", DndNetworkController.instance.roomCode);
             PlayerLoop.Shutdown();
             Assert.NotNull(socket.WaitFor("\"state\":\"userLeft\"", "\"isDM\":true", "\"userId\":\"" + Globals.user.userId + "\""));
         }
@@ -196,7 +178,8 @@ namespace Program.Tests
             StubNetwork.Server = url;
             try
             {
-                string code = Host(SignUp(start));
+                Host(SignUp(start));
+                string code = DndNetworkController.instance.roomCode;
                 server.StopAsync().Wait();
                 Assert.Equal("True", start.WaitFor("? UIWarningController.internetWarning", "True", 10));
 

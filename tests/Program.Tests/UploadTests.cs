@@ -23,19 +23,6 @@ namespace Program.Tests
             Directory.Delete(files, true);
         }
 
-        static Start Host(Start start)
-        {
-            start.WaitFor("? TalmeRixAuth.splashScreenCanvas", "False");
-            foreach (string command in new[] { "TalmeRixAuth.onTapShowSignUp()", "TalmeRixAuth.signUpEmailInputField = " + Guid.NewGuid().ToString("N") + "@example.com",
-                "TalmeRixAuth.signUpPasswordInputField = secret123", "TalmeRixAuth.onTapEmailSignUp()" }) start.Do(command);
-            Assert.Equal("True", start.WaitFor("? UIDndGameController.mainMenu", "True"));
-            start.Do("UIDndGameController.onTapHostOrJoinButton(true)");
-            start.Do("UIDndGameController.dungeonMasterNameInputField = Gandalf");
-            start.Do("UIDndGameController.onTapEnterServer()");
-            Assert.True(PlayerLoop.RunUntil(() => DndNetworkController.instance.roomCode != "" && !Globals.isConnecting, 5));
-            return start;
-        }
-
         // A tiny real file: a 4x2 PNG, a 3x2 GIF, a short WAV or any other bytes.
         string File(string name)
         {
@@ -81,7 +68,7 @@ namespace Program.Tests
         [Fact]
         public void UploadedMusicIsStoredAndListedWithItsTitle()
         {
-            Start start = Host(new Start("TeltaBex"));
+            Start start = Host(SignUp(new Start("TeltaBex")));
             string wav = File("beep.wav");
             start.Do("UIDndAudioController.showUploadCustomAudioWindow()");
             Upload(start, wav, "Tavern Tune");
@@ -99,7 +86,7 @@ namespace Program.Tests
         [Fact]
         public void EachPictureCategoryUploadsIntoItsOwnList()
         {
-            Start start = Host(new Start("TeltaBex"));
+            Start start = Host(SignUp(new Start("TeltaBex")));
             start.Do("UIDndBackgroundController.showUploadCustomBGWindow(true)");
             start.Do("answer " + File("CASTLE.PNG"));
             start.Do("UploadManager.openFile()");
@@ -133,7 +120,7 @@ namespace Program.Tests
         [Fact]
         public void AWrongExtensionOrAMissingMusicTitleKeepsTheUploadButtonOff()
         {
-            Start start = Host(new Start("TeltaBex"));
+            Start start = Host(SignUp(new Start("TeltaBex")));
             start.Do("UIDndAudioController.showUploadCustomAudioWindow()");
             start.Do("answer " + File("notes.txt"));
             start.Do("UploadManager.openFile()");
@@ -158,7 +145,7 @@ namespace Program.Tests
         [Fact]
         public void MusicIsRenamedDeletedAndPickedAndTheLibrarySurvivesARestart()
         {
-            Start start = Host(new Start("TeltaBex"));
+            Start start = Host(SignUp(new Start("TeltaBex")));
             start.Do("UIDndAudioController.showUploadCustomAudioWindow()");
             Upload(start, File("one.wav"), "One");
             start.WaitFor("? UploadManager.uploadingWindow", "False");
@@ -189,22 +176,11 @@ namespace Program.Tests
             Assert.Equal(url, UIDndPlayerPanelController.instance.musicSelected);
         }
 
-        // A player's side in its own process: signs up, then joins the room by its code.
-        static Peer Join(string code)
-        {
-            var peer = new Peer("TeltaBex");
-            foreach (string command in new[] { "wait 2", "TalmeRixAuth.onTapShowSignUp()", "TalmeRixAuth.signUpEmailInputField = " + Guid.NewGuid().ToString("N") + "@example.com",
-                "TalmeRixAuth.signUpPasswordInputField = secret123", "TalmeRixAuth.onTapEmailSignUp()", "wait 2", "UIDndGameController.onTapHostOrJoinButton(false)",
-                "UIDndGameController.playerRoomCodeInputField = " + code, "UIDndGameController.onTapEnterServer()" }) peer.Do(command);
-            Assert.True(PlayerLoop.RunUntil(() => DndNetworkController.instance.userIds.Count == 2, 30));
-            return peer;
-        }
-
         [Fact]
         public void TheGameMasterPlacesResizesAndDeletesASharedImageAndThePlayerSeesEachChange()
         {
-            Start start = Host(new Start("TeltaBex"));
-            using Peer peer = Join(DndNetworkController.instance.roomCode);
+            Start start = Host(SignUp(new Start("TeltaBex")));
+            using Peer peer = Join();
             start.Do("UIDndImagesController.showUploadCustomBGWindow(true)");
             Upload(start, File("door.png"));
             Transform library = UIDndImagesController.instance.dmImagesContainer;
@@ -232,8 +208,8 @@ namespace Program.Tests
         [Fact]
         public void TheGameMasterMovesAndRotatesASharedImageThroughItsDragsAndThePlayerSeesEach()
         {
-            Start start = Host(new Start("TeltaBex"));
-            using Peer peer = Join(DndNetworkController.instance.roomCode);
+            Start start = Host(SignUp(new Start("TeltaBex")));
+            using Peer peer = Join();
             start.Do("UIDndImagesController.showUploadCustomBGWindow(true)");
             Upload(start, File("door.png"));
             Transform library = UIDndImagesController.instance.dmImagesContainer;

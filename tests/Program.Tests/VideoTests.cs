@@ -16,23 +16,15 @@ namespace Program.Tests
     {
         static Start Host()
         {
-            var start = new Start("TeltaBex");
-            start.WaitFor("? TalmeRixAuth.splashScreenCanvas", "False");
-            foreach (string command in SignUpCommands()) start.Do(command);
-            Assert.Equal("True", start.WaitFor("? UIDndGameController.mainMenu", "True"));
-            start.Do("UIDndGameController.onTapHostOrJoinButton(true)");
-            start.Do("UIDndGameController.dungeonMasterNameInputField = Gandalf");
-            start.Do("UIDndGameController.onTapEnterServer()");
-            Assert.True(PlayerLoop.RunUntil(() => DndNetworkController.instance.roomCode != "" && GreenScreenPlayerController.instance.selfVideo != null, 10));
+            Start start = Host(SignUp(new Start("TeltaBex")));
+            Assert.True(PlayerLoop.RunUntil(() => GreenScreenPlayerController.instance.selfVideo != null, 10));
             return start;
         }
 
         // A player's side in its own process, in the room and in its call; gives the player's user id.
         static Peer Join(out string playerId)
         {
-            var peer = new Peer("TeltaBex");
-            foreach (string command in new[] { "wait 2" }.Concat(SignUpCommands()).Concat(new[] { "wait 2", "UIDndGameController.onTapHostOrJoinButton(false)",
-                "UIDndGameController.playerRoomCodeInputField = " + DndNetworkController.instance.roomCode, "UIDndGameController.onTapEnterServer()" })) peer.Do(command);
+            Peer peer = Join();
             Assert.True(PlayerLoop.RunUntil(() => VirtualConferenceCall.instance.ConnectionCount == 1 && Tiles().Any(t => !t.isSelf && t.videoUserId != ""), 30));
             playerId = Tiles().Single(t => !t.isSelf).videoUserId;
             return peer;
