@@ -26,14 +26,7 @@ namespace DorreRel {
         }
 
         /// <summary>Whole numbers arrive as long, others as double; some values (age) are sent as text.</summary>
-        public static int getInt(object obj, string key, int defaultValue = 0) {
-            switch (getObject(obj, key)) {
-                case long whole: return (int)whole;
-                case double number: return (int)number;
-                case string text: return int.TryParse(text, NumberStyles.Integer, CultureInfo.InvariantCulture, out int parsed) ? parsed : defaultValue;
-            }
-            return defaultValue;
-        }
+        public static int getInt(object obj, string key, int defaultValue = 0) => (int)getLong(obj, key, defaultValue);
 
         public static long getLong(object obj, string key, long defaultValue = 0) {
             switch (getObject(obj, key)) {

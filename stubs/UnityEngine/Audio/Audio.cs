@@ -6,23 +6,18 @@ using System.Collections.Generic;
 namespace UnityEngine
 {
     public enum AudioType { UNKNOWN = 0, ACC = 1, AIFF = 2, MOD = 12, MPEG = 13, OGGVORBIS = 14, S3M = 17, WAV = 20, XM = 21 }
-    public enum AudioDataLoadState { Unloaded, Loading, Loaded, Failed }
     public enum FFTWindow { Rectangular, Triangle, Hamming, Hanning, Blackman, BlackmanHarris }
-    public enum AudioRolloffMode { Logarithmic, Linear, Custom }
 
     public class AudioClip : Object
     {
         float[] samplesData = new float[0];
 
         public delegate void PCMReaderCallback(float[] data);
-        public delegate void PCMSetPositionCallback(int position);
 
         public int samples { get; private set; }
         public int channels { get; private set; } = 1;
         public int frequency { get; private set; } = 44100;
         public float length => frequency > 0 ? (float)samples / frequency : 0f;
-        public AudioDataLoadState loadState => AudioDataLoadState.Loaded;
-        public bool LoadAudioData() => true;
 
         public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream)
         {
@@ -42,12 +37,6 @@ namespace UnityEngine
             }
             return true;
         }
-
-        public bool SetData(float[] data, int offsetSamples)
-        {
-            for (int i = 0; i < data.Length && samplesData.Length > 0; i++) samplesData[(offsetSamples * channels + i) % samplesData.Length] = data[i];
-            return true;
-        }
     }
 
     public class AudioSource : Behaviour
@@ -57,19 +46,10 @@ namespace UnityEngine
 
         public AudioClip clip { get; set; }
         public float volume { get; set; } = 1f;
-        public float pitch { get; set; } = 1f;
         public bool loop { get; set; }
         public bool mute { get; set; }
-        public bool playOnAwake { get; set; } = true;
-        public float spatialBlend { get; set; }
-        public float panStereo { get; set; }
         public int priority { get; set; } = 128;
-        public float minDistance { get; set; } = 1f;
         public float maxDistance { get; set; } = 500f;
-        public AudioRolloffMode rolloffMode { get; set; }
-        public bool bypassEffects { get; set; }
-        public bool ignoreListenerVolume { get; set; }
-        public Audio.AudioMixerGroup outputAudioMixerGroup { get; set; }
         public bool isPlaying => playing && (loop || clip == null || time < clip.length);
 
         bool playing;
@@ -84,20 +64,12 @@ namespace UnityEngine
             set { startedAt = Time.time - value; pausedTime = value; }
         }
 
-        public int timeSamples
-        {
-            get => clip == null ? 0 : (int)(time * clip.frequency);
-            set { if (clip != null) time = (float)value / clip.frequency; }
-        }
-
         public void Play() { playing = true; startedAt = Time.time; }
         public void Play(ulong delay) => Play();
-        public void PlayDelayed(float delay) { playing = true; startedAt = Time.time + delay; }
         public void PlayOneShot(AudioClip oneShot) { }
         public void PlayOneShot(AudioClip oneShot, float volumeScale) { }
         public void Stop() { playing = false; pausedTime = 0; }
         public void Pause() { if (playing) pausedTime = time; playing = false; }
-        public void UnPause() { playing = true; startedAt = Time.time - pausedTime; }
 
         // Silent: the spectrum and the output are zero.
         public void GetSpectrumData(float[] samples, int channel, FFTWindow window) => Array.Clear(samples, 0, samples.Length);
@@ -118,16 +90,6 @@ namespace UnityEngine
     public class AudioEchoFilter : Behaviour { public float delay { get; set; } = 500f; public float decayRatio { get; set; } = 0.5f; }
     public class AudioLowPassFilter : Behaviour { public float cutoffFrequency { get; set; } = 5000f; }
 
-    public static class AudioSettings
-    {
-        public static int outputSampleRate { get; set; } = 48000;
-        public static double dspTime => Time.realtimeSinceStartup;
-        public static AudioSpeakerMode speakerMode { get; set; } = AudioSpeakerMode.Stereo;
-        public static void GetDSPBufferSize(out int bufferLength, out int numBuffers) { bufferLength = 1024; numBuffers = 4; }
-    }
-
-    public enum AudioSpeakerMode { Mono = 1, Stereo = 2 }
-
     // The machine has no microphone: the device list is empty and a recording is silence.
     public static class Microphone
     {
@@ -142,10 +104,7 @@ namespace UnityEngine
         }
 
         public static void End(string deviceName) => recording.Remove(deviceName ?? "");
-        public static bool IsRecording(string deviceName) => recording.ContainsKey(deviceName ?? "");
         public static int GetPosition(string deviceName) => recording.TryGetValue(deviceName ?? "", out float at) ? (int)((Time.realtimeSinceStartup - at) * 44100) : 0;
-
-        public static void GetDeviceCaps(string deviceName, out int minFreq, out int maxFreq) { minFreq = 0; maxFreq = 0; }
     }
 }
 
@@ -156,11 +115,9 @@ namespace UnityEngine.Audio
         readonly Dictionary<string, float> values = new Dictionary<string, float>();
         public bool SetFloat(string name, float value) { values[name] = value; return true; }
         public bool GetFloat(string name, out float value) => values.TryGetValue(name, out value);
-        public AudioMixerGroup[] FindMatchingGroups(string subPath) => new AudioMixerGroup[0];
     }
 
     public class AudioMixerGroup : Object
     {
-        public AudioMixer audioMixer { get; set; }
     }
 }

@@ -13,7 +13,6 @@ namespace UnityEngine.Events
     public abstract class UnityEventBase
     {
         public abstract int ListenerCount { get; }
-        public int GetPersistentEventCount() => 0;
         public abstract void RemoveAllListeners();
 
         // As the engine does, a listener on a destroyed object is not called.

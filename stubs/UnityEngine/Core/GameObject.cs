@@ -39,7 +39,6 @@ namespace UnityEngine
         public Transform transform => transformValue;
         public string tag { get; set; } = "Untagged";
         public int layer { get; set; }
-        public bool isStatic { get; set; }
         public SceneManagement.Scene scene => new SceneManagement.Scene(sceneHandle);
 
         public bool activeSelf => activeSelfValue;
@@ -225,10 +224,6 @@ namespace UnityEngine
             }
             return PlayerLoop.SceneObjects().FirstOrDefault(g => g.name == name && g.activeInHierarchy);
         }
-
-        public static GameObject FindWithTag(string tag) => FindGameObjectWithTag(tag);
-        public static GameObject FindGameObjectWithTag(string tag) => PlayerLoop.SceneObjects().FirstOrDefault(g => g.tag == tag && g.activeInHierarchy);
-        public static GameObject[] FindGameObjectsWithTag(string tag) => PlayerLoop.SceneObjects().Where(g => g.tag == tag && g.activeInHierarchy).ToArray();
     }
 
     public enum SendMessageOptions

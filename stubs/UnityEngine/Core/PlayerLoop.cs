@@ -349,11 +349,5 @@ namespace UnityEngine
             mouseOver = mousePressed = null;
             MainThreadId = Thread.CurrentThread.ManagedThreadId;
         }
-
-        // Broadcasts a message to every awake script (OnApplicationFocus, OnApplicationPause).
-        public static void Broadcast(string message, object value)
-        {
-            foreach (Component c in components.Where(c => !c.destroyed && c.enabledCalled).ToArray()) Messages.Call(c, message, new[] { value });
-        }
     }
 }

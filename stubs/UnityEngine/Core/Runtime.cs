@@ -14,11 +14,6 @@ namespace UnityEngine
         public static float unscaledTime { get; private set; }
         public static float unscaledDeltaTime { get; private set; }
         public static float realtimeSinceStartup => PlayerLoop.RealTime;
-        public static float timeSinceLevelLoad => time;
-        public static float smoothDeltaTime => deltaTime;
-        public static float fixedDeltaTime { get; set; } = 0.02f;
-        public static float fixedTime => time;
-        public static float maximumDeltaTime { get; set; } = 0.3333f;
         public static float timeScale { get; set; } = 1f;
         public static int frameCount { get; internal set; }
 
@@ -34,9 +29,6 @@ namespace UnityEngine
     public static class Debug
     {
         static readonly object gate = new object();
-
-        public static bool isDebugBuild => true;
-        public static bool developerConsoleVisible { get; set; }
 
         static void Write(string prefix, object message)
         {
@@ -56,16 +48,12 @@ namespace UnityEngine
         public static void LogError(object message, Object context) => Write("Error: ", message);
         public static void LogException(Exception exception) => Write("Exception: ", exception.GetType().Name + ": " + exception.Message + " " + FirstFrame(exception));
         public static void LogException(Exception exception, Object context) => LogException(exception);
-        public static void LogFormat(string format, params object[] args) => Write("", string.Format(format, args));
-        public static void LogWarningFormat(string format, params object[] args) => Write("Warning: ", string.Format(format, args));
-        public static void LogErrorFormat(string format, params object[] args) => Write("Error: ", string.Format(format, args));
         public static void DrawLine(Vector3 start, Vector3 end) { }
         public static void DrawLine(Vector3 start, Vector3 end, Color color) { }
         public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration) { }
         public static void DrawRay(Vector3 start, Vector3 dir) { }
         public static void DrawRay(Vector3 start, Vector3 dir, Color color) { }
         public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration) { }
-        public static void Break() { }
 
         static string FirstFrame(Exception e)
         {
@@ -95,11 +83,6 @@ namespace UnityEngine
         ReachableViaLocalAreaNetwork
     }
 
-    public enum SystemLanguage
-    {
-        English = 10
-    }
-
     public static class Application
     {
         static string DataRoot
@@ -114,28 +97,19 @@ namespace UnityEngine
         }
 
         public static string persistentDataPath => DataRoot;
-        public static string temporaryCachePath => Directory.CreateDirectory(Path.Combine(DataRoot, "cache")).FullName;
-        public static string dataPath => Path.Combine(DataRoot, "Data");
         public static string streamingAssetsPath => Path.Combine(AppContext.BaseDirectory, "StreamingAssets");
         public static string absoluteURL => "";
         public static RuntimePlatform platform => RuntimePlatform.LinuxPlayer;
         public static bool isPlaying => true;
-        public static bool isEditor => false;
-        public static bool isMobilePlatform => false;
         public static bool isFocused => true;
         public static string version { get; set; } = "1.0";
-        public static string productName => "Program";
-        public static string companyName => "";
         public static string identifier => "";
-        public static string unityVersion => "stand-in";
         public static int targetFrameRate { get; set; } = -1;
         public static bool runInBackground { get; set; }
         public static NetworkReachability internetReachability => Networking.StubNetwork.Reachable ? NetworkReachability.ReachableViaLocalAreaNetwork : NetworkReachability.NotReachable;
-        public static SystemLanguage systemLanguage => SystemLanguage.English;
 
         public static event Action quitting;
         public static event Action<string> deepLinkActivated;
-        public static event Action<bool> focusChanged;
 
         public static void OpenURL(string url) => Debug.Log("OpenURL " + url);
 
@@ -143,8 +117,6 @@ namespace UnityEngine
         public static void Quit(int exitCode) => PlayerLoop.RequestQuit();
 
         internal static void RaiseQuitting() => quitting?.Invoke();
-        internal static void RaiseDeepLink(string url) => deepLinkActivated?.Invoke(url);
-        internal static void RaiseFocus(bool focus) => focusChanged?.Invoke(focus);
     }
 
     public static class PlayerPrefs
@@ -230,17 +202,10 @@ namespace UnityEngine
     {
         public static int width { get; private set; } = 1920;
         public static int height { get; private set; } = 1080;
-        public static float dpi => 96f;
         public static bool fullScreen { get; set; }
         public static FullScreenMode fullScreenMode { get; set; } = FullScreenMode.Windowed;
         public static ScreenOrientation orientation { get; set; } = ScreenOrientation.LandscapeLeft;
         public static int sleepTimeout { get; set; }
-        public static Resolution currentResolution => new Resolution { width = width, height = height, refreshRate = 60 };
-        public static Rect safeArea => new Rect(0, 0, width, height);
-        public static bool autorotateToPortrait { get; set; }
-        public static bool autorotateToPortraitUpsideDown { get; set; }
-        public static bool autorotateToLandscapeLeft { get; set; }
-        public static bool autorotateToLandscapeRight { get; set; }
 
         public static void SetResolution(int w, int h, bool full)
         {
@@ -261,6 +226,5 @@ namespace UnityEngine
     public static class SleepTimeout
     {
         public const int NeverSleep = -1;
-        public const int SystemSetting = -2;
     }
 }

@@ -20,8 +20,6 @@ namespace UnityEngine.SceneManagement
 
         public int handle => handleValue;
         public string name => SceneManager.NameOf(handleValue);
-        public bool isLoaded => SceneManager.IsLoaded(handleValue);
-        public int buildIndex => new List<string>(PlayerLoop.Scenes.Keys).IndexOf(name);
         public bool IsValid() => handleValue != 0;
 
         public GameObject[] GetRootGameObjects()
@@ -47,13 +45,9 @@ namespace UnityEngine.SceneManagement
 
         public static event UnityAction<Scene, LoadSceneMode> sceneLoaded;
         public static event UnityAction<Scene> sceneUnloaded;
-        public static event UnityAction<Scene, Scene> activeSceneChanged;
-
-        public static int sceneCount => loaded.Count;
 
         internal static void Register(int handle, string name) => names[handle] = name;
         internal static string NameOf(int handle) => names.TryGetValue(handle, out string n) ? n : "";
-        internal static bool IsLoaded(int handle) => loaded.Contains(handle);
 
         internal static void Loaded(int handle, bool additive)
         {
@@ -66,23 +60,10 @@ namespace UnityEngine.SceneManagement
             sceneLoaded?.Invoke(new Scene(handle), additive ? LoadSceneMode.Additive : LoadSceneMode.Single);
         }
 
-        public static Scene GetActiveScene() => new Scene(PlayerLoop.activeSceneHandle);
-
         public static Scene GetSceneByName(string name)
         {
             foreach (int h in loaded) if (names[h] == name) return new Scene(h);
             return new Scene(0);
-        }
-
-        public static Scene GetSceneAt(int index) => new Scene(new List<int>(loaded)[index]);
-
-        public static bool SetActiveScene(Scene scene)
-        {
-            if (!loaded.Contains(scene.handle)) return false;
-            Scene old = GetActiveScene();
-            PlayerLoop.activeSceneHandle = scene.handle;
-            activeSceneChanged?.Invoke(old, scene);
-            return true;
         }
 
         public static void LoadScene(string sceneName) => LoadScene(sceneName, LoadSceneMode.Single);

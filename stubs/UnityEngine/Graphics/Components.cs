@@ -11,15 +11,11 @@ namespace UnityEngine
 
         public bool enabled { get; set; } = true;
         public Material material { get => materialsValue.Length > 0 ? materialsValue[0] : null; set => materialsValue = new[] { value }; }
-        public Material sharedMaterial { get => material; set => material = value; }
         public Material[] materials { get => materialsValue; set => materialsValue = value ?? new Material[0]; }
-        public Material[] sharedMaterials { get => materialsValue; set => materialsValue = value ?? new Material[0]; }
         public Bounds bounds => new Bounds(transform.position, transform.lossyScale);
         public bool isVisible => enabled && gameObject.activeInHierarchy;
         public int sortingOrder { get; set; }
         public string sortingLayerName { get; set; } = "Default";
-        public bool receiveShadows { get; set; }
-        public Rendering.ShadowCastingMode shadowCastingMode { get; set; }
     }
 
     public class MeshRenderer : Renderer { }
@@ -35,15 +31,12 @@ namespace UnityEngine
         readonly Dictionary<int, float> weights = new Dictionary<int, float>();
         public Mesh sharedMesh { get; set; } = new Mesh();
         public void SetBlendShapeWeight(int index, float value) => weights[index] = value;
-        public float GetBlendShapeWeight(int index) => weights.TryGetValue(index, out float v) ? v : 0f;
     }
 
     public class SpriteRenderer : Renderer
     {
         public Sprite sprite { get; set; }
         public Color color { get; set; } = Color.white;
-        public bool flipX { get; set; }
-        public bool flipY { get; set; }
         public Vector2 size { get; set; } = Vector2.one;
         public SpriteDrawMode drawMode { get; set; }
     }
@@ -54,41 +47,29 @@ namespace UnityEngine
     {
         // A new line has the engine's two points.
         Vector3[] positions = { Vector3.zero, Vector3.forward };
-        public int positionCount { get => positions.Length; set => Array.Resize(ref positions, value); }
-        public float startWidth { get; set; } = 1f;
-        public float endWidth { get; set; } = 1f;
-        public float widthMultiplier { get; set; } = 1f;
         public Color startColor { get; set; } = Color.white;
         public Color endColor { get; set; } = Color.white;
-        public bool useWorldSpace { get; set; } = true;
         public bool loop { get; set; }
         public void SetPosition(int index, Vector3 position) => positions[index] = position;
         public Vector3 GetPosition(int index) => positions[index];
-        public void SetPositions(Vector3[] p) { positions = (Vector3[])p.Clone(); }
-        public int GetPositions(Vector3[] p) { Array.Copy(positions, p, Math.Min(p.Length, positions.Length)); return positions.Length; }
     }
 
     public class TrailRenderer : Renderer
     {
         public float time { get; set; } = 5f;
-        public bool emitting { get; set; } = true;
         public void Clear() { }
     }
 
     public class ParticleSystem : Component
     {
         public bool isPlaying { get; private set; }
-        public bool isStopped => !isPlaying;
         public void Play() => isPlaying = true;
         public void Play(bool withChildren) => isPlaying = true;
         public void Stop() => isPlaying = false;
         public void Stop(bool withChildren) => isPlaying = false;
         public void Pause() => isPlaying = false;
         public void Clear() { }
-        public void Emit(int count) { }
     }
-
-    public enum CameraClearFlags { Skybox = 1, Color = 2, SolidColor = 2, Depth = 3, Nothing = 4 }
 
     public class Camera : Behaviour
     {
@@ -109,7 +90,6 @@ namespace UnityEngine
 
         public static Camera current => main;
         public static Camera[] allCameras => cameras.FindAll(c => !c.destroyed && c.isActiveAndEnabled).ToArray();
-        public static int allCamerasCount => allCameras.Length;
 
         public float fieldOfView { get; set; } = 60f;
         public float nearClipPlane { get; set; } = 0.3f;
@@ -118,17 +98,11 @@ namespace UnityEngine
         public float orthographicSize { get; set; } = 5f;
         public float depth { get; set; }
         public int cullingMask { get; set; } = -1;
-        public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
-        public Color backgroundColor { get; set; } = Color.black;
         public RenderTexture targetTexture { get; set; }
         public Rect rect { get; set; } = new Rect(0, 0, 1, 1);
         public int pixelWidth => targetTexture != null ? targetTexture.width : Screen.width;
         public int pixelHeight => targetTexture != null ? targetTexture.height : Screen.height;
-        public Rect pixelRect => new Rect(0, 0, pixelWidth, pixelHeight);
         public float aspect { get => (float)pixelWidth / Math.Max(1, pixelHeight); set { } }
-        public bool allowHDR { get; set; }
-        public bool allowMSAA { get; set; }
-        public DepthTextureMode depthTextureMode { get; set; }
 
         public void Render() { }
 
@@ -149,19 +123,12 @@ namespace UnityEngine
             return new Vector3((local.x / (h * aspect) + 1) * 0.5f * pixelWidth, (local.y / h + 1) * 0.5f * pixelHeight, local.z);
         }
 
-        public Vector3 ViewportToWorldPoint(Vector3 p) => ScreenToWorldPoint(new Vector3(p.x * pixelWidth, p.y * pixelHeight, p.z));
-        public Vector3 WorldToViewportPoint(Vector3 p) { Vector3 s = WorldToScreenPoint(p); return new Vector3(s.x / pixelWidth, s.y / pixelHeight, s.z); }
-        public Vector3 ScreenToViewportPoint(Vector3 p) => new Vector3(p.x / pixelWidth, p.y / pixelHeight, p.z);
-        public Vector3 ViewportToScreenPoint(Vector3 p) => new Vector3(p.x * pixelWidth, p.y * pixelHeight, p.z);
-
         public Ray ScreenPointToRay(Vector3 p)
         {
             Vector3 near = ScreenToWorldPoint(new Vector3(p.x, p.y, nearClipPlane));
             Vector3 far = ScreenToWorldPoint(new Vector3(p.x, p.y, farClipPlane));
             return new Ray(near, far - near);
         }
-
-        public Ray ViewportPointToRay(Vector3 p) => ScreenPointToRay(ViewportToScreenPoint(p));
     }
 
     [Flags] public enum DepthTextureMode { None = 0, Depth = 1, DepthNormals = 2 }
@@ -173,7 +140,6 @@ namespace UnityEngine
         public float intensity { get; set; } = 1f;
         public Color color { get; set; } = Color.white;
         public float range { get; set; } = 10f;
-        public float spotAngle { get; set; } = 30f;
         public LightType type { get; set; } = LightType.Point;
         public LightShadows shadows { get; set; }
     }
@@ -186,7 +152,6 @@ namespace UnityEngine
         public Texture texture { get; set; }
         public int RenderProbe() => 0;
         public int RenderProbe(RenderTexture target) => 0;
-        public bool IsFinishedRendering(int renderId) => true;
     }
 
     public class Skybox : Behaviour { public Material material { get; set; } }
@@ -194,11 +159,8 @@ namespace UnityEngine
     public static class RenderSettings
     {
         public static Material skybox { get; set; }
-        public static Color ambientLight { get; set; } = Color.gray;
-        public static float ambientIntensity { get; set; } = 1f;
         public static bool fog { get; set; }
         public static Color fogColor { get; set; } = Color.gray;
-        public static float fogDensity { get; set; }
     }
 
     public enum ColorSpace { Uninitialized = -1, Gamma = 0, Linear = 1 }
@@ -210,7 +172,6 @@ namespace UnityEngine
         public static int antiAliasing { get; set; }
         public static string[] names => new[] { "Low", "Medium", "High" };
         static int level = 2;
-        public static int GetQualityLevel() => level;
         public static void SetQualityLevel(int index) => level = index;
         public static void SetQualityLevel(int index, bool applyExpensiveChanges) => level = index;
     }
@@ -219,7 +180,6 @@ namespace UnityEngine
     {
         public static void Blit(Texture source, RenderTexture dest) { }
         public static void Blit(Texture source, RenderTexture dest, Material mat) { }
-        public static void CopyTexture(Texture src, Texture dst) { }
 
         // Scales a texture into another: the stand-in keeps no image, so only the sizes matter.
         public static bool ConvertTexture(Texture src, Texture dst) => src != null && dst != null;
@@ -256,23 +216,11 @@ namespace UnityEngine
         }
     }
 
-    public static class Gizmos
-    {
-        public static Color color { get; set; }
-        public static void DrawLine(Vector3 from, Vector3 to) { }
-        public static void DrawWireSphere(Vector3 center, float radius) { }
-        public static void DrawWireCube(Vector3 center, Vector3 size) { }
-        public static void DrawSphere(Vector3 center, float radius) { }
-        public static void DrawCube(Vector3 center, Vector3 size) { }
-    }
-
     public enum CursorMode { Auto, ForceSoftware }
-    public enum CursorLockMode { None, Locked, Confined }
 
     public static class Cursor
     {
         public static bool visible { get; set; } = true;
-        public static CursorLockMode lockState { get; set; }
         public static Texture2D current { get; private set; }
         public static void SetCursor(Texture2D texture, Vector2 hotspot, CursorMode cursorMode) => current = texture;
     }
@@ -295,28 +243,15 @@ namespace UnityEngine
         string state = "";
 
         public float speed { get; set; } = 1f;
-        public RuntimeAnimatorController runtimeAnimatorController { get; set; }
         public Avatar avatar { get; set; }
-        public bool applyRootMotion { get; set; }
 
-        public void SetTrigger(string name) => parameters[name] = true;
-        public void ResetTrigger(string name) => parameters.Remove(name);
-        public void SetBool(string name, bool value) => parameters[name] = value;
-        public bool GetBool(string name) => parameters.TryGetValue(name, out object v) && v is bool b && b;
         public void SetFloat(string name, float value) => parameters[name] = value;
         public float GetFloat(string name) => parameters.TryGetValue(name, out object v) && v is float f ? f : 0f;
-        public void SetInteger(string name, int value) => parameters[name] = value;
-        public int GetInteger(string name) => parameters.TryGetValue(name, out object v) && v is int i ? i : 0;
         public void Play(string stateName) => state = stateName;
         public void Play(string stateName, int layer) => state = stateName;
         public void Play(string stateName, int layer, float normalizedTime) => state = stateName;
-        public void CrossFade(string stateName, float duration) => state = stateName;
-        public void Rebind() => parameters.Clear();
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) => new AnimatorStateInfo { state = state, normalizedTime = 1f };
-        public Transform GetBoneTransform(HumanBodyBones bone) => null;
     }
-
-    public enum HumanBodyBones { Hips = 0, Head = 10, LeftEye = 21, RightEye = 22, Jaw = 23 }
 
     public class Animation : Behaviour
     {
@@ -361,8 +296,6 @@ namespace UnityEngine
         public float requestedFPS { get; set; }
         public bool isPlaying { get; private set; }
         public bool didUpdateThisFrame => isPlaying;
-        public int videoRotationAngle => 0;
-        public bool videoVerticallyMirrored => false;
 
         public void Play() { isPlaying = true; width = Math.Max(16, requestedWidth); height = Math.Max(16, requestedHeight); }
         public void Pause() => isPlaying = false;
@@ -375,5 +308,4 @@ namespace UnityEngine
 
 namespace UnityEngine.Rendering
 {
-    public enum ShadowCastingMode { Off, On, TwoSided, ShadowsOnly }
 }

@@ -5,8 +5,6 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum FilterMode { Point, Bilinear, Trilinear }
-    public enum TextureWrapMode { Repeat, Clamp, Mirror, MirrorOnce }
     public enum TextureFormat { Alpha8 = 1, ARGB4444 = 2, RGB24 = 3, RGBA32 = 4, ARGB32 = 5, RGB565 = 7, R16 = 9, DXT1 = 10, DXT5 = 12, RGBA4444 = 13, BGRA32 = 14, RFloat = 18, RGBAFloat = 20 }
     public enum RenderTextureFormat { ARGB32 = 0, Depth = 1, ARGBHalf = 2, Default = 7, RGB565 = 4, ARGBFloat = 11, RFloat = 14, BGRA32 = 20 }
     public enum RenderTextureReadWrite { Default, Linear, sRGB }
@@ -15,10 +13,6 @@ namespace UnityEngine
     {
         public virtual int width { get; set; }
         public virtual int height { get; set; }
-        public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
-        public TextureWrapMode wrapMode { get; set; }
-        public int anisoLevel { get; set; }
-        public int mipmapCount => 1;
         public IntPtr GetNativeTexturePtr() => IntPtr.Zero;
     }
 
@@ -32,10 +26,6 @@ namespace UnityEngine
         Texture2D() : this(2, 2) { }
 
         public TextureFormat format { get; private set; }
-        public bool isReadable => true;
-
-        public static Texture2D whiteTexture => Filled(Color.white);
-        public static Texture2D blackTexture => Filled(Color.black);
 
         static Texture2D Filled(Color c)
         {
@@ -95,11 +85,6 @@ namespace UnityEngine
             for (int j = 0; j < blockHeight; j++) for (int i = 0; i < blockWidth; i++) SetPixel(x + i, y + j, colors[j * blockWidth + i]);
         }
 
-        public void SetPixels32(Color32[] colors)
-        {
-            for (int i = 0; i < Math.Min(colors.Length, pixels.Length); i++) pixels[i] = colors[i];
-        }
-
         public void Apply() { }
         public void Apply(bool updateMipmaps) { }
         public void Apply(bool updateMipmaps, bool makeNoLongerReadable) { }
@@ -107,16 +92,6 @@ namespace UnityEngine
         // Reads the pixels of the active render target: the stand-in renders nothing, so they stay blank.
         public void ReadPixels(Rect source, int destX, int destY) { }
         public void ReadPixels(Rect source, int destX, int destY, bool recalculateMipMaps) { }
-
-        public byte[] GetRawTextureData()
-        {
-            var data = new byte[pixels.Length * 4];
-            for (int i = 0; i < pixels.Length; i++)
-            {
-                data[i * 4] = pixels[i].r; data[i * 4 + 1] = pixels[i].g; data[i * 4 + 2] = pixels[i].b; data[i * 4 + 3] = pixels[i].a;
-            }
-            return data;
-        }
 
         public void LoadRawTextureData(byte[] data)
         {
@@ -214,12 +189,8 @@ namespace UnityEngine
         public int depth { get; set; }
         public RenderTextureFormat format { get; set; }
         public int antiAliasing { get; set; } = 1;
-        public bool useMipMap { get; set; }
-        public bool enableRandomWrite { get; set; }
         public bool Create() => true;
         public void Release() { }
-        public bool IsCreated() => true;
-        public void DiscardContents() { }
         public static RenderTexture GetTemporary(int width, int height) => new RenderTexture(width, height, 0);
         public static RenderTexture GetTemporary(int width, int height, int depth) => new RenderTexture(width, height, depth);
         public static RenderTexture GetTemporary(int width, int height, int depth, RenderTextureFormat format) => new RenderTexture(width, height, depth, format);
@@ -233,7 +204,6 @@ namespace UnityEngine
         public Vector2 pivot { get; private set; }
         public float pixelsPerUnit { get; private set; } = 100f;
         public Bounds bounds => new Bounds(Vector3.zero, new Vector3(rect.width / pixelsPerUnit, rect.height / pixelsPerUnit, 0));
-        public Rect textureRect => rect;
 
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => Create(texture, rect, pivot, 100f);
 
@@ -250,7 +220,6 @@ namespace UnityEngine
     public class Shader : Object
     {
         public static Shader Find(string name) => new Shader { name = name };
-        public static int PropertyToID(string name) => name.GetHashCode();
     }
 
     public class Material : Object
@@ -264,9 +233,6 @@ namespace UnityEngine
         public Shader shader { get; set; }
         public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
         public Texture mainTexture { get => GetTexture("_MainTex"); set => SetTexture("_MainTex", value); }
-        public Vector2 mainTextureScale { get; set; } = Vector2.one;
-        public Vector2 mainTextureOffset { get; set; }
-        public int renderQueue { get; set; }
 
         public void SetColor(string name, Color value) => properties[name] = value;
         public Color GetColor(string name) => properties.TryGetValue(name, out object v) && v is Color c ? c : Color.white;
@@ -275,28 +241,14 @@ namespace UnityEngine
         public float GetFloat(string name) => properties.TryGetValue(name, out object v) && v is float f ? f : 0f;
         public void SetInt(string name, int value) => properties[name] = (float)value;
         public int GetInt(string name) => (int)GetFloat(name);
-        public void SetVector(string name, Vector4 value) => properties[name] = value;
-        public Vector4 GetVector(string name) => properties.TryGetValue(name, out object v) && v is Vector4 f ? f : Vector4.zero;
         public void SetTexture(string name, Texture value) => properties[name] = value;
         public void SetTexture(int id, Texture value) => properties[id.ToString()] = value;
         public Texture GetTexture(string name) => properties.TryGetValue(name, out object v) ? v as Texture : null;
-        public bool HasProperty(string name) => properties.ContainsKey(name);
-        public void EnableKeyword(string keyword) => properties["#" + keyword] = true;
-        public void DisableKeyword(string keyword) => properties.Remove("#" + keyword);
-        public bool IsKeywordEnabled(string keyword) => properties.ContainsKey("#" + keyword);
     }
 
     public class Mesh : Object
     {
-        public Vector3[] vertices { get; set; } = new Vector3[0];
-        public int[] triangles { get; set; } = new int[0];
-        public Vector2[] uv { get; set; } = new Vector2[0];
         public Bounds bounds { get; set; } = new Bounds(Vector3.zero, Vector3.one);
-        public int blendShapeCount => 0;
-        public void RecalculateBounds() { }
-        public void RecalculateNormals() { }
-        public int GetBlendShapeIndex(string name) => -1;
-        public string GetBlendShapeName(int index) => "";
     }
 
     public class ScriptableObject : Object
@@ -327,7 +279,6 @@ namespace UnityEngine
         public AnimationCurve(params Keyframe[] keys) { this.keys = keys ?? new Keyframe[0]; }
 
         public static AnimationCurve Linear(float timeStart, float valueStart, float timeEnd, float valueEnd) => new AnimationCurve(new Keyframe(timeStart, valueStart), new Keyframe(timeEnd, valueEnd));
-        public static AnimationCurve EaseInOut(float timeStart, float valueStart, float timeEnd, float valueEnd) => Linear(timeStart, valueStart, timeEnd, valueEnd);
 
         // Piecewise-linear between the keys.
         public float Evaluate(float time)
@@ -351,11 +302,5 @@ namespace UnityEngine
         public float time;
         public float value;
         public Keyframe(float time, float value) { this.time = time; this.value = value; }
-    }
-
-    [Serializable]
-    public class Gradient
-    {
-        public Color Evaluate(float time) => Color.white;
     }
 }

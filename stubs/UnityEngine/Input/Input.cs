@@ -20,11 +20,8 @@ namespace UnityEngine
 
     public struct Touch
     {
-        public int fingerId { get; set; }
         public Vector2 position { get; set; }
-        public Vector2 deltaPosition { get; set; }
         public TouchPhase phase { get; set; }
-        public int tapCount { get; set; }
     }
 
     public static class Input
@@ -38,18 +35,8 @@ namespace UnityEngine
         static readonly Dictionary<string, float> axes = new Dictionary<string, float>();
 
         public static Vector3 mousePosition { get; set; }
-        public static Vector2 mouseScrollDelta => new Vector2(0, GetAxis("Mouse ScrollWheel") * 10f);
         public static int touchCount => 0;
         public static Touch[] touches => new Touch[0];
-        public static bool touchSupported => false;
-        public static bool mousePresent => true;
-        public static bool multiTouchEnabled { get; set; }
-        public static string inputString => "";
-        public static bool anyKey => Sync().Count > 0;
-        public static bool anyKeyDown { get { Sync(); return down.Count > 0; } }
-        public static Vector3 acceleration => Vector3.zero;
-
-        public static Touch GetTouch(int index) => throw new ArgumentException("Index out of bounds.");
 
         // Holds a key (or a mouse button) for the current frame: down now, up in the next frame.
         public static void Press(KeyCode key)
@@ -113,8 +100,6 @@ namespace UnityEngine
         public static bool GetMouseButtonDown(int button) => GetKeyDown(KeyCode.Mouse0 + button);
         public static bool GetMouseButtonUp(int button) => GetKeyUp(KeyCode.Mouse0 + button);
         public static bool GetButton(string name) => name == "Submit" ? GetKey(KeyCode.Return) : name == "Fire1" && GetKey(KeyCode.Mouse0);
-        public static bool GetButtonDown(string name) => name == "Submit" ? GetKeyDown(KeyCode.Return) : name == "Fire1" && GetKeyDown(KeyCode.Mouse0);
-        public static bool GetButtonUp(string name) => name == "Submit" ? GetKeyUp(KeyCode.Return) : name == "Fire1" && GetKeyUp(KeyCode.Mouse0);
 
         public static float GetAxis(string name)
         {
@@ -122,6 +107,5 @@ namespace UnityEngine
             return axes.TryGetValue(name, out float v) ? v : 0f;
         }
 
-        public static float GetAxisRaw(string name) => GetAxis(name);
     }
 }

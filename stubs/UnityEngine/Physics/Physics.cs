@@ -8,9 +8,6 @@ namespace UnityEngine
 {
     public enum ForceMode { Force = 0, Impulse = 1, VelocityChange = 2, Acceleration = 5 }
 
-    [Flags]
-    public enum RigidbodyConstraints { None = 0, FreezePositionX = 2, FreezePositionY = 4, FreezePositionZ = 8, FreezeRotationX = 16, FreezeRotationY = 32, FreezeRotationZ = 64, FreezePosition = 14, FreezeRotation = 112, FreezeAll = 126 }
-
     public class Rigidbody : Component
     {
         static readonly List<Rigidbody> bodies = new List<Rigidbody>();
@@ -27,11 +24,8 @@ namespace UnityEngine
         public float mass { get; set; } = 1f;
         public float drag { get; set; }
         public float angularDrag { get; set; } = 0.05f;
-        public bool useGravity { get; set; } = true;
         public bool isKinematic { get; set; }
-        public bool detectCollisions { get; set; } = true;
         public float maxAngularVelocity { get; set; } = 7f;
-        public RigidbodyConstraints constraints { get; set; }
         public Vector3 position { get => transform.position; set => transform.position = value; }
         public Quaternion rotation { get => transform.rotation; set => transform.rotation = value; }
 
@@ -52,11 +46,7 @@ namespace UnityEngine
             angularVelocity = Vector3.ClampMagnitude(angularVelocity, maxAngularVelocity);
         }
 
-        public void MovePosition(Vector3 p) => position = p;
-        public void MoveRotation(Quaternion r) => rotation = r;
-        public bool IsSleeping() => velocity == Vector3.zero && angularVelocity == Vector3.zero;
         public void Sleep() { velocity = Vector3.zero; angularVelocity = Vector3.zero; }
-        public void WakeUp() { }
 
         // One step per frame: move, turn, then slow down; below a small speed the body rests at zero.
         static void Simulate()
@@ -80,7 +70,6 @@ namespace UnityEngine
     public class Collider : Component
     {
         public bool enabled { get; set; } = true;
-        public bool isTrigger { get; set; }
         public Rigidbody attachedRigidbody => GetComponentInParent<Rigidbody>();
         public PhysicMaterial material { get; set; }
         public virtual Bounds bounds => new Bounds(transform.position, transform.lossyScale);
@@ -91,12 +80,6 @@ namespace UnityEngine
             if (!bounds.IntersectRay(ray, out float d) || d > maxDistance) return false;
             hitInfo = new RaycastHit { point = ray.GetPoint(d), distance = d, collider = this, normal = -ray.direction };
             return true;
-        }
-
-        public Vector3 ClosestPoint(Vector3 position)
-        {
-            Bounds b = bounds;
-            return Vector3.Max(b.min, Vector3.Min(b.max, position));
         }
     }
 
@@ -124,14 +107,10 @@ namespace UnityEngine
     public class MeshCollider : Collider
     {
         public Mesh sharedMesh { get; set; }
-        public bool convex { get; set; }
     }
 
     public class PhysicMaterial : Object
     {
-        public float bounciness { get; set; }
-        public float dynamicFriction { get; set; } = 0.6f;
-        public float staticFriction { get; set; } = 0.6f;
     }
 
     public struct RaycastHit
@@ -162,9 +141,7 @@ namespace UnityEngine
 
     public static class Physics
     {
-        public static Vector3 gravity { get; set; } = new Vector3(0, -9.81f, 0);
         public static bool autoSimulation { get; set; } = true;
-        public const int DefaultRaycastLayers = -5;
 
         public static bool Raycast(Ray ray) => Raycast(ray, out _, float.PositiveInfinity);
         public static bool Raycast(Ray ray, float maxDistance) => Raycast(ray, out _, maxDistance);
@@ -199,7 +176,5 @@ namespace UnityEngine
     public static class LayerMask
     {
         public static int NameToLayer(string layerName) => layerName == "UI" ? 5 : layerName == "Default" ? 0 : -1;
-        public static string LayerToName(int layer) => layer == 5 ? "UI" : layer == 0 ? "Default" : "";
-        public static int GetMask(params string[] layerNames) => layerNames.Aggregate(0, (m, n) => NameToLayer(n) >= 0 ? m | 1 << NameToLayer(n) : m);
     }
 }

@@ -21,8 +21,6 @@ namespace TMPro
     [Flags]
     public enum FontStyles { Normal = 0, Bold = 1, Italic = 2, Underline = 4, LowerCase = 8, UpperCase = 16, SmallCaps = 32, Strikethrough = 64 }
 
-    public enum TextOverflowModes { Overflow, Ellipsis, Masking, Truncate, ScrollRect, Page, Linked }
-
     public class TMP_FontAsset : ScriptableObject { }
     public class TMP_SpriteAsset : ScriptableObject { }
 
@@ -32,28 +30,14 @@ namespace TMPro
 
         public virtual string text { get => textValue; set => textValue = value ?? ""; }
         public TMP_FontAsset font { get; set; }
-        public Material fontSharedMaterial { get; set; }
-        public Material fontMaterial { get; set; }
         public float fontSize { get; set; } = 36f;
-        public float fontSizeMin { get; set; } = 18f;
-        public float fontSizeMax { get; set; } = 72f;
-        public bool enableAutoSizing { get; set; }
         public FontStyles fontStyle { get; set; }
         public TextAlignmentOptions alignment { get; set; } = TextAlignmentOptions.TopLeft;
         public bool richText { get; set; } = true;
-        public bool enableWordWrapping { get; set; } = true;
-        public TextOverflowModes overflowMode { get; set; }
-        public int maxVisibleCharacters { get; set; } = 99999;
-        public float characterSpacing { get; set; }
         public float lineSpacing { get; set; }
         public Vector4 margin { get; set; }
-        public Color32 faceColor { get; set; } = new Color32(255, 255, 255, 255);
-        public Color outlineColor { get; set; }
-        public float outlineWidth { get; set; }
-        public bool isRightToLeftText { get; set; }
         public float preferredWidth => textValue.Length * fontSize * 0.5f;
         public float preferredHeight => fontSize * (1 + textValue.Count(ch => ch == '\n'));
-        public bool isTextOverflowing => false;
 
         public void SetText(string sourceText) => text = sourceText;
         public void SetText(string sourceText, float arg0) => text = Format(sourceText, arg0);
@@ -90,9 +74,6 @@ namespace TMPro
     public class TMP_InputField : Selectable, ISubmitHandler
     {
         public enum ContentType { Standard, Autocorrected, IntegerNumber, DecimalNumber, Alphanumeric, Name, EmailAddress, Password, Pin, Custom }
-        public enum LineType { SingleLine, MultiLineSubmit, MultiLineNewline }
-        public enum InputType { Standard, AutoCorrect, Password }
-        public enum CharacterValidation { None, Digit, Integer, Decimal, Alphanumeric, Name, Regex, EmailAddress, CustomValidator }
 
         [Serializable] public class SubmitEvent : UnityEvent<string> { }
         [Serializable] public class OnChangeEvent : UnityEvent<string> { }
@@ -107,34 +88,17 @@ namespace TMPro
         public SelectionEvent onDeselect { get; set; } = new SelectionEvent();
         public TMP_Text textComponent { get; set; }
         public Graphic placeholder { get; set; }
-        public RectTransform textViewport { get; set; }
         public int characterLimit { get; set; }
         public ContentType contentType { get; set; }
-        public LineType lineType { get; set; }
-        public InputType inputType { get; set; }
-        public TouchScreenKeyboardType keyboardType { get; set; }
-        public CharacterValidation characterValidation { get; set; }
-        public bool readOnly { get; set; }
         public bool richText { get; set; } = true;
-        public bool shouldHideMobileInput { get; set; }
-        public bool onFocusSelectAll { get; set; } = true;
-        public bool resetOnDeActivation { get; set; } = true;
-        public bool restoreOriginalTextOnEscape { get; set; } = true;
-        public float pointSize { get; set; } = 14f;
         public int caretPosition { get; set; }
-        public int stringPosition { get => caretPosition; set => caretPosition = value; }
-        public int selectionAnchorPosition { get; set; }
-        public int selectionFocusPosition { get; set; }
         public bool isFocused { get; private set; }
-        public bool multiLine => lineType != LineType.SingleLine;
 
         public string text
         {
             get => m_Text;
             set => SetText(value, true);
         }
-
-        public void SetTextWithoutNotify(string input) => SetText(input, false);
 
         // The text is cut to the character limit; a change fires onValueChanged.
         void SetText(string value, bool sendCallback)
@@ -160,8 +124,6 @@ namespace TMPro
         }
 
         public override void Select() { base.Select(); ActivateInputField(); }
-        public void MoveTextEnd(bool shift) => caretPosition = m_Text.Length;
-        public void MoveTextStart(bool shift) => caretPosition = 0;
         public void ForceLabelUpdate() { }
 
         public virtual void OnSubmit(BaseEventData eventData)
@@ -192,10 +154,7 @@ namespace TMPro
 
         public DropdownEvent onValueChanged { get; set; } = new DropdownEvent();
         public TMP_Text captionText { get; set; }
-        public Image captionImage { get; set; }
-        public TMP_Text itemText { get; set; }
         public RectTransform template { get; set; }
-        public float alphaFadeSpeed { get; set; } = 0.15f;
         public bool IsExpanded { get; private set; }
 
         public List<OptionData> options

@@ -10,16 +10,11 @@ using UnityEngine.EventSystems;
 namespace UnityEngine.UI
 {
     public enum FontStyle { Normal, Bold, Italic, BoldAndItalic }
-    public enum HorizontalWrapMode { Wrap, Overflow }
-    public enum VerticalWrapMode { Truncate, Overflow }
 
     public class CanvasRenderer : Component
     {
         float alpha = 1f;
         public Color color { get; set; } = Color.white;
-        public bool cull { get; set; }
-        public void SetAlpha(float value) => alpha = value;
-        public float GetAlpha() => alpha;
         public void SetColor(Color value) => color = value;
         public Color GetColor() => color;
     }
@@ -33,37 +28,23 @@ namespace UnityEngine.UI
         public bool raycastTarget { get; set; } = true;
         public RectTransform rectTransform => (RectTransform)transform;
         public Canvas canvas => GetComponentInParent<Canvas>();
-        public CanvasRenderer canvasRenderer => GetComponent<CanvasRenderer>();
         public virtual void SetNativeSize() { }
-        public virtual void SetAllDirty() { }
-        public virtual void SetVerticesDirty() { }
-        public virtual void SetLayoutDirty() { }
-        public virtual void CrossFadeAlpha(float alpha, float duration, bool ignoreTimeScale) { Color c = color; c.a = alpha; color = c; }
-        public virtual void CrossFadeColor(Color targetColor, float duration, bool ignoreTimeScale, bool useAlpha) => color = targetColor;
     }
 
     public abstract class MaskableGraphic : Graphic
     {
-        public bool maskable { get; set; } = true;
     }
 
     public class Image : MaskableGraphic
     {
         public enum Type { Simple, Sliced, Tiled, Filled }
-        public enum FillMethod { Horizontal, Vertical, Radial90, Radial180, Radial360 }
 
         Sprite spriteValue;
         float fill = 1f;
 
         public Sprite sprite { get => spriteValue; set => spriteValue = value; }
-        public Sprite overrideSprite { get => spriteValue; set => spriteValue = value; }
         public Type type { get; set; }
-        public FillMethod fillMethod { get; set; }
-        public int fillOrigin { get; set; }
-        public bool fillClockwise { get; set; } = true;
         public float fillAmount { get => fill; set => fill = Mathf.Clamp01(value); }
-        public bool preserveAspect { get; set; }
-        public float alphaHitTestMinimumThreshold { get; set; }
         public override Texture mainTexture => spriteValue != null ? spriteValue.texture : null;
 
         public override void SetNativeSize()
@@ -75,7 +56,6 @@ namespace UnityEngine.UI
     public class RawImage : MaskableGraphic
     {
         public Texture texture { get; set; }
-        public Rect uvRect { get; set; } = new Rect(0, 0, 1, 1);
         public override Texture mainTexture => texture;
 
         public override void SetNativeSize()
@@ -92,13 +72,7 @@ namespace UnityEngine.UI
         public int fontSize { get; set; } = 14;
         public FontStyle fontStyle { get; set; }
         public TextAnchor alignment { get; set; }
-        public bool supportRichText { get; set; } = true;
-        public bool resizeTextForBestFit { get; set; }
-        public int resizeTextMinSize { get; set; }
-        public int resizeTextMaxSize { get; set; } = 40;
         public float lineSpacing { get; set; } = 1f;
-        public HorizontalWrapMode horizontalOverflow { get; set; }
-        public VerticalWrapMode verticalOverflow { get; set; }
         public float preferredWidth => textValue.Length * fontSize * 0.5f;
         public float preferredHeight => fontSize * (1 + textValue.Count(ch => ch == '\n'));
     }
@@ -116,23 +90,6 @@ namespace UnityEngine.UI
         public static ColorBlock defaultColorBlock => new ColorBlock { normalColor = Color.white, highlightedColor = Color.white, pressedColor = Color.gray, selectedColor = Color.white, disabledColor = Color.gray, colorMultiplier = 1, fadeDuration = 0.1f };
     }
 
-    [Serializable]
-    public struct Navigation
-    {
-        public enum Mode { None = 0, Horizontal = 1, Vertical = 2, Automatic = 3, Explicit = 4 }
-        public Mode mode { get; set; }
-        public static Navigation defaultNavigation => new Navigation { mode = Mode.Automatic };
-    }
-
-    [Serializable]
-    public struct SpriteState
-    {
-        public Sprite highlightedSprite { get; set; }
-        public Sprite pressedSprite { get; set; }
-        public Sprite selectedSprite { get; set; }
-        public Sprite disabledSprite { get; set; }
-    }
-
     public class Selectable : UIBehaviour, IPointerDownHandler, IPointerUpHandler, IPointerEnterHandler, IPointerExitHandler, ISelectHandler, IDeselectHandler
     {
         public enum Transition { None, ColorTint, SpriteSwap, Animation }
@@ -141,8 +98,6 @@ namespace UnityEngine.UI
         public Graphic targetGraphic { get; set; }
         public Transition transition { get; set; } = Transition.ColorTint;
         public ColorBlock colors { get; set; } = ColorBlock.defaultColorBlock;
-        public SpriteState spriteState { get; set; }
-        public Navigation navigation { get; set; } = Navigation.defaultNavigation;
         public Image image { get => targetGraphic as Image; set => targetGraphic = value; }
         public virtual bool IsInteractable() => interactable && isActiveAndEnabled;
 
@@ -258,10 +213,6 @@ namespace UnityEngine.UI
             }
         }
 
-        public IEnumerable<Toggle> ActiveToggles() => toggles.Where(t => t.isOn);
-        public Toggle GetFirstActiveToggle() => ActiveToggles().FirstOrDefault();
-        public bool AnyTogglesOn() => toggles.Any(t => t.isOn);
-
         public void SetAllTogglesOff() => SetAllTogglesOff(true);
 
         public void SetAllTogglesOff(bool sendCallback)
@@ -290,24 +241,16 @@ namespace UnityEngine.UI
         [SerializeField] bool m_WholeNumbers;
 
         public SliderEvent onValueChanged = new SliderEvent();
-        public RectTransform fillRect { get; set; }
         public RectTransform handleRect { get; set; }
         public Direction direction { get; set; }
 
         public float minValue { get => m_MinValue; set { m_MinValue = value; Set(m_Value, true); } }
         public float maxValue { get => m_MaxValue; set { m_MaxValue = value; Set(m_Value, true); } }
-        public bool wholeNumbers { get => m_WholeNumbers; set { m_WholeNumbers = value; Set(m_Value, true); } }
 
         public virtual float value
         {
             get => m_WholeNumbers ? Mathf.Round(m_Value) : m_Value;
             set => Set(value, true);
-        }
-
-        public float normalizedValue
-        {
-            get => Mathf.Approximately(m_MinValue, m_MaxValue) ? 0 : Mathf.InverseLerp(m_MinValue, m_MaxValue, value);
-            set => this.value = Mathf.Lerp(m_MinValue, m_MaxValue, value);
         }
 
         public virtual void SetValueWithoutNotify(float input) => Set(input, false);
@@ -336,7 +279,6 @@ namespace UnityEngine.UI
 
         public ScrollEvent onValueChanged = new ScrollEvent();
         public float size { get; set; } = 0.2f;
-        public int numberOfSteps { get; set; }
         public Direction direction { get; set; }
         public RectTransform handleRect { get; set; }
 
@@ -357,9 +299,6 @@ namespace UnityEngine.UI
 
     public class ScrollRect : UIBehaviour, IInitializePotentialDragHandler, IBeginDragHandler, IDragHandler, IEndDragHandler, IScrollHandler
     {
-        public enum MovementType { Unrestricted, Elastic, Clamped }
-        public enum ScrollbarVisibility { Permanent, AutoHide, AutoHideAndExpandViewport }
-
         [Serializable]
         public class ScrollRectEvent : UnityEvent<Vector2> { }
 
@@ -372,16 +311,7 @@ namespace UnityEngine.UI
         public RectTransform viewport { get => m_Viewport; set => m_Viewport = value; }
         public bool horizontal { get; set; } = true;
         public bool vertical { get; set; } = true;
-        public MovementType movementType { get; set; } = MovementType.Elastic;
-        public float elasticity { get; set; } = 0.1f;
-        public bool inertia { get; set; } = true;
-        public float decelerationRate { get; set; } = 0.135f;
-        public float scrollSensitivity { get; set; } = 1f;
         public Vector2 velocity { get; set; }
-        public Scrollbar horizontalScrollbar { get; set; }
-        public Scrollbar verticalScrollbar { get; set; }
-        public ScrollbarVisibility horizontalScrollbarVisibility { get; set; }
-        public ScrollbarVisibility verticalScrollbarVisibility { get; set; }
 
         public Vector2 normalizedPosition
         {
@@ -395,10 +325,8 @@ namespace UnityEngine.UI
             }
         }
 
-        public float horizontalNormalizedPosition { get => position.x; set => normalizedPosition = new Vector2(value, position.y); }
         public float verticalNormalizedPosition { get => position.y; set => normalizedPosition = new Vector2(position.x, value); }
 
-        public virtual void StopMovement() => velocity = Vector2.zero;
         public virtual void OnInitializePotentialDrag(PointerEventData eventData) => velocity = Vector2.zero;
         public virtual void OnBeginDrag(PointerEventData eventData) { }
         public virtual void OnDrag(PointerEventData eventData) { }
@@ -467,8 +395,6 @@ namespace UnityEngine.UI
 
 namespace UnityEngine
 {
-    public enum TouchScreenKeyboardType { Default, ASCIICapable, NumbersAndPunctuation, URL, NumberPad, PhonePad, NamePhonePad, EmailAddress }
-
     // There is no on-screen keyboard: it is never shown and covers nothing.
     public class TouchScreenKeyboard
     {

@@ -91,10 +91,6 @@ namespace Com.TheFallenGames.OSA.Core
             IsInitialized = true;
         }
 
-        public int GetItemsCount() => _VisibleItems.Count;
-
-        public TItemViewsHolder GetItemViewsHolder(int vhIndex) => vhIndex >= 0 && vhIndex < _VisibleItems.Count ? _VisibleItems[vhIndex] : null;
-
         public TItemViewsHolder GetItemViewsHolderIfVisible(int withItemIndex) => _VisibleItems.Find(vh => vh.ItemIndex == withItemIndex);
 
         // Keeps (recycles) the holders that are there for the first items, makes new ones for the rest (a holder
@@ -133,9 +129,6 @@ namespace Com.TheFallenGames.OSA.Core
                 UpdateViewsHolder(vh);
             }
         }
-
-        // Updates every holder again from its item.
-        public virtual void Refresh() => ResetItems(_VisibleItems.Count);
 
         protected abstract TItemViewsHolder CreateViewsHolder(int itemIndex);
 
