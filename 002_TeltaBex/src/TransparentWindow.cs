@@ -248,7 +248,7 @@ public class TransparentWindow : MonoBehaviour
 			}
 			else
 			{
-				SetWindowLong(hWindow, GWL_EXSTYLE, ~(0x00080000u | WS_EX_TRANSPARENT));
+				SetWindowLong(hWindow, GWL_EXSTYLE, (uint)GetWindowLong(hWindow, GWL_EXSTYLE) & ~(0x00080000u | WS_EX_TRANSPARENT));
 			}
 
 			// Reapplies position and topmost order so the style change is picked up.

@@ -411,6 +411,9 @@ namespace Program.Tests
             Start start = SignUp("ann" + u);
             Do(start, "UILobbyController.onTapShowProfile()", "UIProfileController.onTapShowEditProfileGroup(true)", "UIProfileController.showUsernameAndFullName()");
             Shows(start, "UIProfileController.renameUsernameInputField", "ann" + u);
+            Do(start, "UIProfileController.checkForValidUsername(fay n!!)");
+            start.Wait(1);
+            Is(start, "UIProfileController.usernameCheck", "False");
             Do(start, "UIProfileController.renameUsernameInputField = annie" + u, "UIProfileController.checkForValidUsername(annie" + u + ")");
             Shows(start, "UIProfileController.usernameCheck", "True");
             Do(start, "UIProfileController.renameFullNameInputField = Annie Lee", "answer " + photo, "UIProfileController.onTapProfilePhoto()");

@@ -94,6 +94,8 @@ namespace Program.Tests
             Assert.Equal("swampAmbienceClip", ambience.clip.name);
             start.Do("DndAudioController.setAmbienceMusic(" + Served("dungeon.mp3", new byte[64]) + ")");
             Assert.True(PlayerLoop.RunUntil(() => ambience.clip.name == "dungeon.mp3", 5));
+            start.Do("DndAudioController.setAmbienceMusic(swamp)");
+            Assert.Equal("swampAmbienceClip", ambience.clip.name);
             DndAudioController.instance.setAmbienceMusic("");
             Assert.False(ambience.isPlaying);
         }
@@ -135,6 +137,13 @@ namespace Program.Tests
             start.Do("UIDndShortcutsController.weatherDropdown.value = 2");
             start.Do("UIDndShortcutsController.itemDropdown.value = 1");
             start.Do("UIDndShortcutsController.musicDropdown.value = 5");
+            start.Do("UIDndShortcutsController.onTapAddShortcut()");
+            // The same name in other letters is taken; saving an edit unchanged keeps its music.
+            start.Do("UIDndShortcutsController.showAddShortcutWindow(true)");
+            start.Do("UIDndShortcutsController.nameInputField = TAVERN NIGHT");
+            start.Do("UIDndShortcutsController.onTapAddShortcut()");
+            Assert.Single(UIDndShortcutsController.instance.shortcutNames);
+            start.Do("UIDndShortcutsController.shortcutsContainer.GetChild(0).GetComponent(Shortcut).onTapEditShortcut()");
             start.Do("UIDndShortcutsController.onTapAddShortcut()");
             start.Wait(0.1f);
             Shortcut saved = UIDndShortcutsController.instance.shortcutsContainer.GetChild(0).GetComponent<Shortcut>();

@@ -113,9 +113,14 @@ namespace Program.Tests
             Assert.Equal(0, DndNetworkController.instance.playersContainer.childCount);
             Assert.Equal(0, UIDndCombatController.instance.combatPlayersContainer.childCount);
             Assert.NotNull(Shown(peer, "UIDndGameController.mainMenu", "True"));
+            // The empty room played next shows no code and its chat reaches no room.
+            foreach (string command in new[] { "UIDndGameController.onTapJoinEmptyRoom()", "UIDndMessageController.playerMessageInputField = alone", "UIDndMessageController.onTapSendMessage()" }) peer.Do(command);
+            Assert.NotNull(Shown(peer, "UIDndGameController.playerRoomCodeText.text.Length", "11"));
+            peer.Do("UIDndGameController.onTapConfirmReturnToHomeScreen()");
 
             foreach (string command in new[] { "UIDndGameController.onTapHostOrJoinButton(false)", "UIDndGameController.playerRoomCodeInputField = " + code, "UIDndGameController.onTapEnterServer()" }) peer.Do(command);
             Assert.True(PlayerLoop.RunUntil(() => DndNetworkController.instance.userIds.Count == 2, 10));
+            Assert.Equal(0, UIDndMessageController.instance.dmMessageContainer.childCount);
             start.Do("UIDndGameController.onTapConfirmReturnToHomeScreen()");
             Assert.Equal("True", start.Do("? UIDndGameController.mainMenu"));
             start.Wait(1);

@@ -289,16 +289,7 @@ namespace DorreRel
         
         private bool IsUsername(string username)
         {
-            // It is always called with _username, so this branch returns true and the pattern is
-            // never applied.
-            if (username == _username)
-            {
-                return true;
-            }
-            else
-            {
-                return username != null && Regex.IsMatch(username, MatchUsernamePattern);
-            }
+            return username != null && Regex.IsMatch(username, MatchUsernamePattern);
         }
         #endregion
     }

@@ -144,6 +144,7 @@ namespace TeltaBex
           break;
         default:
           // Any other string is treated as a URL to download.
+          _currentAudioClip = null;
           StartCoroutine(PlayURLAudioClip(audioString));
           break;
       }

@@ -97,6 +97,9 @@ namespace TeltaBex
         {
             userIds.Clear();
             dndUsers.Clear();
+            roomCode = "";
+            Globals.channelId = "";
+            NetworkAPIManager.instance.channelId = "";
         }
 
         public void dmCreateChannel()

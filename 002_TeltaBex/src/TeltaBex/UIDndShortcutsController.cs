@@ -244,11 +244,11 @@ namespace TeltaBex
         /// <summary>
         /// Compares with every Easy Save key, not only shortcut names, so a name equal to
         /// "savedShortcuts" or any other key counts as taken. The text is read from the normal
-        /// field even in toolbar mode, and before lowercasing.
+        /// field even in toolbar mode, and lowercased as names are saved.
         /// </summary>
         bool checkIfShortcutExists()
         {
-            string shortcutName = nameInputField.text;
+            string shortcutName = nameInputField.text.ToLower();
             if (!ES3.FileExists("SaveFile.es3"))
             {
                 return false;
@@ -425,9 +425,9 @@ namespace TeltaBex
 
             toolbarItemDropdown.value = toolbarItemDropdown.options.FindIndex(option => option.text == StringUtils.UpperFirstLetter(shortcut.items));
 
-            // Music options are compared with the lowercased saved name, unlike the other
-            // dropdowns, which compare capitalised text.
-            toolbarMusicDropdown.value = toolbarMusicDropdown.options.FindIndex(option => option.text == shortcut.music.ToLower());
+            // Music is saved as the option's text lowercased, so options are compared lowercased.
+            musicDropdown.value = musicDropdown.options.FindIndex(option => option.text.ToLower() == shortcut.music);
+            toolbarMusicDropdown.value = toolbarMusicDropdown.options.FindIndex(option => option.text.ToLower() == shortcut.music);
 
             _isCustomBackground = shortcut.isCustomBackground;
             _isCustomItem = shortcut.isCustomItem;
