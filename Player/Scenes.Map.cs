@@ -12,8 +12,9 @@ namespace Player
         // scene of the map and its floor, which a click on the map hits; the one fog the game master and the players
         // share; the scaler with its four corner handles, shown on a picked token; the closed creature windows and the menu
         // of a right-clicked token; the map scale sliders wired; the token prefabs tagged and with the colliders a click
-        // picks them by; a player's own token, which the player drags to move their view; the frame of the "more" map panel,
-        // lit when an uploaded map is picked; the icons of the conditions bar.
+        // picks them by; a player's own token, which the player drags to move their view on a 2D map, and the background
+        // camera group, dragged on a 3D map; the frame of the "more" map panel, lit when an uploaded map is picked; the
+        // combat tracker's NPC row with its fields under the names a duplicate is filled by; the icons of the conditions bar.
         static void MapTools()
         {
             GameObject mapCamera = Add("Map Camera", typeof(Camera), typeof(MoveAndZoomController));
@@ -22,6 +23,12 @@ namespace Player
             GameObject backgroundScene = Add("backgroundScene");
             Wire("backgroundScene", backgroundScene);
             Wire("backgroundScene", backgroundScene.transform);
+            GameObject backgroundCameraGroup = Add("backgroundCameraGroup", typeof(BoxCollider));
+            backgroundCameraGroup.tag = "backgroundCamera";
+            // Its collider lies behind it, off the 2D player token at the origin, which a player drags by the same tag.
+            backgroundCameraGroup.GetComponent<BoxCollider>().center = new Vector3(0, 0, -1);
+            backgroundCameraGroup.transform.SetParent(backgroundScene.transform, false);
+            Wire("backgroundCameraGroup", backgroundCameraGroup.transform);
             GameObject floor = Add("Floor", typeof(MeshCollider));
             floor.transform.SetParent(backgroundScene.transform, false);
             floor.tag = "floor";
@@ -49,6 +56,14 @@ namespace Player
 
             Hide<MapController>("add2DCreatureWindow", "add3DCreatureWindow");
             MapController map = UnityEngine.Object.FindObjectOfType<MapController>(true);
+            // The player-token prefab holds only what its saved prefab does, so that it answers no other component; it is
+            // kept out of the scene under a closed holder.
+            GameObject prefabs = Add("Prefabs");
+            prefabs.SetActive(false);
+            GameObject playerToken = Add("playerTokenPrefab", typeof(MapPlayerToken), typeof(BoxCollider));
+            playerToken.tag = "playerToken";
+            playerToken.transform.SetParent(prefabs.transform, false);
+            Wire("playerTokenPrefab", playerToken);
             Wire("creature2DWindow", map.add2DCreatureWindow);
             GameObject tokenMenu = UnityEngine.Object.FindObjectOfType<TokenRightClickCanvas>(true).gameObject;
             Wire("tokenRightClickCanvas", tokenMenu.transform);
@@ -63,9 +78,9 @@ namespace Player
                 map.creatureTokenPrefab.GetComponent<MapCreatureToken>();
                 map.creatureTokenPrefab.GetComponent<TokenRightClick>();
                 map.creatureTokenPrefab.GetComponent<BoxCollider>().enabled = false;
-                map.playerTokenPrefab.tag = "playerToken";
-                map.playerTokenPrefab.GetComponent<MapPlayerToken>();
-                map.playerTokenPrefab.GetComponent<BoxCollider>();
+                CombatPlayer npc = UnityEngine.Object.FindObjectOfType<UIDndCombatController>().npcPrefab.GetComponent<CombatPlayer>();
+                npc.initiativeInputField.name = "npcInitInputField";
+                npc.hpInputField.name = "npcHPInputfield";
                 UIDndMapController mapScale = UnityEngine.Object.FindObjectOfType<UIDndMapController>();
                 mapScale.player2DControllerToken.tag = "backgroundCamera";
                 mapScale.player2DControllerToken.GetComponent<BoxCollider>();

@@ -16,7 +16,7 @@ namespace Program.Tests
     public class GameMasterToolTests : RoomTest
     {
         // A file on another web host, as the network stand-in fetches it: a PNG of a size, or any bytes.
-        static string Served(string name, byte[] bytes = null)
+        internal static string Served(string name, byte[] bytes = null)
         {
             string path = "cdn.example.com/" + Guid.NewGuid().ToString("N") + "/" + name;
             using var client = new HttpClient();

@@ -75,6 +75,7 @@ namespace Program.Tests
                 SetMap(start, "");
                 Assert.Equal("False", start.Do("? MapController.is3DMap"));
                 Assert.NotNull(Shown(peer, "MapController.is3DMap", "False"));
+                Assert.NotNull(Shown(peer, "UIDndMapController.crypt3D", "False"));
             }
         }
 
@@ -164,9 +165,11 @@ namespace Program.Tests
                 Assert.Equal(1, UIDndCombatController.instance.combatPlayersContainer.childCount);
                 start.Do("UIDndCombatController.npcNameInputField = Goblin");
                 start.Do("UIDndCombatController.onTapAddNpc()");
+                start.Do(Combat + "[1].GetComponent(CombatPlayer).initiativeInputField = 12");
                 start.Do(Combat + "[1].GetComponent(CombatPlayer).onTapDuplicateCombatNPC()");
                 start.Wait(0.1f);
                 Assert.Equal(3, UIDndCombatController.instance.combatPlayersContainer.childCount);
+                Assert.Equal("12", start.Do("? " + Combat + "[1].GetComponent(CombatPlayer).initiativeInputField"));
 
                 // Typed initiative sorts highest first; a rolled one comes from the player; reset sets 0.
                 start.Do(Combat + "[1].GetComponent(CombatPlayer).initiativeInputField = 15");
@@ -232,6 +235,24 @@ namespace Program.Tests
                 Assert.NotNull(Shown(peer, "VirtualConferenceCall.fogOfWarRadius", "4"));
                 start.Do("FogOfWarController.onTapResetFogOfWar()");
                 Assert.NotNull(Shown(peer, "FogOfWarController.fogOfWarTeam.GetFogBytes()[0]", "255"));
+            }
+        }
+
+        // In a streamed room the slider scales the map itself, and the player's map is scaled alike.
+        [Fact]
+        public void InAStreamedRoomTheMapScaleReachesThePlayerAsTheSliderScalesTheMap()
+        {
+            Start start = Host(SignUp(new Start("TeltaBex")), thirdParty: true);
+            using (Peer peer = Join())
+            {
+                SetMap(start, GameMasterToolTests.Served("cave.png"));
+                Assert.True(PlayerLoop.RunUntil(() => UIDndMapController.instance.thirdPartyMapScaleSlider.gameObject.activeSelf, 5));
+                Assert.NotNull(Shown(peer, "UIDndMapController.thirdPartyMapScaleSlider.gameObject.activeSelf", "True"));
+                start.Do("UIDndMapController.thirdPartyMapScaleSlider = 0.75");
+                start.Do("UIDndMapController.onExitMapScaleSlider()");
+                string scaled = start.Do("? UIDndMapController.map2DQuad.transform.localScale");
+                Assert.EndsWith("1.50)", scaled);
+                Assert.NotNull(Shown(peer, "UIDndMapController.map2DQuad.transform.localScale", scaled));
             }
         }
     }

@@ -94,6 +94,8 @@ namespace Program.Tests
                 Assert.True(token.transform.localPosition.x > -3);
                 string moved = token.transform.localPosition.x.ToString("0.00", CultureInfo.InvariantCulture);
                 Assert.NotNull(Shown(peer, "UIDndMapController.player2DControllerToken.transform.localPosition", "(" + moved + ", "));
+                // A player's token is no creature of the map's.
+                Assert.Empty(ES3.Load<SavedCreature.Creature>("_mapdungeon").CreatureIDs);
 
                 // The spawn point follows the mouse and is set where the button comes up.
                 start.Do("MapController.onTapSpawnPointButton()");
@@ -116,20 +118,24 @@ namespace Program.Tests
         static string Text(Vector3 v) => "(" + v.x.ToString(CultureInfo.InvariantCulture) + "," + v.y.ToString(CultureInfo.InvariantCulture) + "," + v.z.ToString(CultureInfo.InvariantCulture) + ")";
 
         [Fact]
-        public void APlayerDragsTheirOwnTokenAndTheGameMasterSeesItMove()
+        public void APlayerDragsTheirOwnTokenOrViewAndTheGameMasterSeesItMove()
         {
             Start start = Host(out Peer peer, thirdParty: true);
             using (peer)
             {
-                SetMap(start, "dungeon");
-                Assert.NotNull(Shown(peer, "UIDndMapController._currentMap", "dungeon"));
-                Vector3 from = Ask(peer, "UIDndMapController.player2DControllerToken.transform.position");
-                Vector3 at = Ask(peer, "MapController.mapCamera.WorldToScreenPoint(" + Text(from) + ")");
-                Vector3 to = Ask(peer, "MapController.mapCamera.WorldToScreenPoint(" + Text(from + new Vector3(3, 0, 0)) + ")");
-                foreach (string command in new[] { "Input.mousePosition = " + Text(at), "wait 0.1", "Input.Hold(Mouse0)", "wait 0.1",
-                    "Input.mousePosition = " + Text(to), "wait 0.2", "Input.Release(Mouse0)", "wait 0.2" }) peer.Do(command);
-                MapPlayerToken token = MapController.instance.currentMapTokensContainer.GetComponentsInChildren<MapPlayerToken>().Single(player => player.userId != "");
-                Assert.True(PlayerLoop.RunUntil(() => Mathf.Abs(token.transform.localPosition.x - (from.x + 3)) < 0.1f, 10), "at " + token.transform.localPosition);
+                // On a 2D map the player drags their own token, on a 3D map the background camera group of their view.
+                foreach (string map in new[] { "dungeon", "3d crypt" })
+                {
+                    SetMap(start, map);
+                    Assert.NotNull(Shown(peer, "UIDndMapController._currentMap", map));
+                    Vector3 from = Ask(peer, map == "dungeon" ? "UIDndMapController.player2DControllerToken.transform.position" : "MapController.backgroundCameraGroup.GetComponent(BoxCollider).bounds.center");
+                    Vector3 at = Ask(peer, "MapController.mapCamera.WorldToScreenPoint(" + Text(from) + ")");
+                    Vector3 to = Ask(peer, "MapController.mapCamera.WorldToScreenPoint(" + Text(from + new Vector3(3, 0, 0)) + ")");
+                    foreach (string command in new[] { "Input.mousePosition = " + Text(at), "wait 0.1", "Input.Hold(Mouse0)", "wait 0.1",
+                        "Input.mousePosition = " + Text(to), "wait 0.2", "Input.Release(Mouse0)", "wait 0.2" }) peer.Do(command);
+                    MapPlayerToken token = MapController.instance.currentMapTokensContainer.GetComponentsInChildren<MapPlayerToken>().Single(player => player.userId != "");
+                    Assert.True(PlayerLoop.RunUntil(() => Mathf.Abs(token.transform.localPosition.x - (from.x + 3)) < 0.1f, 10), map + " at " + token.transform.localPosition);
+                }
             }
         }
 

@@ -46,10 +46,11 @@ namespace Program.Tests
             return start;
         }
 
-        // The game master hosts a room from the main menu.
-        protected static Start Host(Start start)
+        // The game master hosts a room from the main menu; a streamed one is chosen before the room is made.
+        protected static Start Host(Start start, bool thirdParty = false)
         {
             start.Do("UIDndGameController.onTapHostOrJoinButton(true)");
+            if (thirdParty) start.Do("UIDndGameController.onTapThirdPartyVideoMode()");
             start.Do("UIDndGameController.dungeonMasterNameInputField = Gandalf");
             start.Do("UIDndGameController.onTapEnterServer()");
             Assert.True(PlayerLoop.RunUntil(() => DndNetworkController.instance.roomCode != "" && !Globals.isConnecting, 5));

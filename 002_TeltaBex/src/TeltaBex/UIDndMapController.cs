@@ -574,6 +574,11 @@ namespace TeltaBex {
 
         private void turnOff3DEnvironments()
         {
+            crypt3D.SetActive(false);
+            inn3D.SetActive(false);
+            forest3D.SetActive(false);
+            ship3D.SetActive(false);
+            winterForest3D.SetActive(false);
         }
 
         public void setMap(string mapName)
@@ -1043,24 +1048,32 @@ namespace TeltaBex {
         public void onExitMapScaleSlider()
         {
             moveAndZoomController.canMoveCamera = true;
+            float mapScale = DndConfig.IS_THIRD_PARTY_STREAMING ? thirdPartyMapScaleSlider.value : inAppmapScaleSlider.value;
 
-            // Only sends the scale when the parent scale changed since the last send or received
-            // value, so releasing the slider without moving it causes no network traffic.
-            if (_currentMapScaleX != map2DQuadParent.transform.localScale.x)
+            // Only sends the scale when the slider of this mode changed since the last send or
+            // received value, so releasing the slider without moving it causes no network traffic.
+            if (_currentMapScaleX != mapScale)
             {
-                // Sends the in-app slider value even in third-party mode, where the slider changes
-                // the quad rather than the parent.
-                DndNetworkController.instance.sendMap2DScale(inAppmapScaleSlider.value);
+                DndNetworkController.instance.sendMap2DScale(mapScale);
             }
 
             // Remembers the scale just sent so the next release compares against it.
-            _currentMapScaleX = map2DQuadParent.transform.localScale.x;
+            _currentMapScaleX = mapScale;
         }
 
         //from received data
         public void setMap2DScaling(float mapScale)
         {
-            map2DQuadParent.transform.localScale = new Vector3(mapScale, mapScale, mapScale);
+            // Applied as this mode's slider applies it locally: the parent in-app, the quad in
+            // third-party mode.
+            if (!DndConfig.IS_THIRD_PARTY_STREAMING)
+            {
+                map2DQuadParent.transform.localScale = new Vector3(mapScale, mapScale, mapScale);
+            }
+            else
+            {
+                map2DQuad.transform.localScale = new Vector3(_currentMapVectors.x * (mapScale * 2f), _currentMapVectors.y * (mapScale * 2f), _currentMapVectors.z * (mapScale * 2f));
+            }
             // Records the received scale as current so that releasing the local slider at the same
             // value does not echo it back.
             _currentMapScaleX = mapScale;
