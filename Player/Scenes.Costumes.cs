@@ -10,8 +10,8 @@ namespace Player
         // The costume props as the saved scene holds them: each prop model hidden under its body, face or hat group with the
         // coloured parts its PropObject recolours; a thumbnail per prop, named after it, in each of the player's, the game
         // master's and the game master's toolbar grids, with its DndProp, its "selection" tick and its button wired to the
-        // thumbnail's handler and the prop's; the NPC windows held closed, the NPC list's add button and row prefab, and the
-        // name fields wired.
+        // prop's handler and then the thumbnail's; the player's prop scale slider from 0.7 to 1.5; the NPC windows held
+        // closed, the NPC list's add button and row prefab, and the name fields wired.
         static void Costumes()
         {
             Hide<UIDndNPCController>("addDmNpcWindow", "addDmNpcWindowToolbar", "adjustPropWindow", "adjustPropWindowToolbar", "closeAddNPCWarningWindow", "closeAddNPCWarningWindowToolbar");
@@ -61,11 +61,13 @@ namespace Player
                             string handler = "onTap" + char.ToUpper(category[0]) + category.Substring(1) + "Prop";
                             var onTapGO = (Action<GameObject>)System.Delegate.CreateDelegate(typeof(Action<GameObject>), props, handler + "GO");
                             var onTap = (Action<string>)System.Delegate.CreateDelegate(typeof(Action<string>), props, handler);
+                            button.onClick.AddListener(() => { if (!thumbnail.transform.Find("selection").gameObject.activeSelf) onTap(name); });
                             button.onClick.AddListener(() => onTapGO(thumbnail));
-                            button.onClick.AddListener(() => { if (thumbnail.transform.Find("selection").gameObject.activeSelf) onTap(name); });
                         }
                     }
                 }
+                props.scaleSlider.minValue = 0.7f;
+                props.scaleSlider.maxValue = 1.5f;
                 foreach (Transform container in new[] { npcs.dmNPCContainer, npcs.dmNPCContainerToolbar })
                 {
                     Add("addNPCButton", typeof(Button)).transform.SetParent(container, false);

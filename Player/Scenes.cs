@@ -101,7 +101,11 @@ namespace Player
                 Add(controller.Name, controller);
             }
             Add("FaceMaskActionUnits", typeof(FaceMaskActionUnits)).transform.SetParent(Add("Face", typeof(FaceController)).transform);
+            GameObject bodyCostumeGroup = Add("bodyCostumeGroup", typeof(BodyTrack));
+            bodyCostumeGroup.GetComponent<BodyTrack>().face = UnityEngine.Object.FindObjectOfType<FaceController>().transform;
+            Wire("bodyCostumeGroup", bodyCostumeGroup);
             Wire("mainCamera", camera);
+            Wire("gameCamera", Add("Game Camera", typeof(Camera)).GetComponent<Camera>());
             Hide<TalmeRixAuth>("updateVersionWarningGroup", "signUpFrame", "signInFrame", "signUpWarning", "incorrectSignInWarning");
             Hide<UIDndGameController>("mainMenu", "authGroup", "settingsWindow", "eraseDataWindow", "quitAppCanvas", "dmLeftWindow", "dmLeftWindowToolbar", "dmToolbarQuitWindow", "playerToolbarQuitWindow");
             Hide<CharacterController>("deleteCharacterWindow");
@@ -112,6 +116,7 @@ namespace Player
             Hide<DndNetworkController>("roomNotFoundText");
             Hide<UIDndFeedbackController>("playerFeedbackGameFrameForm", "playerFeedbackToolbarForm", "dmFeedbackGameFrameForm", "dmFeedbackToolbarForm");
             Hide<UIDndDiceController>("diceRightClickMenu");
+            Hide<UIDndSetUpCameraController>("setUpCameraCanvas", "selectCameraInstructionFrame", "googleMeetInstructions", "skypeInstructions", "zoomInstructions");
             DiceButtons();
             MediaWindows();
             MapTools();
@@ -125,6 +130,13 @@ namespace Player
             });
             // Typing a room code hides "room not found" again.
             Loaded(() => UnityEngine.Object.FindObjectOfType<UIDndGameController>().playerRoomCodeInputField.onValueChanged.AddListener(UnityEngine.Object.FindObjectOfType<DndNetworkController>().onPlayerCodeInputValueChange));
+            // Typing in the sign-up or sign-in fields hides their warning again.
+            Loaded(() =>
+            {
+                TalmeRixAuth auth = UnityEngine.Object.FindObjectOfType<TalmeRixAuth>();
+                foreach (TMPro.TMP_InputField field in new[] { auth.signUpEmailInputField, auth.signUpPasswordInputField, auth.signUpDiscordInputField }) field.onValueChanged.AddListener(auth.onEditSignUpInputFields);
+                foreach (TMPro.TMP_InputField field in new[] { auth.signInEmailInputField, auth.signInPasswordField }) field.onValueChanged.AddListener(auth.onEditSignInInputFields);
+            });
             Loaded(() =>
             {
                 // The sheet's row prefabs carry the tags its lists are read back by; a reset puts each dropdown on its first option, so d20 comes first.

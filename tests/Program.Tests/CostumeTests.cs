@@ -117,6 +117,10 @@ namespace Program.Tests
             start.Wait(0.1f);
             CharacterProperties.Prop hat = ES3.Load<List<CharacterProperties.Character>>("_savedCharacters")[0].Props[1];
             Assert.Equal(("witchHat", 60), (hat.PropName, hat.PosY));
+            start.Do("click UIDndPropController.faceCategoryGrid.Find(mustache).gameObject");
+            start.Do("UIDndPropController.scaleSlider.value = 1.3");
+            start.Do("UIDndPropController.onChangePropScaleSlider()");
+            Assert.Equal(("mustache", 1.3f), (UIDndPropController.instance.selectedProps[2].PropName, UIDndPropController.instance.mustache.transform.localScale.x));
 
             start = SignUp(new Start("TeltaBex", start.Data));
             start.Do("UIDndGameController.onTapJoinEmptyRoom()");

@@ -117,6 +117,8 @@ namespace Program.Tests
             start.Do("UIDungeonMasterController.onTapEnterCustomLink(background)");
             Assert.True(PlayerLoop.RunUntil(() => master.moreBackgroundContainer.childCount == 1, 5));
             Assert.Equal(64, master.moreBackgroundContainer.GetChild(0).GetComponent<MoreItemSelection>().imageTexture.texture.width);
+            start.Do("UIDungeonMasterController.moreBackgroundContainer.GetChild(0).GetChild(0).GetComponent(PanelSelection).onTapPanel()");
+            Assert.True(UIDndPlayerPanelController.instance.moreBackgroundPanel.parent.GetComponent<UnityEngine.UI.RawImage>().enabled);
 
             start = new Start("TeltaBex", start.Data);
             start.Wait(0.1f);

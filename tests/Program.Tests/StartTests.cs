@@ -27,6 +27,7 @@ namespace Program.Tests
             var start = new Start("TeltaBex");
             Assert.Equal("True", start.WaitFor("? UIDndGameController.authGroup", "True"));
             Assert.Equal("False", start.Do("? TalmeRixAuth.updateVersionWarningGroup"));
+            Assert.Equal("False", start.Do("? UIDndSetUpCameraController.setUpCameraCanvas"));
 
             start = new Start("TeltaBex", appVersion: "99");
             Assert.Equal("True", start.WaitFor("? TalmeRixAuth.updateVersionWarningGroup", "True"));
@@ -58,6 +59,8 @@ namespace Program.Tests
             Assert.Equal(warning, start.WaitFor("? TalmeRixAuth.signUpWarning.text", warning));
             Assert.Equal("True", start.Do("? TalmeRixAuth.signUpWarning.gameObject"));
             Assert.Equal("False", start.Do("? UIDndGameController.mainMenu"));
+            start.Do("TalmeRixAuth.signUpPasswordInputField = secret1234");
+            Assert.Equal("False", start.Do("? TalmeRixAuth.signUpWarning.gameObject"));
         }
 
         [Fact]
@@ -74,6 +77,7 @@ namespace Program.Tests
             Assert.Equal("True", start.WaitFor("? TalmeRixAuth.incorrectSignInWarning", "True"));
 
             start.Do("TalmeRixAuth.signInPasswordField = secret123");
+            Assert.Equal("False", start.Do("? TalmeRixAuth.incorrectSignInWarning"));
             start.Do("TalmeRixAuth.onTapEmailSignIn()");
             Assert.Equal("True", start.WaitFor("? UIDndGameController.mainMenu", "True"));
 

@@ -170,8 +170,12 @@ namespace Program.Tests
             Assert.Equal("True", start.Do("? UnityCapture.enabled"));
             Assert.Equal("False", start.Do("? ConferenceVirtualCamera.enabled"));
             Assert.Equal(1, PlayerPrefs.GetInt("ShowCameraSetUp"));
+            start.Do("UIDndSetUpCameraController.onTapApp(zoom)");
+            Assert.Equal("False", start.Do("? UIDndSetUpCameraController.skypeInstructions"));
             var capture = typeof(UnityCapture).GetField("CaptureInterface", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(UnityEngine.Object.FindObjectOfType<UnityCapture>());
             Assert.Equal(UnityCapture.ECaptureSendResult.SUCCESS, ((UnityCapture.Interface)capture).SendTexture(new RenderTexture(1280, 720, 0)));
+            start.Do("UIDndWeatherController.onSelectWeather(rain)");
+            Assert.Equal("True", start.Do("? UIDndGameController.mainCamera"));
 
             start.Do("UIDndLayoutController.changeToWindowedMode(false)");
             Assert.Equal("True", start.WaitFor("? UIDndLayoutController.dmToolbar", "True"));
