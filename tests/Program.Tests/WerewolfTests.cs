@@ -210,13 +210,12 @@ namespace Program.Tests
         public void AWerewolfKillEndsTheGameAndPlayAgainStartsAFreshOne()
         {
             Room("WOLF-KILL");
-            Dictionary<string, string> roles = Deal("onTapAddWerewolf(true)", "onTapAddBodyguard(true)", "onTapAddVillagers(true)", "onTapAddVillagers(true)");
-            string werewolf = roles.First(r => r.Value == "werewolf").Key, bodyguard = roles.First(r => r.Value == "bodyguard").Key;
+            Dictionary<string, string> roles = Deal("onTapAddWerewolf(true)", "onTapAddWerewolf(true)", "onTapAddVillagers(true)", "onTapAddVillagers(true)");
+            string werewolf = roles.First(r => r.Value == "werewolf").Key;
             // The victim is the host where the host is a villager, so that play again also has a death to undo.
             string[] villagers = roles.Where(r => r.Value == "villager").Select(r => r.Key).OrderBy(n => n != Names[0]).ToArray();
             Assert.True(Phase("Night", 25));
             Tap(werewolf, Row("werewolfTargetPlayerContainer", werewolf, villagers[0]) + ".onTapPlayerTargetPrefab()");
-            Tap(bodyguard, Row("bodyguardPlayerContainer", bodyguard, villagers[1]) + ".onTapPlayerTargetPrefab()");
 
             Assert.True(Phase("Discussion", 20));
             Assert.Equal("Werewolves\nWin!", start.WaitFor("? " + W + "gameOverText", "Werewolves\nWin!"));
@@ -241,13 +240,13 @@ namespace Program.Tests
         }
 
         // The host here with three players whose messages it sends as their apps would; gives the host's id.
-        string Dealt(string code)
+        string Dealt(string code, string role2 = "villager", string role3 = "villager")
         {
             start = Open();
             foreach (string command in Enter(true, code, Names[0])) start.Do(command);
             Assert.True(PlayerLoop.RunUntil(() => WerewolfNetworkController.instance.userIdAndName.Count == 1, 10));
             string self = Globals.user.userId;
-            WerewolfNetworkController.instance.sendEventStartGame(new[] { self, "villager", "w1", "werewolf", "v2", "villager", "v3", "villager" },
+            WerewolfNetworkController.instance.sendEventStartGame(new[] { self, "villager", "w1", "werewolf", "v2", role2, "v3", role3 },
                 new[] { self, "Ann", "w1", "Bob", "v2", "Cid", "v3", "Dee" });
             Assert.True(PlayerLoop.RunUntil(() => UIWerewolfController.instance.playersAlive.Count == 4, 5));
             return self;
@@ -268,6 +267,7 @@ namespace Program.Tests
             Assert.True(Phase("Night", 25));
             EndPhase("Discussion");
             EndPhase("Vote");
+            Assert.Equal("Vote to execute someone\n(Need 3 votes)", start.Do("? UIWerewolfVotingController.voteToExecuteText"));
             foreach (int votes in new[] { 2, 1, 3 })
             {
                 for (int i = 0; i < 4; i++)
@@ -275,8 +275,10 @@ namespace Program.Tests
                     if (i < votes) WerewolfNetworkController.instance.sendEventVoteToKillPlayer("v2");
                     else WerewolfNetworkController.instance.onTapSkipVote();
                 }
-                start.Wait(1);
+                // The first day waits 5 s more: a vote that executes nobody leaves the night to the vote's timer too.
+                start.Wait(votes == 2 ? 6 : 1);
                 Assert.Equal(votes < 3, UIWerewolfController.instance.playersAlive.ContainsKey("v2"));
+                Assert.Equal("False", start.Do("? " + W + "villagerUI"));
                 if (votes == 3) break;
                 EndPhase("Night");
                 EndPhase("Discussion");
@@ -302,6 +304,42 @@ namespace Program.Tests
             WerewolfNetworkController.instance.sendEventWerewolfKillPlayer("v3");
             Assert.Equal("Werewolves\nWin!", start.WaitFor("? " + W + "gameOverText", "Werewolves\nWin!"));
             Assert.Equal(new[] { self, "w1" }, UIWerewolfController.instance.playersAlive.Keys);
+        }
+
+        // Players whose joins reach the host before its own join has counted it are all dealt a role with it.
+        [Fact]
+        public void PlayersWhoJoinBeforeTheHostCountsItselfAreAllDealtARole()
+        {
+            start = Open();
+            foreach (string command in Enter(true, "WOLF-RACE", Names[0])) start.Do(command);
+            Assert.True(PlayerLoop.RunUntil(() => Globals.isConnecting, 10) && PlayerLoop.RunUntil(() => !Globals.isConnecting, 10));
+            foreach (string id in new[] { "b1", "c2", "d3" })
+                NetworkAPIManager.sendEvent("game", new Dictionary<string, object> { { "game", "werewolf" }, { "state", "join" }, { "userId", id }, { "name", id }, { "channelId", "WOLF-RACE" } });
+            Assert.True(PlayerLoop.RunUntil(() => WerewolfNetworkController.instance.userIdAndName.Count == 4, 10));
+            Deal("onTapAddWerewolf(true)", "onTapAddVillagers(true)", "onTapAddVillagers(true)", "onTapAddVillagers(true)");
+        }
+
+        // The bodyguard protects v3 and is then voted out; the next night the werewolf's pick of v3 kills.
+        [Fact]
+        public void ADeadBodyguardProtectsNobody()
+        {
+            Dealt("WOLF-GUARD", "bodyguard");
+            WerewolfNetworkController.instance.sendEventBodyguardProtectPlayer("v3");
+            WerewolfNetworkController.instance.sendEventKillPlayerByVote("v2");
+            Assert.True(Phase("Night", 25));
+            EndPhase("Discussion");
+            WerewolfNetworkController.instance.sendEventWerewolfKillPlayer("v3");
+            Assert.True(PlayerLoop.RunUntil(() => !UIWerewolfController.instance.playersAlive.ContainsKey("v3"), 5));
+        }
+
+        // The seer and the bodyguard are on the village's side: with both alive against one werewolf, the game goes on.
+        [Fact]
+        public void TheSeerAndTheBodyguardCountForTheVillage()
+        {
+            string self = Dealt("WOLF-TEAM", "seer", "bodyguard");
+            WerewolfNetworkController.instance.sendEventWerewolfKillPlayer(self);
+            Assert.True(PlayerLoop.RunUntil(() => UIWerewolfController.instance.playersAlive.Count == 3, 5));
+            Assert.Equal("False", start.Do("? " + W + "gameOverText.gameObject"));
         }
     }
 }

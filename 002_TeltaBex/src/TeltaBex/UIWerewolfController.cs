@@ -516,8 +516,8 @@ namespace TeltaBex
 
         /// <summary>
         /// Decreases the dead player's role count and then tests both win rules. The id has to be
-        /// in userIdAndRole or the indexer throws. Only werewolves and villagers count toward the
-        /// werewolf win; seers and bodyguards are left out.
+        /// in userIdAndRole or the indexer throws. Villagers, seers and bodyguards all count as the
+        /// village against the werewolves.
         /// </summary>
         private bool checkGameOver(string userId)
         {
@@ -543,7 +543,7 @@ namespace TeltaBex
             {
                 return true;
             }
-            else if (_villagersAlive <= _werewolvesAlive)
+            else if (_villagersAlive + _seersAlive + _bodyguardsAlive <= _werewolvesAlive)
             {
                 return true;
             }
@@ -559,7 +559,7 @@ namespace TeltaBex
             {
                 gameOverText.text = "Villagers\nWin!";
             } 
-            else if (_villagersAlive <= _werewolvesAlive)
+            else if (_villagersAlive + _seersAlive + _bodyguardsAlive <= _werewolvesAlive)
             {
                 gameOverText.text = "Werewolves\nWin!";
             }
@@ -628,6 +628,10 @@ namespace TeltaBex
         /// </summary>
         private void showCharacterNightUI()
         {
+            // Every client clears the bodyguard's choice every night, so a dead bodyguard protects
+            // nobody and an empty choice is sent unless the living bodyguard picks again.
+            _werewolfNetworkController.bodyguardUserIdToProtect = "";
+
             if (isDead)
             {
                 return;
@@ -654,9 +658,6 @@ namespace TeltaBex
             }
             else if (_isBodyguard)
             {
-                // The bodyguard's choice is cleared every night, so an empty choice is sent unless
-                // the player picks again.
-                _werewolfNetworkController.bodyguardUserIdToProtect = "";
                 bodyguardUI.SetActive(true);
                 generatePlayersPrefab();
             }

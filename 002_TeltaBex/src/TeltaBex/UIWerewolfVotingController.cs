@@ -38,12 +38,12 @@ namespace TeltaBex
         }
 
         /// <summary>
-        /// Votes needed are half the alive players rounded up: 5 alive needs 3 and 4 alive needs 2,
-        /// so a tie still passes.
+        /// Votes needed are more than half the alive players: 5 alive needs 3 and 4 alive needs 3,
+        /// so a tie does not pass.
         /// </summary>
         private int majority()
         {
-            return (int)Mathf.Ceil(_uiWerewolfController.playersAlive.Count / 2f);
+            return _uiWerewolfController.playersAlive.Count / 2 + 1;
         }
 
         public void onTapVotePlayer(string nameIn, string userId)

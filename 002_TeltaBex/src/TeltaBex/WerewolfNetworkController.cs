@@ -90,6 +90,8 @@ namespace TeltaBex {
 
             userIdAndName[Globals.user.userId] = playerName;
 
+            _uiWerewolfController.resetPlayerRoles();
+
             sendEventUserInfo();
         }
 
@@ -254,10 +256,6 @@ namespace TeltaBex {
             if (majority > 0.5f) {
                 Debug.Log("calculatePlayerToKill sendEventKillPlayerByVote");
                 sendEventKillPlayerByVote(maxValueKey);
-            }
-            else {
-                Debug.Log("calculatePlayerToKill sendEventNight");
-                Invoke("sendEventNight", 5.0f);
             }
 
         }
