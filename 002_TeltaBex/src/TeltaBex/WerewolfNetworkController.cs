@@ -177,16 +177,6 @@ namespace TeltaBex {
             NetworkAPIManager.sendEvent("game", data);
         }
 
-        public void sendEventNight() {
-            var data = new Dictionary<string, object>() {
-                {"game", "werewolf"},
-                {"state", "night"},
-                {"channelId", roomCode}
-            };
-
-            NetworkAPIManager.sendEvent("game", data);
-        }
-
 
         public void sendEventTimerEnd(string userId) {
             var data = new Dictionary<string, object>() {
@@ -338,9 +328,6 @@ namespace TeltaBex {
                 if (numOfPlayersVoting == 0) {
                     calculatePlayerToKill();
                 }
-            }
-            else if (state == "night") {
-                _uiWerewolfController.playNightTime(true);
             }
         }       
     }
