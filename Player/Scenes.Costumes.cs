@@ -8,10 +8,10 @@ namespace Player
     public static partial class Scenes
     {
         // The costume props as the saved scene holds them: each prop model hidden under its body, face or hat group with the
-        // coloured parts its PropObject recolours; a thumbnail per prop, named after it, in each of the player's, the game
-        // master's and the game master's toolbar grids, with its DndProp, its "selection" tick and its button wired to the
-        // prop's handler and then the thumbnail's; the player's prop scale slider from 0.7 to 1.5; the NPC windows held
-        // closed, the NPC list's add button and row prefab, and the name fields wired.
+        // coloured parts its PropObject recolours, the body group under the tracked body costume group; a thumbnail per prop,
+        // named after it, in each of the player's, the game master's and the game master's toolbar grids, with its DndProp,
+        // its "selection" tick and its button wired to the prop's handler and then the thumbnail's; the player's prop scale
+        // slider from 0.7 to 1.5; the NPC windows held closed, the NPC list's add button and row prefab, and the name fields wired.
         static void Costumes()
         {
             Hide<UIDndNPCController>("addDmNpcWindow", "addDmNpcWindowToolbar", "adjustPropWindow", "adjustPropWindowToolbar", "closeAddNPCWarningWindow", "closeAddNPCWarningWindowToolbar");
@@ -21,6 +21,7 @@ namespace Player
             {
                 UIDndPropController props = UnityEngine.Object.FindObjectOfType<UIDndPropController>();
                 UIDndNPCController npcs = UnityEngine.Object.FindObjectOfType<UIDndNPCController>();
+                props.bodyPropsGroup.SetParent(UnityEngine.Object.FindObjectOfType<UIDndCameraController>().bodyCostumeGroup.transform, false);
                 var categories = new (string category, Transform group, string[] names, Transform[] grids)[]
                 {
                     ("body", props.bodyPropsGroup, new[] { "cloakBody", "ironArmor", "leatherArmor", "leatherPlatedArmor", "skullNecklace", "spikedArmor" },

@@ -14,7 +14,8 @@ namespace Player
         // of a right-clicked token; the map scale sliders wired; the token prefabs tagged and with the colliders a click
         // picks them by; a player's own token, which the player drags to move their view on a 2D map, and the background
         // camera group, dragged on a 3D map; the frame of the "more" map panel, lit when an uploaded map is picked; the
-        // combat tracker's NPC row with its fields under the names a duplicate is filled by; the icons of the conditions bar.
+        // combat tracker's NPC row with its fields under the names a duplicate is filled by; the built-in maps' blank art with
+        // the size of an imported map texture; the icons of the conditions bar.
         static void MapTools()
         {
             GameObject mapCamera = Add("Map Camera", typeof(Camera), typeof(MoveAndZoomController));
@@ -82,6 +83,10 @@ namespace Player
                 npc.initiativeInputField.name = "npcInitInputField";
                 npc.hpInputField.name = "npcHPInputfield";
                 UIDndMapController mapScale = UnityEngine.Object.FindObjectOfType<UIDndMapController>();
+                foreach (Texture builtIn in new[] { mapScale.dungeonMapTexture, mapScale.parkMapTexture, mapScale.snowMapTexture, mapScale.villageMapTexture })
+                {
+                    builtIn.width = builtIn.height = 2048;
+                }
                 mapScale.player2DControllerToken.tag = "backgroundCamera";
                 mapScale.player2DControllerToken.GetComponent<BoxCollider>();
                 Transform moreMapPanel = UnityEngine.Object.FindObjectOfType<UIDndPlayerPanelController>().moreMapPanel;

@@ -95,7 +95,7 @@ namespace Player
                 typeof(UIDndTooltipController), typeof(UIDndImagesController), typeof(UIDndLayoutController), typeof(UIDndWeatherController),
                 typeof(UIDndAudioController), typeof(DndAudioController), typeof(UIDndCameraController), typeof(UIDndSetUpCameraController),
                 typeof(UIDndVideoConferenceController), typeof(GreenScreenPlayerController), typeof(UIDndFeedbackController), typeof(UploadManager),
-                typeof(ReadyPlayerMeLoadAvatar), typeof(RightClickNPCMenu), typeof(TokenRightClickCanvas), typeof(TransparentWindow)
+                typeof(ReadyPlayerMeLoadAvatar), typeof(RightClickNPCMenu), typeof(TokenRightClickCanvas)
             })
             {
                 Add(controller.Name, controller);
@@ -104,6 +104,11 @@ namespace Player
             GameObject bodyCostumeGroup = Add("bodyCostumeGroup", typeof(BodyTrack));
             bodyCostumeGroup.GetComponent<BodyTrack>().face = UnityEngine.Object.FindObjectOfType<FaceController>().transform;
             Wire("bodyCostumeGroup", bodyCostumeGroup);
+            // The camera canvas that the game and the layout switch on for toolbar mode carries the toolbar window, off until then.
+            GameObject cameraUI = Add("cameraUI", typeof(TransparentWindow));
+            cameraUI.SetActive(false);
+            Wire("cameraUI", cameraUI);
+            Wire("transparentWindow", cameraUI.GetComponent<TransparentWindow>());
             Wire("mainCamera", camera);
             Wire("gameCamera", Add("Game Camera", typeof(Camera)).GetComponent<Camera>());
             Hide<TalmeRixAuth>("updateVersionWarningGroup", "signUpFrame", "signInFrame", "signUpWarning", "incorrectSignInWarning");
@@ -156,12 +161,13 @@ namespace Player
             });
             Loaded(() =>
             {
-                // The scene-shortcut form's choices: the built-in backgrounds, weathers, items and clips, and "Custom" for a typed link.
+                // The scene-shortcut form's choices: the built-in backgrounds, weathers, items and clips, and "Custom" for a typed link;
+                // the backgrounds and items in the form that an edit looks them up by, only their first letter upper case.
                 UIDndShortcutsController shortcuts = UnityEngine.Object.FindObjectOfType<UIDndShortcutsController>();
-                Options(new[] { "--Select--", "Room", "Cave", "Desert", "Forest", "Mountain", "Shop", "Town", "Throne", "3D Crypt", "3D Inn", "3D Forest", "3D Ship", "3D Winter Forest", "Custom" },
+                Options(new[] { "--Select--", "Room", "Cave", "Desert", "Forest", "Mountain", "Shop", "Town", "Throne", "3d crypt", "3d inn", "3d forest", "3d ship", "3d winter forest", "Custom" },
                     shortcuts.backgroundDropdown, shortcuts.toolbarBackgroundDropdown);
                 Options(new[] { "--Select--", "Fog", "Rain", "Snow" }, shortcuts.weatherDropdown, shortcuts.toolbarWeatherDropdown);
-                Options(new[] { "--Select--", "Potion", "Scroll", "Steel Sword", "Custom" }, shortcuts.itemDropdown, shortcuts.toolbarItemDropdown);
+                Options(new[] { "--Select--", "Potion", "Scroll", "Steel sword", "Custom" }, shortcuts.itemDropdown, shortcuts.toolbarItemDropdown);
                 Options(new[] { "--Select--", "Cave", "Harbor", "Haunted Forest", "Swamp", "Tavern", "Town" }, shortcuts.musicDropdown, shortcuts.toolbarMusicDropdown);
             });
             Loaded(() =>

@@ -121,6 +121,9 @@ namespace Program.Tests
             start.Do("UIDndPropController.scaleSlider.value = 1.3");
             start.Do("UIDndPropController.onChangePropScaleSlider()");
             Assert.Equal(("mustache", 1.3f), (UIDndPropController.instance.selectedProps[2].PropName, UIDndPropController.instance.mustache.transform.localScale.x));
+            // With the camera off the body costume group hides, and the worn armour with it.
+            start.Do("UIDndCameraController.enableCamera(false)");
+            Assert.False(UIDndPropController.instance.leatherArmor.activeInHierarchy);
 
             start = SignUp(new Start("TeltaBex", start.Data));
             start.Do("UIDndGameController.onTapJoinEmptyRoom()");

@@ -127,6 +127,10 @@ namespace Program.Tests
             master = UIDungeonMasterController.instance;
             Assert.True(PlayerLoop.RunUntil(() => master.moreBackgroundContainer.childCount == 1 && master.moreBackgroundToolbarContainer.childCount == 1, 5));
             Assert.Equal(link, master.moreBackgroundContainer.GetChild(0).GetChild(0).GetComponent<PanelSelection>().effectName);
+            // In toolbar mode the toolbar's "more" panel lights up.
+            start.Do("UIDndLayoutController.onTapChangeToWindowMode(false)");
+            start.Do("UIDungeonMasterController.moreBackgroundToolbarContainer.GetChild(0).GetChild(0).GetComponent(PanelSelection).onTapPanel()");
+            Assert.True(UIDndPlayerPanelController.instance.moreToolbarBackgroundPanel.parent.GetComponent<UnityEngine.UI.RawImage>().enabled);
         }
 
         [Fact]
@@ -137,7 +141,7 @@ namespace Program.Tests
             start.Do("UIDndShortcutsController.nameInputField = Tavern Night");
             start.Do("UIDndShortcutsController.backgroundDropdown.value = 4");
             start.Do("UIDndShortcutsController.weatherDropdown.value = 2");
-            start.Do("UIDndShortcutsController.itemDropdown.value = 1");
+            start.Do("UIDndShortcutsController.itemDropdown.value = 3");
             start.Do("UIDndShortcutsController.musicDropdown.value = 5");
             start.Do("UIDndShortcutsController.onTapAddShortcut()");
             // The same name in other letters is taken; saving an edit unchanged keeps its music.
@@ -149,7 +153,7 @@ namespace Program.Tests
             start.Do("UIDndShortcutsController.onTapAddShortcut()");
             start.Wait(0.1f);
             Shortcut saved = UIDndShortcutsController.instance.shortcutsContainer.GetChild(0).GetComponent<Shortcut>();
-            Assert.Equal(new[] { "tavern night", "forest", "rain", "potion", "tavern" }, new[] { saved.shortcutName, saved.background, saved.weather, saved.items, saved.music });
+            Assert.Equal(new[] { "tavern night", "forest", "rain", "steel sword", "tavern" }, new[] { saved.shortcutName, saved.background, saved.weather, saved.items, saved.music });
             Assert.Equal("tavern night", start.Do("? UIDndShortcutsController.playerShortcutContainer.GetChild(0).GetChild(0).GetComponent(PanelSelection).effectName"));
 
             // Tapping its numbered panel applies it to every player, the game master's own side hearing the echo.

@@ -216,6 +216,7 @@ namespace Program.Tests
             using (peer)
             {
                 SetMap(start, "dungeon");
+                Assert.Equal("(30.00, 30.00, 1.00)", start.Do("? UIDndMapController.map2DQuad.transform.localScale"));
                 DndNetworkController.instance.sendEventCondition("", new[] { "poisoned" });
                 start.Do("DndNetworkController.sendEventShowItem(\"\", potion)");
                 start.Do("UIDndMapController.inAppmapScaleSlider = 1.5");

@@ -33,6 +33,7 @@ namespace Program.Tests
             Globals.channelId = "";
             TestPing.isStarted = false;
             DndConfig.IS_THIRD_PARTY_STREAMING = false;
+            DndConfig.IS_TRANSPARENT_WINDOW = false;
         }
 
         protected static IEnumerable<string> SignUpCommands() => new[] { "TalmeRixAuth.onTapShowSignUp()", "TalmeRixAuth.signUpEmailInputField = " + Guid.NewGuid().ToString("N") + "@example.com",

@@ -163,13 +163,13 @@ namespace Program.Tests
             Start start = SignUp(new Start("TeltaBex"));
             using var support = new Socket(Config.FEEDBACK_USERID, "");
             start.Do("UIDndFeedbackController.showFeedbackForm(true)");
-            start.Do("UIDndFeedbackController.playerFeedbackToolbarFormSubjectInputField = Dice");
+            start.Do("UIDndFeedbackController.playerFeedbackGameFrameFormSubjectInputField = Dice");
             start.Do("UIDndFeedbackController.onTapSubmitForm()");
-            Assert.Equal("True", start.Do("? UIDndFeedbackController.playerFeedbackToolbarForm"));
+            Assert.Equal("True", start.Do("? UIDndFeedbackController.playerFeedbackGameFrameForm"));
 
-            start.Do("UIDndFeedbackController.playerFeedbackToolbarFormDetailInputField = The d20 rolls low");
+            start.Do("UIDndFeedbackController.playerFeedbackGameFrameFormDetailInputField = The d20 rolls low");
             start.Do("UIDndFeedbackController.onTapSubmitForm()");
-            Assert.Equal("False", start.Do("? UIDndFeedbackController.playerFeedbackToolbarForm"));
+            Assert.Equal("False", start.Do("? UIDndFeedbackController.playerFeedbackGameFrameForm"));
             Assert.NotNull(support.WaitFor("\"action\":\"message\"", "From: " + Globals.user.userId, "Subject: Dice", "Message: The d20 rolls low"));
         }
 

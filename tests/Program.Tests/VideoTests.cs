@@ -179,14 +179,14 @@ namespace Program.Tests
 
             start.Do("UIDndLayoutController.changeToWindowedMode(false)");
             Assert.Equal("True", start.WaitFor("? UIDndLayoutController.dmToolbar", "True"));
-            Assert.True(DndConfig.IS_TRANSPARENT_WINDOW);
+            Assert.True(DndConfig.IS_TRANSPARENT_WINDOW && TransparentWindow.instance.isActiveAndEnabled);
             // Over the toolbar the window takes clicks: the layered and transparent bits are cleared, no other is set.
             start.Do("Input.mousePosition = (10, 700, 0)");
             start.Wait(0.1f);
             Assert.Equal(0, TransparentWindow.GetWindowLong(IntPtr.Zero, -20));
             start.Do("UIDndLayoutController.onTapPinWindow(left)");
             start.Do("UIDndLayoutController.changeToWindowedMode(true)");
-            Assert.False(DndConfig.IS_TRANSPARENT_WINDOW);
+            Assert.False(DndConfig.IS_TRANSPARENT_WINDOW || TransparentWindow.instance.isActiveAndEnabled);
             Assert.Equal("True", start.WaitFor("? UIDndLayoutController.dmGameToolbarInApp", "True"));
         }
     }
