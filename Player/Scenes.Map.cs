@@ -13,9 +13,8 @@ namespace Player
         // share; the scaler with its four corner handles, shown on a picked token; the closed creature windows and the menu
         // of a right-clicked token; the map scale sliders wired; the token prefabs tagged and with the colliders a click
         // picks them by; a player's own token, which the player drags to move their view on a 2D map, and the background
-        // camera group, dragged on a 3D map; the frame of the "more" map panel, lit when an uploaded map is picked; the
-        // combat tracker's NPC row with its fields under the names a duplicate is filled by; the built-in maps' blank art with
-        // the size of an imported map texture; the icons of the conditions bar.
+        // camera group, dragged on a 3D map; the combat tracker's NPC row with its fields under the names a duplicate is
+        // filled by; the built-in maps' blank art with the size of an imported map texture; the icons of the conditions bar.
         static void MapTools()
         {
             GameObject mapCamera = Add("Map Camera", typeof(Camera), typeof(MoveAndZoomController));
@@ -89,10 +88,6 @@ namespace Player
                 }
                 mapScale.player2DControllerToken.tag = "backgroundCamera";
                 mapScale.player2DControllerToken.GetComponent<BoxCollider>();
-                Transform moreMapPanel = UnityEngine.Object.FindObjectOfType<UIDndPlayerPanelController>().moreMapPanel;
-                GameObject moreMapFrame = Add("moreMapFrame", typeof(UnityEngine.UI.RawImage));
-                moreMapFrame.transform.SetParent(moreMapPanel.parent, false);
-                moreMapPanel.SetParent(moreMapFrame.transform, false);
                 mapScale.inAppmapScaleSlider.minValue = 0.5f;
                 mapScale.inAppmapScaleSlider.maxValue = 2f;
                 mapScale.inAppmapScaleSlider.value = 1f;

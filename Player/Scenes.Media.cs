@@ -29,11 +29,11 @@ namespace Player
                 }
                 upload.uploadMediaButton.onClick.AddListener(upload.onTapUploadFile);
                 upload.uploadMediaButtonToolbar.onClick.AddListener(upload.onTapUploadFile);
-                // The picked music's panels, the "more" background and item panels, in-app and in the toolbar, and the toolbar's
-                // "more" map panel each sit in a frame that lights up.
+                // The picked music's panels and the "more" background, item and map panels, in-app and in the toolbar, each sit in
+                // a frame that lights up when an uploaded or linked one is picked.
                 UIDndPlayerPanelController panels = Object.FindObjectOfType<UIDndPlayerPanelController>();
                 foreach (Transform panel in new[] { panels.customAudioPanel, panels.customAudioPanelTooolbar, panels.moreBackgroundPanel, panels.moreItemPanel,
-                    panels.moreToolbarBackgroundPanel, panels.moreToolbarItemPanel, panels.moreToolbarMapPanel })
+                    panels.moreMapPanel, panels.moreToolbarBackgroundPanel, panels.moreToolbarItemPanel, panels.moreToolbarMapPanel })
                 {
                     GameObject frame = Add(panel.name + "Frame", typeof(UnityEngine.UI.RawImage));
                     frame.transform.SetParent(panel.parent, false);
