@@ -131,6 +131,9 @@ namespace Com.TheFallenGames.OSA.Demos.ExpandToVariableSize
 			if (typeInString == "inventory")
             {
 				expandCollapseButton.gameObject.SetActive(false);
+				learnItemButton.gameObject.SetActive(false);
+				removeItemButton.gameObject.SetActive(false);
+				getSpellPropertiesButton.gameObject.SetActive(false);
 
 				moreInfoButton.gameObject.SetActive(true);
 				addItemButton.gameObject.SetActive(true);
