@@ -179,6 +179,10 @@ namespace Program.Tests
             {
                 Then(start, "." + command, "." + shown, expected);
             }
+            // A sign-up that the server refuses stays on the email page.
+            Do(start, EmailSignUp(taken + "@example.com").Skip(2).ToArray());
+            Shows(start, ".loadingBoxAuthCanvas", "False");
+            Is(start, ".uiScreenSwipe._currentScreen", "3");
             Do(start, EmailSignUp(username + "@example.com").Skip(2).ToArray());
             Shows(start, ".uiScreenSwipe._currentScreen", "4");
 

@@ -865,7 +865,7 @@ namespace DorreRel {
 
       //check if an edu email
       if (!isEduEmail(authEmailInputField.text)) {
-        setUIState(UIState.Profile);
+        loadingBoxAuthCanvas.SetActive(true);
       } else {
         loadingBoxAuthCanvas.SetActive(true);
         NetworkAPIManager.requestEmail(email, (isSuccess) => {
@@ -939,6 +939,10 @@ namespace DorreRel {
     private void onSignUpEmailSuccess(User userIn) {
       setStatus("Signed up.  userId: " + userIn.userId);
       setUIState(UIState.Age);
+      if (!isEduEmail(_email)) {
+        loadingBoxAuthCanvas.SetActive(false);
+        setUIState(UIState.Profile);
+      }
     }
 
     private void onSignInEmailSuccess(User userIn) {
@@ -1044,7 +1048,7 @@ namespace DorreRel {
         Debug.Log("[DorreRelAuth] devicePlatform: " + Device.GetDevicePlatform() + " Application.version: " + Application.version);
         NetworkAPIManager.getConfig(Device.GetDevicePlatform(), (appVersion) => {
           Debug.Log("[DorreRelAuth] appVersion: " + appVersion + " Application.version: " + Application.version);
-          if (String.Compare(appVersion, Application.version) > 0) {
+          if (compareVersions(appVersion, Application.version) > 0) {
             Debug.Log("NEED TO UPDATE");
             updateVersionWarningGroup.SetActive(true);
           } else {
@@ -1220,6 +1224,23 @@ namespace DorreRel {
         case UIState.Age:
         break;
       }
+    }
+
+    private static int compareVersions(string a, string b) {
+      string[] pa = a.Split('.');
+      string[] pb = b.Split('.');
+      int count = Math.Max(pa.Length, pb.Length);
+      for (int i = 0; i < count; i++) {
+        int x = 0;
+        int y = 0;
+        if ((i < pa.Length && !int.TryParse(pa[i], out x)) || (i < pb.Length && !int.TryParse(pb[i], out y))) {
+          return String.Compare(a, b);
+        }
+        if (x != y) {
+          return x.CompareTo(y);
+        }
+      }
+      return 0;
     }
 
     private void setBranchCustomIdentity() {
