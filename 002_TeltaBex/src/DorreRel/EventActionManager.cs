@@ -16,6 +16,10 @@ namespace DorreRel {
             EventManager.instance.eventActionMessage.AddListener(onEventActionMessage);
         }
 
+        private void OnDestroy() {
+            EventManager.instance.eventActionMessage.RemoveListener(onEventActionMessage);
+        }
+
         // 'message' is a string envelope containing action string plus object data, use Parser class to extract
         private void onEventActionMessage(string actionMessage) {
             // Envelope is JSON of the form {"action": ..., "data": ...}; data is passed on
