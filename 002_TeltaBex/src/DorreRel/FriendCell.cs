@@ -137,6 +137,7 @@ namespace DorreRel {
             // Status for this friend: refresh presence and "here" from the event's own channelId,
             // not the stored one.
             if (_user.userId == userId) {
+                _user.channelId = channelId;
                 setIsOnline(isOnline);
                 setIsHere(channelId, isOnline);
             }
