@@ -462,6 +462,9 @@ namespace DorreRel {
 
         NetworkAPIManager.uploadBytes("contentugc", "", filename, bytes, "image/jpeg", (isSuccess) => {
           Debug.Log("[Test] uploadBytes: " + isSuccess);
+          if (!isSuccess) {
+            return;
+          }
 
           var attributesSetUser = new Dictionary<string, object>();
           attributesSetUser.Add("urlPhoto", url);

@@ -39,7 +39,7 @@ namespace DorreRel {
         }
 
         public static string getError(Dictionary<string, object> responseObject) {
-            if (!responseObject.ContainsKey("e")) {
+            if (responseObject == null || !responseObject.ContainsKey("e")) {
                 return "";
             }
             return responseObject["e"] as string;
@@ -1204,6 +1204,9 @@ namespace DorreRel {
                 Debug.Log("[NetworkAPIManager] response");
                 if (response == null) {
                     Debug.Log("[NetworkAPIManager] uploadBytes: connection error");
+                    if (onSuccess != null) {
+                        onSuccess(false);
+                    }
                     return;
                 }
                 if (response.IsSuccess) {
@@ -1214,6 +1217,9 @@ namespace DorreRel {
                 }
                 else {
                     Debug.Log("[NetworkAPIManager] uploadBytes: error, " + response.DataAsText);
+                    if (onSuccess != null) {
+                        onSuccess(false);
+                    }
                 }
             });
             request.AddField("key", key);
@@ -1268,6 +1274,7 @@ namespace DorreRel {
                 NetworkAPIManager.disconnect();
             }
 
+            Globals.isCloseWebSocket = false;
             instance.webSocket = new WebSocket(new System.Uri(Config.URL_WEBSOCKET_DORREREL));
             instance.webSocket.InternalRequest.ConnectTimeout = TimeSpan.FromSeconds(5);
             instance.webSocket.OnOpen += instance.onWebSocketOpen;

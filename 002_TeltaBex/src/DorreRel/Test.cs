@@ -212,10 +212,13 @@ namespace DorreRel
                 string urlIn = Parser.getString(contentMetaData, "url", "");
                 string name = Path.GetFileName(urlIn);
                 
-                // The track is added to user content whatever isSuccess reports.
+                // The track is added to user content only when the upload succeeded.
                 NetworkAPIManager.uploadBytes("arealmugc", "", name, fileBytes, "audio/mp3", (isSuccess) => {
                     Debug.Log("[Test] uploadBytes: " + isSuccess);
                     Debug.Log("[Test] uploadBytes urlIn: " + urlIn);
+                    if (!isSuccess) {
+                        return;
+                    }
 
                     Media track = new Media();
                     track.setNewMediaId();
@@ -247,6 +250,9 @@ namespace DorreRel
                 NetworkAPIManager.uploadBytes("arealmugc", "", name, fileBytes, "audio/mp3", (isSuccess) => {
                     Debug.Log("[Test] uploadBytes: " + isSuccess);
                     Debug.Log("[Test] uploadBytes urlIn: " + urlIn);
+                    if (!isSuccess) {
+                        return;
+                    }
 
                     Media track = new Media();
                     track.setNewMediaId();

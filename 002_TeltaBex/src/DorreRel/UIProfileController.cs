@@ -160,10 +160,15 @@ namespace DorreRel
                     // The server supplies the content URL, and its last path segment is used as
                     // the object name for the upload.
                     string fileName = Path.GetFileName(url);
-                    // The photo URL is set whether isSuccess is true or false.
+                    // The photo URL is set only when the upload succeeded.
                     NetworkAPIManager.uploadBytes("contentugc", "", fileName, bytes, "image/jpeg", delegate (bool isSuccess)
                     {
                         Debug.Log("[Test] uploadBytes: " + isSuccess);
+                        if (!isSuccess)
+                        {
+                            UILobbyController.instance.enableLoadingBoxOverlayCanvas(false, "loading");
+                            return;
+                        }
                         Dictionary<string, object> userObj = new Dictionary<string, object>();
                         userObj.Add("urlPhoto", url);
                         NetworkAPIManager.setUser(userObj, delegate(User user)
