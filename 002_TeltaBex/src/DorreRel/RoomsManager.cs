@@ -73,6 +73,7 @@ public class RoomsManager : MonoBehaviour {
             }
         }, delegate (string error) {
             Debug.Log("[RoomsManager] init error");
+            showRooms();
         });
     }
 
@@ -115,6 +116,9 @@ public class RoomsManager : MonoBehaviour {
             renderRooms(rooms);
         }, delegate (string error) {
             Debug.Log("[RoomsManager] loadRooms Error: " + error);
+            Globals.isShowRooms = false;
+            showGeneralPublicUserUI();
+            DorreRelRoom.instance.hideLoadingSplash(2f);
         });
         
         // Runs right after the request is sent, not when it returns, so the overlay clears before
@@ -136,15 +140,19 @@ public class RoomsManager : MonoBehaviour {
         NetworkAPIManager.getRooms(data, delegate (List<Room> rooms) {
             Debug.Log("[RoomsManager] loadRooms count: " + rooms.Count);
 
-            // An empty result keeps the existing cells, and the loading animation and disabled
-            // scroll view stay as they are.
+            // An empty result keeps the existing cells, and the loading animation is hidden and
+            // the scroll view enabled again.
             if (rooms.Count == 0) {
                 Debug.Log("[RoomsManager] getRooms no rooms");
+                this.roomsScrollView.enabled = true;
+                loadingRoomAnimation.SetActive(false);
             } else {
                 renderRooms(rooms);
             }
         }, delegate (string error) {
             Debug.Log("[RoomsManager] loadRooms Error: " + error);
+            this.roomsScrollView.enabled = true;
+            loadingRoomAnimation.SetActive(false);
         });
     }
 
@@ -251,6 +259,7 @@ public class RoomsManager : MonoBehaviour {
             joiningRoomLoadingAnimation.SetActive(false);
 		}, delegate(string error) {
 			Debug.Log("[RoomsManager] testGetRoom Error: " + error);
+			joiningRoomLoadingAnimation.SetActive(false);
 		});
     }
 
