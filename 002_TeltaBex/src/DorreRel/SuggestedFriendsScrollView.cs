@@ -26,8 +26,7 @@ namespace DorreRel
         }
 
         /// <summary>
-        /// Only children with a UserCell are destroyed. Children that carry only
-        /// SuggestedFriendCell are kept.
+        /// Children with a UserCell or a SuggestedFriendCell are destroyed.
         /// </summary>
         public void clear() {
             if (suggestedFriendsListContent.transform.childCount > 0)
@@ -40,6 +39,10 @@ namespace DorreRel
                         Destroy(childGameObject);
                         childGameObject = null;
                         userCell = null;
+                    }
+                    else if (childGameObject.GetComponent<SuggestedFriendCell>() != null) {
+                        Destroy(childGameObject);
+                        childGameObject = null;
                     }
                 }
             }
