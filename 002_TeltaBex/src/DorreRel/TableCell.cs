@@ -100,7 +100,7 @@ public class TableCell : MonoBehaviour {
 		
 		// The new user's seat is the next index; above the seat limit the photo is skipped.
 		int index = this._users.Count;
-		if (index > Config.MAXIMUM_NUM_OF_PLAYERS) { // if there's more users than MAXIMUM_NUM_OF_PLAYERS, don't show user
+		if (index >= Config.MAXIMUM_NUM_OF_PLAYERS) { // if there's more users than MAXIMUM_NUM_OF_PLAYERS, don't show user
 			return;
 		}
 
@@ -170,13 +170,16 @@ public class TableCell : MonoBehaviour {
 	/* USER EVENT UPDATES */
 
 	public void updateTable(User user, bool isOnline, string channelId, string state) { // net status change
-		// Going offline or leaving removes the user; any other event adds them to the list and
-		// then shows them.
+		// Going offline or leaving removes the user; any other event shows them and adds them to
+		// the list when not already there.
 		if (isOnline == false || state == "leaveChannel") {
 			removeUser(user);
 		} else {
-			this._users.Add(user);
+			bool isListed = this._users.Exists(u => u.userId == user.userId);
 			setUser(user);
+			if (!isListed) {
+				this._users.Add(user);
+			}
 		}
 	}
 
