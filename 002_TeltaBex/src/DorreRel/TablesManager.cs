@@ -76,8 +76,10 @@ namespace DorreRel
             // NegativeInfinity makes MEC wait one frame, giving the Destroy calls from clearTables
             // time to take effect before new cells are added.
             yield return float.NegativeInfinity;
-            // With no channels the loading animation stays visible and scrolling stays disabled.
+            // With no channels the loading animation is hidden and scrolling is enabled again.
             if (channels.Count == 0) {
+                tablesScrollViewPreviews.enabled = true;
+                loadingTableAnimation.SetActive(false);
                 yield break;
             }
             // Caps previews at Config.NUM_OF_TABLES, e.g. 12 channels with a cap of 5 builds 5
