@@ -269,6 +269,14 @@ namespace DorreRel {
                     friendsListScrollView.gameObject.SetActive(true);
                     
                     RoomsManager.instance.unsubscribeChannelEvents();
+
+                    if (tablesScrollView.activeSelf) {
+                        clearTableScrollView();
+                        tablesScrollView.SetActive(false);
+                        backButtonScrollViewTables.SetActive(false);
+                        roomAndTableGroup.SetActive(true);
+                        TablesManager.instance.tablesScrollViewContainerOpened = false;
+                    }
                     
                     friendTab.GetComponent<RawImage>().color = purpleTabColor;
                     friendTabText.color = whiteTabColor;
