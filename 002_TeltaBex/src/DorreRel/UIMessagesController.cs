@@ -32,6 +32,7 @@ namespace DorreRel
         
         public bool isOpen;
         private string _fromUserId;
+        private string _conversationUserId;
         
         #region Unity Functions
 
@@ -123,6 +124,7 @@ namespace DorreRel
         public void showMessages(User user)
         {
             clear();
+            _conversationUserId = user.userId;
             messageInputField.text = "";
             Dictionary<string, object> obj = new Dictionary<string, object>();
             obj.Add("fromUserId", user.userId);
@@ -304,7 +306,7 @@ namespace DorreRel
             string message = Parser.getString(data, "message", "");
             string name = Parser.getString(data, "name", "");
             
-            if (!isMyMessage(fromUserId) && toUserId == Globals.user.userId)
+            if (!isMyMessage(fromUserId) && toUserId == Globals.user.userId && fromUserId == _conversationUserId)
             {
                 setUserMessage(message);
             }
