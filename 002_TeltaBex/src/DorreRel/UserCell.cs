@@ -93,6 +93,7 @@ public class UserCell : RecyclingListViewItem {
 		clear();
 		setInfo();
 
+		profilePhoto.GetComponent<Button>().onClick.RemoveListener(onTapProfilePhoto);
 		profilePhoto.GetComponent<Button>().onClick.AddListener(onTapProfilePhoto);
 
 		// Search rows always show the username line and drop the profile tap that init just added,
@@ -419,7 +420,7 @@ public class UserCell : RecyclingListViewItem {
 			}
 			addFriendButton.SetActive(false);
 		}else{
-			isOnlineText.text = _users.Count > 0 ? "" : "Online";
+			isOnlineText.text = (_users.Count > 0 || !isOnline) ? "" : "Online";
 			joinFriendButton.SetActive(false);
 			waveButton.SetActive(false);
 			addFriendButton.SetActive(true);
