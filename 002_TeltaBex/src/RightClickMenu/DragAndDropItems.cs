@@ -142,12 +142,10 @@ namespace RightClickMenu
                     }
                     else
                     {
-                        //Swaping values at the old index with the top
-                        swapTemp = ItemListController.Instance.itemsToolbar[oldIndex];
-                        // The list swap and the sibling index both treat itemsToolbar positions as
+                        //Moving the value at the old index to the top
+                        // The list move and the sibling index both treat itemsToolbar positions as
                         // the parent's child positions. The two must stay in the same order.
-                        ItemListController.Instance.itemsToolbar[oldIndex] = ItemListController.Instance.itemsToolbar[0];
-                        ItemListController.Instance.itemsToolbar[0] = swapTemp;
+                        MoveToolbarItem(oldIndex, 0);
 
                         //Move object to that position in our Unity List
                         transform.SetSiblingIndex(0);
@@ -164,10 +162,8 @@ namespace RightClickMenu
                     }
                     else
                     {
-                        //Swaping values at the old index with the bottom
-                        swapTemp = ItemListController.Instance.itemsToolbar[oldIndex];
-                        ItemListController.Instance.itemsToolbar[oldIndex] = ItemListController.Instance.itemsToolbar[(gameObject.transform.parent.childCount - 1)];
-                        ItemListController.Instance.itemsToolbar[(gameObject.transform.parent.childCount - 1)] = swapTemp;
+                        //Moving the value at the old index to the bottom
+                        MoveToolbarItem(oldIndex, gameObject.transform.parent.childCount - 1);
 
                         //Move object to the bottom
                         transform.SetSiblingIndex(gameObject.transform.parent.childCount - 1);
@@ -187,9 +183,7 @@ namespace RightClickMenu
                 else
                 {
                     Debug.Log("oldIndex: " + oldIndex + ", index: " + index);
-                    swapTemp = ItemListController.Instance.itemsToolbar[oldIndex];
-                    ItemListController.Instance.itemsToolbar[oldIndex] = ItemListController.Instance.itemsToolbar[(index)];
-                    ItemListController.Instance.itemsToolbar[(index)] = swapTemp;
+                    MoveToolbarItem(oldIndex, index);
 
                     transform.SetSiblingIndex(index);
                 }
@@ -252,6 +246,18 @@ namespace RightClickMenu
 
                 pickedUp = true;
             }
+        }
+
+        // Moves the entry at from to to, shifting the entries between, as SetSiblingIndex does.
+        private void MoveToolbarItem(int from, int to)
+        {
+            swapTemp = ItemListController.Instance.itemsToolbar[from];
+            int step = from < to ? 1 : -1;
+            for (int i = from; i != to; i += step)
+            {
+                ItemListController.Instance.itemsToolbar[i] = ItemListController.Instance.itemsToolbar[i + step];
+            }
+            ItemListController.Instance.itemsToolbar[to] = swapTemp;
         }
     }
 }
