@@ -185,7 +185,7 @@ namespace RightClickMenu
             //We change to play mode
             setMode(controllerMode.Play);
             //And we destroy the Pie Menu
-            Destroy(mainMenuInstance);
+            Destroy(mainMenuInstance.gameObject);
         }
 
         //This fucntion set the current mode to either Play or Menu
@@ -200,7 +200,7 @@ namespace RightClickMenu
                 // Leaving Menu mode closes any ring menu that is still open.
                 if (mainMenuInstance != null)
                 {
-                    Destroy(mainMenuInstance);
+                    Destroy(mainMenuInstance.gameObject);
                 }
             }
         }
