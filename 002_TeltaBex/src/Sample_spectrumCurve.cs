@@ -13,7 +13,7 @@ public class Sample_spectrumCurve : MonoBehaviour {
         if (controller.GetComponent<MicControlC>().enableSpectrumData && controller.GetComponent<MicControlC>().Initialized) {
             getSpectrumCurve = controller.GetComponent<MicControlC>().spectrumCurve;
 
-            for (int i = 0; i < (objectList.Length - 1); i++) {
+            for (int i = 0; i < objectList.Length; i++) {
                 // Object i reads the curve at time i. Only the y scale follows the curve.
                 objectList[i].localScale = new Vector3(defScale, getSpectrumCurve.Evaluate(i) * amp, defScale);
             }
