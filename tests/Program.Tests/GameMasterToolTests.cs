@@ -96,6 +96,11 @@ namespace Program.Tests
             Assert.True(PlayerLoop.RunUntil(() => ambience.clip.name == "dungeon.mp3", 5));
             start.Do("DndAudioController.setAmbienceMusic(swamp)");
             Assert.Equal("swampAmbienceClip", ambience.clip.name);
+            // A link left before it has loaded does not replace the music chosen after it.
+            DndAudioController.instance.setAmbienceMusic(Served("late.mp3", new byte[64]));
+            DndAudioController.instance.setAmbienceMusic("tavern");
+            start.Wait(1);
+            Assert.Equal("tavernAmbienceClip", ambience.clip.name);
             DndAudioController.instance.setAmbienceMusic("");
             Assert.False(ambience.isPlaying);
         }

@@ -167,7 +167,7 @@ namespace TeltaBex
           {
             Debug.Log(www.error);
           }
-          else
+          else if (currentAmbientClip == urlIn)
           {
             _audioClip = DownloadHandlerAudioClip.GetContent(www);
             ambienceAudSource.clip = _audioClip;
@@ -185,7 +185,7 @@ namespace TeltaBex
           {
             Debug.Log(www.error);
           }
-          else
+          else if (currentAmbientClip == urlIn)
           {
             _audioClip = DownloadHandlerAudioClip.GetContent(www);
             ambienceAudSource.clip = _audioClip;
