@@ -227,6 +227,7 @@ namespace TeltaBex {
           Texture2D resizedOnlineTexutre = new Texture2D(newWidth, newHeight, TextureFormat.RGBA32, false);
           // ConvertTexture does the scaling on the GPU into the smaller RGBA32 texture.
           Graphics.ConvertTexture(onlineTexture, resizedOnlineTexutre);
+          Destroy(onlineTexture);
 
           if (isCustomImagePanel) {
             panel.GetComponent<CustomImagePanel>().imageTexture.texture = resizedOnlineTexutre;
