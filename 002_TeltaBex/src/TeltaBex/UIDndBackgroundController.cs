@@ -749,6 +749,11 @@ namespace TeltaBex
         private void turnOff3DEnvironments()
         {
             UIDndMapController.instance.miniatureFaceForward(false);
+            crypt3D.SetActive(false);
+            inn3D.SetActive(false);
+            forest3D.SetActive(false);
+            ship3D.SetActive(false);
+            winterForest3D.SetActive(false);
         }
 
         /// <summary>
