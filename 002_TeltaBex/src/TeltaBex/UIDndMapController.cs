@@ -547,6 +547,10 @@ namespace TeltaBex {
             UnityWebRequest request = UnityWebRequestTexture.GetTexture(MediaUrl);
             
             yield return request.SendWebRequest();
+            if (_currentMap != MediaUrl)
+            {
+                yield break;
+            }
             // On a failed download only the error is logged; the quad stays inactive-textured
             // because the texture was cleared in setMap.
             if (request.isNetworkError || request.isHttpError)
