@@ -290,6 +290,8 @@ namespace TeltaBex
             // the new height.
             LayoutRebuilder.ForceRebuildLayoutImmediate(dmToolbarMessageContainer.GetComponent<RectTransform>());
             LayoutRebuilder.ForceRebuildLayoutImmediate(dmMessageContainer.GetComponent<RectTransform>());
+            dmToolbarMessageScrollView.verticalNormalizedPosition = 0f;
+            dmMessageScrollView.verticalNormalizedPosition = 0f;
         }
 
         void scrollToBottomOfPlayerScrollRect()
@@ -301,6 +303,8 @@ namespace TeltaBex
         {
             LayoutRebuilder.ForceRebuildLayoutImmediate(playerToolbarMessageContainer.GetComponent<RectTransform>());
             LayoutRebuilder.ForceRebuildLayoutImmediate(playerMessageContainer.GetComponent<RectTransform>());
+            playerToolbarMessageScrollView.verticalNormalizedPosition = 0f;
+            playerMessageScrollView.verticalNormalizedPosition = 0f;
         }
     }
 }
