@@ -105,6 +105,7 @@ namespace TeltaBex {
 						rawImageIn.gameObject.GetComponent<AspectRatioFitter>().aspectRatio = imageAspectRatio;
 					}
 				}
+				Destroy(originTexture);
 			}
 		}
 		#endregion
@@ -416,7 +417,11 @@ namespace TeltaBex {
 						}
 						Debug.Log("[UploadManager] uploadBytes: " + isSuccess);
 						Debug.Log("[UploadManager] uploadBytes urlIn: " + urlIn);
-						// The media entry is built and added whatever isSuccess reports.
+						// The media entry is built and added only when the byte upload succeeded.
+						if (!isSuccess) {
+							showUploadingInProgressWindow(false);
+							return;
+						}
 						Media newMedia = new Media(null, false);
 						newMedia.setNewMediaId();
 						newMedia.url = urlIn;
