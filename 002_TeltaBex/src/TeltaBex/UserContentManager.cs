@@ -33,13 +33,13 @@ namespace TeltaBex
                 media.url = urlIn;
                 string fileName = Path.GetFileName(urlIn);
 
-                // addUserContent runs whether or not the upload succeeded, so the list can gain an
-                // entry even when isSuccess is false.
+                // addUserContent runs only when the upload succeeded.
                 NetworkAPIManager.uploadBytes("arealmugc", "", fileName, fileBytes, "audio/mp3", delegate (bool isSuccess)
                 {
                     Debug.Log("[UserContentManager] uploadBytes: " + isSuccess);
                     Debug.Log("[UserContentManager] uploadBytes urlIn: " + urlIn);
-                    addUserContent(media, categoryIn);
+                    if (isSuccess)
+                        addUserContent(media, categoryIn);
                 });
             });
         }
