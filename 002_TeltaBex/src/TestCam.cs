@@ -9,13 +9,15 @@ public class TestCam : MonoBehaviour
     public WebCamTexture webCamTexture { get; private set; }
 
     /// <summary>
-    /// Read during field initialization, and sent only as the requested capture size.
+    /// Read in Awake, and sent only as the requested capture size.
     /// </summary>
-    private int width = Screen.width;
-    private int height = Screen.height;
+    private int width;
+    private int height;
 
     private void Awake()
     {
+        width = Screen.width;
+        height = Screen.height;
         OpenCameraDevice();
     }
 
