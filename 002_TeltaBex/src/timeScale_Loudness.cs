@@ -9,9 +9,9 @@ public class timeScale_Loudness : MonoBehaviour {
 
     void Update() {
         getLoudness = controller.GetComponent<MicControlC>().loudness;
-        // The floor test uses raw loudness before amp. Loudness 0.1 gives 0.25, while loudness 0.5
+        // The floor test uses loudness after amp. Loudness 0.1 gives 0.25, while loudness 0.5
         // with amp 2 gives 1.
-        if (getLoudness >= minTimeScale)
+        if (getLoudness*amp >= minTimeScale)
             Time.timeScale = getLoudness*amp;
         else
             Time.timeScale = minTimeScale;
