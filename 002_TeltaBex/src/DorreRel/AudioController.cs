@@ -24,6 +24,9 @@ namespace DorreRel
         private void addListeners() {
             EventManager.instance.eventPlayerState.AddListener(onEventPlayerState);
         }
+        private void OnDestroy() {
+            EventManager.instance.eventPlayerState.RemoveListener(onEventPlayerState);
+        }
         /// <summary>
         /// Shows or hides the "micMuted" badge on a remote participant's surface; the local user's
         /// own surface is never changed here.

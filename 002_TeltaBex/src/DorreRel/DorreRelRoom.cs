@@ -155,12 +155,15 @@ namespace DorreRel {
             EventManager.instance.eventLeave.AddListener(onEventLeave);
             EventManager.instance.eventQuitApp.AddListener(onEventQuitApp);
         }
-        /// <summary>
-        /// Only the chat and deep link listeners are removed. Join, leave and quit stay registered.
-        /// </summary>
         void removeListeners() {
             EventManager.instance.eventChat.RemoveListener(onEventChat);
             EventManager.instance.eventDeepLink.RemoveListener(onEventDeepLink);
+            EventManager.instance.eventJoin.RemoveListener(onEventJoin);
+            EventManager.instance.eventLeave.RemoveListener(onEventLeave);
+            EventManager.instance.eventQuitApp.RemoveListener(onEventQuitApp);
+        }
+        void OnDestroy() {
+            removeListeners();
         }
         /// <summary>
         /// Sets Globals.channelId first, so the join event and onJoinChannelSuccess report the new

@@ -61,6 +61,10 @@ public class RoomsManager : MonoBehaviour {
 		EventManager.instance.eventStatus.AddListener(onEventStatus);
 	}
 
+	void OnDestroy() {
+		EventManager.instance.eventStatus.RemoveListener(onEventStatus);
+	}
+
     public void init() {
         // Only the first filter the user has is used; with none, rooms load unfiltered.
         NetworkAPIManager.getChannelFiltersByUserId(delegate (List<ChannelFilter> channelFilters) {

@@ -40,6 +40,11 @@ namespace DorreRel
             EventManager.instance.eventStatus.AddListener(onEventStatus);
         }
 
+        void OnDestroy()
+        {
+            EventManager.instance.eventStatus.RemoveListener(onEventStatus);
+        }
+
         public void loadTable(GameObject table, Channel channel, List<User> users)
         {
             TableCell tableCell = table.GetComponent<TableCell>();

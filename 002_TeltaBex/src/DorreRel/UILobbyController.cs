@@ -106,6 +106,13 @@ namespace DorreRel
 			EventManager.instance.eventStatus.AddListener(onEventStatus);
 		}
 
+		void OnDestroy ()
+		{
+			EventManager.instance.eventInvite.RemoveListener(onEventInvite);
+			EventManager.instance.eventLoadedFriendList.RemoveListener(onEventLoadedFriendList);
+			EventManager.instance.eventStatus.RemoveListener(onEventStatus);
+		}
+
 		public void updateBackground ()
 		{
 			// Counts the uids in the room, so more than one means someone else is here and the lit

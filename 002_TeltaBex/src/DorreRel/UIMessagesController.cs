@@ -52,6 +52,11 @@ namespace DorreRel
             EventManager.instance.eventMessage.AddListener(onEventMessage);
         }
 
+        private void OnDestroy()
+        {
+            EventManager.instance.eventMessage.RemoveListener(onEventMessage);
+        }
+
         #endregion
         
         #region App Logic

@@ -27,6 +27,11 @@ namespace DorreRel
         {
             EventManager.instance.eventPing.AddListener(onEventPing);
         }
+
+        private void OnDestroy()
+        {
+            EventManager.instance.eventPing.RemoveListener(onEventPing);
+        }
         
         #endregion
         

@@ -267,6 +267,11 @@ namespace TeltaBex
             DorreRel.EventManager.instance.eventGame.AddListener(onEventGame);
         }
 
+        void OnDestroy()
+        {
+            DorreRel.EventManager.instance.eventGame.RemoveListener(onEventGame);
+        }
+
         void sendEventUserInfo()
         {
             Dictionary<string, object> message = new Dictionary<string, object>()

@@ -99,6 +99,10 @@ namespace TeltaBex {
             EventManager.instance.eventGame.AddListener(onEventGame);
         }
 
+        void OnDestroy() {
+            EventManager.instance.eventGame.RemoveListener(onEventGame);
+        }
+
         void sendEventUserInfo() {
             var data = new Dictionary<string, object>() {
                 {"game", "werewolf"},
