@@ -250,6 +250,7 @@ namespace TeltaBex
                 }
                 Texture2D compressed = new Texture2D(thumbnailWidth, thumbnailHeight, TextureFormat.RGBA32, false);
                 Graphics.ConvertTexture(imageTexture, compressed);
+                Destroy(imageTexture);
 
                 panel.GetComponent<Creature2DPanel>().imageTexture.texture = compressed;
                 panel.GetComponent<Creature2DPanel>().creatureURL = urlLink;

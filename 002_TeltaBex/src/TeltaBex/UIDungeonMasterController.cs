@@ -1246,6 +1246,7 @@ namespace TeltaBex
                     // scales the downloaded image into these smaller dimensions on the GPU.
                     Texture2D modifiedTexture = new Texture2D(targetWidth, targetHeight, TextureFormat.RGBA32, false);
                     Graphics.ConvertTexture(downloadedTexture, modifiedTexture);
+                    Destroy(downloadedTexture);
 
                     // The panel becomes selectable only once its thumbnail texture is in place.
                     panel.GetComponent<MoreItemSelection>().imageTexture.texture = modifiedTexture;
@@ -1286,6 +1287,7 @@ namespace TeltaBex
 
                 Texture2D modifiedTexture = new Texture2D(targetWidth, targetHeight, TextureFormat.RGBA32, false);
                 Graphics.ConvertTexture(downloadedTexture, modifiedTexture);
+                Destroy(downloadedTexture);
 
                 // The image panel joins the target container only on a successful download.
                 panel.transform.SetParent(panelParent, false);
