@@ -521,6 +521,7 @@ public class UserCell : RecyclingListViewItem {
 			if (state == "leaveChannel") {
 				setIsOnline(false, true);
 			} else {
+				_user.channelId = channelId;
 				setIsOnline(isOnline, true);
 				setIsHere(channelId, isOnline, channelId == Globals.channelId);
 			}
