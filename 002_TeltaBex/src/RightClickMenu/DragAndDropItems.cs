@@ -32,7 +32,7 @@ namespace RightClickMenu
         [SerializeField]
         int oldIndex;
 
-        GameObject swapTemp;
+        GameObject movedItem;
 
         public Canvas cameraCanvas;
 
@@ -251,13 +251,13 @@ namespace RightClickMenu
         // Moves the entry at from to to, shifting the entries between, as SetSiblingIndex does.
         private void MoveToolbarItem(int from, int to)
         {
-            swapTemp = ItemListController.Instance.itemsToolbar[from];
+            movedItem = ItemListController.Instance.itemsToolbar[from];
             int step = from < to ? 1 : -1;
             for (int i = from; i != to; i += step)
             {
                 ItemListController.Instance.itemsToolbar[i] = ItemListController.Instance.itemsToolbar[i + step];
             }
-            ItemListController.Instance.itemsToolbar[to] = swapTemp;
+            ItemListController.Instance.itemsToolbar[to] = movedItem;
         }
     }
 }
