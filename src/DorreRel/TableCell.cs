@@ -199,7 +199,7 @@ public class TableCell : MonoBehaviour {
 		
 		// a table can have six users
 		// if channel user is more than six, return
-		if (this._users.Count >= 6) {
+		if (this._users.Count >= Config.MAXIMUM_NUM_OF_PLAYERS) {
 			Debug.Log("[TableCell] onTapJoinTable room is full");
 			return ;
 		}
