@@ -224,18 +224,18 @@ namespace TeltaBex {
           }
  
           // resize image
-          Texture2D resizedOnlineTexutre = new Texture2D(newWidth, newHeight, TextureFormat.RGBA32, false);
+          Texture2D resizedOnlineTexture = new Texture2D(newWidth, newHeight, TextureFormat.RGBA32, false);
           // ConvertTexture does the scaling on the GPU into the smaller RGBA32 texture.
-          Graphics.ConvertTexture(onlineTexture, resizedOnlineTexutre);
+          Graphics.ConvertTexture(onlineTexture, resizedOnlineTexture);
           Destroy(onlineTexture);
 
           if (isCustomImagePanel) {
-            panel.GetComponent<CustomImagePanel>().imageTexture.texture = resizedOnlineTexutre;
+            panel.GetComponent<CustomImagePanel>().imageTexture.texture = resizedOnlineTexture;
             panel.GetComponent<CustomImagePanel>().imageURL = urlLink;
             panel.transform.SetParent(panelParent, false);
             fitTexture(panel.GetComponent<CustomImagePanel>().imageTexture.gameObject, newWidth, newHeight);
           } else {
-            panel.GetComponent<CustomImage>().customImageTexture.texture = resizedOnlineTexutre;
+            panel.GetComponent<CustomImage>().customImageTexture.texture = resizedOnlineTexture;
             panel.GetComponent<CustomImage>().mediaUrl = urlLink;
             panel.transform.SetParent(panelParent, false);
 
