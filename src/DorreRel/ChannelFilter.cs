@@ -1,9 +1,4 @@
-using DorreRel;
-using DorreRel.Social;
-using TeltaBex;
-using System;
 using System.Collections.Generic;
-using UnityEngine;
 
 namespace DorreRel {
     /// <summary>

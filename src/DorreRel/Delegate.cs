@@ -1,7 +1,5 @@
-using DorreRel;
 using DorreRel.Social;
 using TeltaBex;
-using System;
 using System.Collections.Generic;
 using UnityEngine;
 
