@@ -866,11 +866,9 @@ namespace DorreRel {
 
       AuthenticationManager.instance.signUpWithEmail(email, password, onSignUpEmailSuccess, onEmailError);
 
+      loadingBoxAuthCanvas.SetActive(true);
       //check if an edu email
-      if (!isEduEmail(authEmailInputField.text)) {
-        loadingBoxAuthCanvas.SetActive(true);
-      } else {
-        loadingBoxAuthCanvas.SetActive(true);
+      if (isEduEmail(authEmailInputField.text)) {
         NetworkAPIManager.requestEmail(email, (isSuccess) => {
           loadingBoxAuthCanvas.SetActive(false);
           setUIState(UIState.VerifyEmail);

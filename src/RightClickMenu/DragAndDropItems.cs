@@ -32,8 +32,6 @@ namespace RightClickMenu
         [SerializeField]
         int oldIndex;
 
-        GameObject movedItem;
-
         public Canvas cameraCanvas;
 
         bool _addItem = false;
@@ -251,7 +249,7 @@ namespace RightClickMenu
         // Moves the entry at from to to, shifting the entries between, as SetSiblingIndex does.
         private void MoveToolbarItem(int from, int to)
         {
-            movedItem = ItemListController.Instance.itemsToolbar[from];
+            GameObject movedItem = ItemListController.Instance.itemsToolbar[from];
             int step = from < to ? 1 : -1;
             for (int i = from; i != to; i += step)
             {
