@@ -150,10 +150,10 @@ public class UnityCapture : MonoBehaviour
     void OnRenderImage(RenderTexture source, RenderTexture destination)
     {
         // Blit comes before sending so the displayed frame never depends on the capture result.
-        if (!TeltaBex.DndConfig.IS_THIRD_PARTY_STREAMING || CaptureInterface == null)
-            return;
         // Pass through image unchanged
         Graphics.Blit(source, destination);
+        if (!TeltaBex.DndConfig.IS_THIRD_PARTY_STREAMING || CaptureInterface == null)
+            return;
 
         // Send image to capture device
         switch (CaptureInterface.SendTexture(
