@@ -243,12 +243,12 @@ namespace TeltaBex
 
         /// <summary>
         /// Compares with every Easy Save key, not only shortcut names, so a name equal to
-        /// "savedShortcuts" or any other key counts as taken. The text is read from the normal
-        /// field even in toolbar mode, and lowercased as names are saved.
+        /// "savedShortcuts" or any other key counts as taken. The text is read from the field of
+        /// the active layout, and lowercased as names are saved.
         /// </summary>
         bool checkIfShortcutExists()
         {
-            string shortcutName = nameInputField.text.ToLower();
+            string shortcutName = (DndConfig.IS_TRANSPARENT_WINDOW ? toolbarNameInputField : nameInputField).text.ToLower();
             if (!ES3.FileExists("SaveFile.es3"))
             {
                 return false;
