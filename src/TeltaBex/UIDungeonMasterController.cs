@@ -1224,11 +1224,12 @@ namespace TeltaBex
             else
             {
                 // GIF links skip texture scaling. The URL is handed to MoreItemSelection, which
-                // only starts loading while the panel is active. This branch does not reparent the
-                // panel.
+                // only starts loading while the panel is active, and makes the panel selectable
+                // once the first frame is decoded.
                 if (StringUtils.getPathExtension(urlLink) == ".gif")
                 {
                     panel.GetComponent<MoreItemSelection>().mediaUrl = urlLink;
+                    panel.transform.SetParent(panelParent, false);
                     if (panel.activeSelf)
                         panel.GetComponent<MoreItemSelection>().loadGif();
                 }
@@ -1289,7 +1290,10 @@ namespace TeltaBex
                 Graphics.ConvertTexture(downloadedTexture, modifiedTexture);
                 Destroy(downloadedTexture);
 
-                // The image panel joins the target container only on a successful download.
+                // The image panel joins the target container only on a successful download, with
+                // its picture and the link that placing it in the scene sends.
+                panel.GetComponent<CustomImagePanel>().imageTexture.texture = modifiedTexture;
+                panel.GetComponent<CustomImagePanel>().imageURL = urlLink;
                 panel.transform.SetParent(panelParent, false);
             }
         }
