@@ -105,8 +105,9 @@ namespace TeltaBex
             StartCoroutine(loadOnlineImageToThumbnail(media.url, go, monster2DGrid));
         }
         /// <summary>
-        /// Every grid child except the "add2DCreature" tile is destroyed. Destroy takes effect at
-        /// end of frame, so the old children are still counted during this frame.
+        /// Every grid child except the "add2DCreature" tile is destroyed, with its thumbnail
+        /// texture. Destroy takes effect at end of frame, so the old children are still counted
+        /// during this frame.
         /// </summary>
         void clearContainer()
         {
@@ -115,6 +116,7 @@ namespace TeltaBex
             {
                 if (child.name != "add2DCreature")
                 {
+                    Destroy(child.GetComponent<Creature2DPanel>().imageTexture.texture);
                     Destroy(child.gameObject);
                 }
             }
