@@ -290,8 +290,10 @@ public class TransparentWindow : MonoBehaviour
 		}
 		else
 		{
-			// Restores the saved style and position, but the window stays topmost.
+			// Restores the saved style and position and takes click-through off, but the window
+			// stays topmost.
 			SetWindowLong(hWindow, GWL_STYLE, _gwStyle);
+			SetWindowLong(hWindow, GWL_EXSTYLE, (uint)GetWindowLong(hWindow, GWL_EXSTYLE) & ~(0x00080000u | WS_EX_TRANSPARENT));
 			SetWindowPos(hWindow, HWND_TOPMOST, xWindowLast, yWindowLast, widthWindow, heightWindow, 0x0060);
 		}
 	}
