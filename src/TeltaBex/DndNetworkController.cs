@@ -833,21 +833,22 @@ namespace TeltaBex
             UnityWebRequest request = UnityWebRequestTexture.GetTexture(MediaUrl);
             yield return request.SendWebRequest();
 
+            // A failed download leaves the user without a picture, as one with no profile URL.
             if (request.isNetworkError || request.isHttpError)
                 Debug.Log(request.error);
             else
             {
                 Texture loadedTexture = ((DownloadHandlerTexture)request.downloadHandler).texture;
                 dndUser.profileTexture = loadedTexture;
+            }
 
-                if (isMapToken == false)
-                {
-                    dndUsers.Add(dndUser);
-                }
-                else //Is Map Creature
-                {
-                    MapController.instance.playerJoinCreateMapToken(dndUser);
-                }
+            if (isMapToken == false)
+            {
+                dndUsers.Add(dndUser);
+            }
+            else //Is Map Creature
+            {
+                MapController.instance.playerJoinCreateMapToken(dndUser);
             }
         }
 
