@@ -124,6 +124,15 @@ namespace Program.Tests
             start.Do("UIDungeonMasterController.onTapEnterCustomLink(background)");
             Assert.True(PlayerLoop.RunUntil(() => master.moreBackgroundContainer.childCount == 1, 5));
             Assert.Equal(64, master.moreBackgroundContainer.GetChild(0).GetComponent<MoreItemSelection>().imageTexture.texture.width);
+            // An image link joins the game master's images with its picture and link.
+            string image = Served("lamp.png");
+            Transform images = UIDndImagesController.instance.dmImagesContainer;
+            int listed = images.childCount;
+            start.Do("UIDungeonMasterController.customItemLinkInputField = " + image);
+            start.Do("UIDungeonMasterController.onTapEnterCustomLink(image)");
+            Assert.True(PlayerLoop.RunUntil(() => images.childCount == listed + 1, 5));
+            CustomImagePanel imagePanel = images.GetChild(listed).GetComponent<CustomImagePanel>();
+            Assert.Equal((image, 64), (imagePanel.imageURL, imagePanel.imageTexture.texture?.width));
             start.Do("UIDungeonMasterController.moreBackgroundContainer.GetChild(0).GetChild(0).GetComponent(PanelSelection).onTapPanel()");
             Assert.True(UIDndPlayerPanelController.instance.moreBackgroundPanel.parent.GetComponent<UnityEngine.UI.RawImage>().enabled);
 
@@ -136,6 +145,10 @@ namespace Program.Tests
             start.Do("UIDndLayoutController.onTapChangeToWindowMode(false)");
             start.Do("UIDungeonMasterController.moreBackgroundToolbarContainer.GetChild(0).GetChild(0).GetComponent(PanelSelection).onTapPanel()");
             Assert.True(UIDndPlayerPanelController.instance.moreToolbarBackgroundPanel.parent.GetComponent<UnityEngine.UI.RawImage>().enabled);
+            // A GIF link is listed too.
+            start.Do("UIDungeonMasterController.customToolbarBackgroundLinkInputField = " + Served("torch.gif", Convert.FromBase64String("R0lGODlhAwACAIAAAAAAAP///ywAAAAAAwACAAACAkQBADs=")));
+            start.Do("UIDungeonMasterController.onTapEnterCustomLink(background)");
+            Assert.True(PlayerLoop.RunUntil(() => master.moreBackgroundContainer.childCount == 2, 5));
         }
 
         [Fact]
@@ -174,6 +187,13 @@ namespace Program.Tests
             start.Do("UIDndShortcutsController.nameInputField = Storm");
             start.Do("UIDndShortcutsController.weatherDropdown.value = 2");
             start.Do("UIDndShortcutsController.onTapAddShortcut()");
+            // The toolbar layout checks the name typed in its own field.
+            start.Do("UIDndLayoutController.changeToWindowedMode(false)");
+            start.WaitFor("? UIDndLayoutController.dmToolbar", "True");
+            start.Do("UIDndShortcutsController.toolbarNameInputField = STORM");
+            start.Do("UIDndShortcutsController.onTapAddShortcut()");
+            start.Do("UIDndLayoutController.changeToWindowedMode(true)");
+            Assert.Single(UIDndShortcutsController.instance.shortcutNames);
 
             Dispose();
             start = Host(SignUp(new Start("TeltaBex", start.Data)));
@@ -232,6 +252,11 @@ namespace Program.Tests
             start.Do("UIDnd2DCreaturesController.showAdd2DCreatureWindow(true)");
             Assert.True(PlayerLoop.RunUntil(() => creatures.monster2DGrid.childCount == 1, 5));
             Assert.Equal(link, creatures.monster2DGrid.GetChild(0).GetComponent<Creature2DPanel>().creatureURL);
+            // Opening the window again lists it anew and lets the old thumbnail go.
+            Texture thumbnail = creatures.monster2DGrid.GetChild(0).GetComponent<Creature2DPanel>().imageTexture.texture;
+            start.Do("UIDnd2DCreaturesController.showAdd2DCreatureWindow(true)");
+            Assert.True(PlayerLoop.RunUntil(() => creatures.monster2DGrid.childCount == 1 && creatures.monster2DGrid.GetChild(0).GetComponent<Creature2DPanel>().imageTexture.texture != thumbnail, 5));
+            Assert.True(thumbnail == null);
         }
     }
 }

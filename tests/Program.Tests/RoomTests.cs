@@ -100,6 +100,12 @@ namespace Program.Tests
             Assert.Equal(1, combat.childCount);
             Assert.Equal(1, DndNetworkController.instance.playersContainer.childCount);
             Assert.Contains("rogue", DndNetworkController.instance.userIds);
+
+            // A player whose picture does not load is still one of the room's users.
+            Dictionary<string, object> join = Game("join", "bard", code, "Bard");
+            join["characterProfileURL"] = "https://cdn.example.com/missing.png";
+            socket.Send("game", join);
+            Assert.True(PlayerLoop.RunUntil(() => DndNetworkController.instance.dndUsers.Any(user => user.userId == "bard"), 5));
         }
 
         [Fact]

@@ -185,8 +185,13 @@ namespace Program.Tests
             start.Wait(0.1f);
             Assert.Equal(0, TransparentWindow.GetWindowLong(IntPtr.Zero, -20));
             start.Do("UIDndLayoutController.onTapPinWindow(left)");
+            // Off the toolbar clicks fall through, until the window mode ends.
+            start.Do("Input.mousePosition = (900, 300, 0)");
+            start.Wait(0.1f);
+            Assert.NotEqual(0, TransparentWindow.GetWindowLong(IntPtr.Zero, -20));
             start.Do("UIDndLayoutController.changeToWindowedMode(true)");
             Assert.False(DndConfig.IS_TRANSPARENT_WINDOW || TransparentWindow.instance.isActiveAndEnabled);
+            Assert.Equal(0, TransparentWindow.GetWindowLong(IntPtr.Zero, -20));
             Assert.Equal("True", start.WaitFor("? UIDndLayoutController.dmGameToolbarInApp", "True"));
         }
     }
