@@ -267,6 +267,7 @@ namespace DorreRel
                 // No error handler is given, so a failed lookup leaves the save button disabled.
                 NetworkAPIManager.isUserExists(obj, delegate(bool isUserExists)
                 {
+                    if ((string)obj["username"] != _username) return;
                     if (isUserExists)
                     {
                         //Username is already taken

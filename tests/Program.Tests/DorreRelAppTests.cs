@@ -415,9 +415,12 @@ namespace Program.Tests
             Start start = SignUp("ann" + u);
             Do(start, "UILobbyController.onTapShowProfile()", "UIProfileController.onTapShowEditProfileGroup(true)", "UIProfileController.showUsernameAndFullName()");
             Shows(start, "UIProfileController.renameUsernameInputField", "ann" + u);
-            Do(start, "UIProfileController.checkForValidUsername(fay n!!)");
+            // The lookup of a free name is still on its way when the name is changed: its late reply does not count.
+            Do(start, "UIProfileController.checkForValidUsername(annie" + u + ")", "UIProfileController.checkingValidUsername()",
+                "UIProfileController.checkForValidUsername(fay n!!)");
             start.Wait(1);
             Is(start, "UIProfileController.usernameCheck", "False");
+            Assert.False(UIProfileController.instance.profileSaveButton.GetComponent<Button>().enabled);
             Do(start, "UIProfileController.renameUsernameInputField = annie" + u, "UIProfileController.checkForValidUsername(annie" + u + ")");
             Shows(start, "UIProfileController.usernameCheck", "True");
             Do(start, "UIProfileController.renameFullNameInputField = Annie Lee", "answer " + photo, "UIProfileController.onTapProfilePhoto()");
