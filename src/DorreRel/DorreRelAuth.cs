@@ -510,6 +510,7 @@ namespace DorreRel {
         attributes.Add("username", username);
 
         NetworkAPIManager.isUserExists(attributes, (isUserExists) => {
+          if ((string)attributes["username"] != username) return;
           if (isUserExists) {
             Debug.Log("dorreRelAuth checkingForValidUsername: user exists");
 

@@ -193,6 +193,10 @@ namespace Program.Tests
             Is(start, "._usernameAndNameEntered", "False");
             Do(start, ".checkForValidAge(21)");
             Is(start, "._usernameAndNameEntered", "True");
+            // A late reply for a name that was changed while its lookup was on its way does not count.
+            Do(start, ".checkForValidUsername(" + username + ")", ".checkingValidUsername()", ".checkForValidUsername(fay n!!)");
+            start.Wait(1);
+            Assert.False(DorreRelAuth.instance.profileContinueButton.GetComponent<Button>().enabled);
 
             Do(start, Profile(username, "Ann Lee"));
             Shows(start, ".uiScreenSwipe._currentScreen", "7");
