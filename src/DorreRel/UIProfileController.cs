@@ -114,7 +114,7 @@ namespace DorreRel
         {
             UILobbyController.instance.enableLoadingBoxOverlayCanvas(true, "loading");
             Dictionary<string, object> obj = new Dictionary<string, object>();
-            obj.Add("username", renameUsernameInputField.text);
+            obj.Add("username", renameUsernameInputField.text.ToLower());
             obj.Add("name", renameFullNameInputField.text);
             
             NetworkAPIManager.setUser(obj, delegate(User user)

@@ -425,7 +425,7 @@ namespace Program.Tests
             start.Wait(1);
             Is(start, "UIProfileController.usernameCheck", "False");
             Assert.False(UIProfileController.instance.profileSaveButton.GetComponent<Button>().enabled);
-            Do(start, "UIProfileController.renameUsernameInputField = annie" + u, "UIProfileController.checkForValidUsername(annie" + u + ")");
+            Do(start, "UIProfileController.renameUsernameInputField = Annie" + u, "UIProfileController.checkForValidUsername(Annie" + u + ")");
             Shows(start, "UIProfileController.usernameCheck", "True");
             Do(start, "UIProfileController.renameFullNameInputField = Annie Lee", "answer " + photo, "UIProfileController.onTapProfilePhoto()");
 
