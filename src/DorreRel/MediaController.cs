@@ -62,11 +62,11 @@ namespace DorreRel
             
             Debug.Log("[MediaController] loadImage url: " + url);
             if (rawImage.hideFlags != HideFlags.HideAndDontSave) {
-                rawImage.hideFlags = HideFlags.None;
                 Destroy(rawImage.texture);
             }
             
             rawImage.texture = texture;
+            rawImage.hideFlags = HideFlags.None;
             
             rawImage.color = Color.white;
             rawImage.transform.localScale = new Vector3(1,1,1);

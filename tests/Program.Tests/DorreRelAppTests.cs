@@ -434,6 +434,8 @@ namespace Program.Tests
             Until(() => Globals.user.urlPhoto != "");
             Assert.True(Read(s => s.Files.ContainsKey("contentugc.s3.us-east-1.amazonaws.com/" + Path.GetFileName(Globals.user.urlPhoto))));
             Assert.Equal(Globals.user.urlPhoto, Read(s => (string)s.User(Globals.user.userId).Profile["urlPhoto"]));
+            // The downloaded photo replaces the default picture and is the image's own, to be destroyed when replaced.
+            Until(() => UIProfileController.instance.profileImage.hideFlags == HideFlags.None);
         }
 
         [Fact]
