@@ -176,8 +176,8 @@ namespace DorreRel
         }
          
         /// <summary>
-        /// The bubble is added before the send result is known, so it stays on screen even when the
-        /// send fails.
+        /// The bubble is added before the send result is known; when the send fails it is removed
+        /// and the text is put back into the field.
         /// </summary>
         public void onTapSendMessage()
         {
@@ -186,13 +186,15 @@ namespace DorreRel
             obj.Add("toUserId", user.userId);
             obj.Add("message", messageInputField.text);
             sendSelfMessage(messageInputField.text);
+            Transform selfMessage = messageContent.GetChild(messageContent.childCount - 1);
             NetworkAPIManager.sendMessage(obj, delegate (bool isSuccess)
             {
                 Timing.RunCoroutine(_scrollToBottomAfterSendMessage());
             },
             delegate(string error)
             {
-
+                Destroy(selfMessage.gameObject);
+                messageInputField.text = (string)obj["message"];
             });
             // The field is cleared right after the request starts, because the text has already
             // been copied into obj.

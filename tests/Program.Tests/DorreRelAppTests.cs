@@ -339,6 +339,11 @@ namespace Program.Tests
             Api("message/send", new { toUserId = me, message = "how are you" }, bo.cookie);
             Until(() => UIMessagesController.instance.messageContent.childCount == 3);
             Assert.Equal(new[] { "hi ann", "hello bo", "how are you" }, Enumerable.Range(0, 3).Select(Bubble));
+
+            Api("block/add", new { blockUserId = me }, bo.cookie);
+            Do(start, "UIMessagesController.messageInputField = still there?", "UIMessagesController.onTapSendMessage()");
+            Shows(start, "UIMessagesController.messageInputField", "still there?");
+            Until(() => UIMessagesController.instance.messageContent.childCount == 3);
         }
 
         [Fact]
