@@ -131,8 +131,8 @@ namespace DorreRel {
                 join(channelId);
 
             } else {
-                // Asks the backend for a new channel id. On error it only logs, so the splash
-                // stays up and no channel is joined.
+                // Asks the backend for a new channel id. On error it logs and tries again after
+                // INTERVAL_REJOIN_CONFERENCE seconds.
                 NetworkAPIManager.newChannel((channelId) => {
 
                     Debug.Log("[DorreRelRoom] autojoin channelId: "+channelId);
@@ -144,6 +144,7 @@ namespace DorreRel {
                     
                 }, (error) => {
                     Debug.Log("[DorreRelRoom] failed to form a new channelId");
+                    Invoke("autoJoinChannel", Config.INTERVAL_REJOIN_CONFERENCE);
                 });
             }
         }
