@@ -114,7 +114,7 @@ namespace DorreRel
         {
             UILobbyController.instance.enableLoadingBoxOverlayCanvas(true, "loading");
             Dictionary<string, object> obj = new Dictionary<string, object>();
-            obj.Add("username", renameUsernameInputField.text);
+            obj.Add("username", renameUsernameInputField.text.ToLower());
             obj.Add("name", renameFullNameInputField.text);
             
             NetworkAPIManager.setUser(obj, delegate(User user)
@@ -267,6 +267,7 @@ namespace DorreRel
                 // No error handler is given, so a failed lookup leaves the save button disabled.
                 NetworkAPIManager.isUserExists(obj, delegate(bool isUserExists)
                 {
+                    if ((string)obj["username"] != _username) return;
                     if (isUserExists)
                     {
                         //Username is already taken

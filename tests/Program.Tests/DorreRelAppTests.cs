@@ -193,6 +193,10 @@ namespace Program.Tests
             Is(start, "._usernameAndNameEntered", "False");
             Do(start, ".checkForValidAge(21)");
             Is(start, "._usernameAndNameEntered", "True");
+            // A late reply for a name that was changed while its lookup was on its way does not count.
+            Do(start, ".checkForValidUsername(" + username + ")", ".checkingValidUsername()", ".checkForValidUsername(fay n!!)");
+            start.Wait(1);
+            Assert.False(DorreRelAuth.instance.profileContinueButton.GetComponent<Button>().enabled);
 
             Do(start, Profile(username, "Ann Lee"));
             Shows(start, ".uiScreenSwipe._currentScreen", "7");
@@ -335,6 +339,11 @@ namespace Program.Tests
             Api("message/send", new { toUserId = me, message = "how are you" }, bo.cookie);
             Until(() => UIMessagesController.instance.messageContent.childCount == 3);
             Assert.Equal(new[] { "hi ann", "hello bo", "how are you" }, Enumerable.Range(0, 3).Select(Bubble));
+
+            Api("block/add", new { blockUserId = me }, bo.cookie);
+            Do(start, "UIMessagesController.messageInputField = still there?", "UIMessagesController.onTapSendMessage()");
+            Shows(start, "UIMessagesController.messageInputField", "still there?");
+            Until(() => UIMessagesController.instance.messageContent.childCount == 3);
         }
 
         [Fact]
@@ -415,10 +424,13 @@ namespace Program.Tests
             Start start = SignUp("ann" + u);
             Do(start, "UILobbyController.onTapShowProfile()", "UIProfileController.onTapShowEditProfileGroup(true)", "UIProfileController.showUsernameAndFullName()");
             Shows(start, "UIProfileController.renameUsernameInputField", "ann" + u);
-            Do(start, "UIProfileController.checkForValidUsername(fay n!!)");
+            // The lookup of a free name is still on its way when the name is changed: its late reply does not count.
+            Do(start, "UIProfileController.checkForValidUsername(annie" + u + ")", "UIProfileController.checkingValidUsername()",
+                "UIProfileController.checkForValidUsername(fay n!!)");
             start.Wait(1);
             Is(start, "UIProfileController.usernameCheck", "False");
-            Do(start, "UIProfileController.renameUsernameInputField = annie" + u, "UIProfileController.checkForValidUsername(annie" + u + ")");
+            Assert.False(UIProfileController.instance.profileSaveButton.GetComponent<Button>().enabled);
+            Do(start, "UIProfileController.renameUsernameInputField = Annie" + u, "UIProfileController.checkForValidUsername(Annie" + u + ")");
             Shows(start, "UIProfileController.usernameCheck", "True");
             Do(start, "UIProfileController.renameFullNameInputField = Annie Lee", "answer " + photo, "UIProfileController.onTapProfilePhoto()");
 
@@ -427,6 +439,8 @@ namespace Program.Tests
             Until(() => Globals.user.urlPhoto != "");
             Assert.True(Read(s => s.Files.ContainsKey("contentugc.s3.us-east-1.amazonaws.com/" + Path.GetFileName(Globals.user.urlPhoto))));
             Assert.Equal(Globals.user.urlPhoto, Read(s => (string)s.User(Globals.user.userId).Profile["urlPhoto"]));
+            // The downloaded photo replaces the default picture and is the image's own, to be destroyed when replaced.
+            Until(() => UIProfileController.instance.profileImage.hideFlags == HideFlags.None);
         }
 
         [Fact]
