@@ -360,6 +360,7 @@ namespace DorreRel {
         attributes.Add("authId", _email);
 
         NetworkAPIManager.isUserExists(attributes, (isUserExists) => {
+          if ((string)attributes["authId"] != _email) return;
           if (isUserExists) {
             Debug.Log("dorreRelAuth checkingForValidEmail: user exists");
             emailExistsWarning.Play("valid_email_warning_animIn", -1, 0);
