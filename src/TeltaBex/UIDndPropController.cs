@@ -303,6 +303,7 @@ namespace TeltaBex
             // for example, a race or knightHelmet entry hides the face mesh and freckles texture.
             for (int i = 0; i < savedProps.Count; i++)
             {
+                _currentLoadedProp = null;
                 switch (savedProps[i].PropName)
                 {
                     case "antlerHelmet":
@@ -434,9 +435,10 @@ namespace TeltaBex
                         break;
                 }
 
-                // Runs for every saved entry, including names that match no case above. For those
-                // names _currentLoadedProp still holds the previous iteration's object, or null.
-                setPropProperties(savedProps[i]);
+                // Skipped for race entries and for names that match no case above, which leave
+                // _currentLoadedProp null.
+                if (_currentLoadedProp != null)
+                    setPropProperties(savedProps[i]);
             }
         }
 

@@ -125,12 +125,17 @@ namespace Program.Tests
             start.Do("UIDndCameraController.enableCamera(false)");
             Assert.False(UIDndPropController.instance.leatherArmor.activeInHierarchy);
 
+            // A race entry comes only from saved data; saved first, it keeps the props after it worn.
+            List<CharacterProperties.Character> saved = ES3.Load<List<CharacterProperties.Character>>("_savedCharacters");
+            saved[0].Props.Insert(0, new CharacterProperties.Prop("orc", 1, 0, 0, 0, 0, 0, 0, null));
+            ES3.Save("_savedCharacters", saved);
+
             start = SignUp(new Start("TeltaBex", start.Data));
             start.Do("UIDndGameController.onTapJoinEmptyRoom()");
             Assert.False(Worn("leatherArmor"));
             start.Do("CharacterController.characterContainer.GetChild(0).GetComponent(CharacterProperties).onTapSelectCharacter()");
             start.Wait(0.1f);
-            Assert.True(Worn("leatherArmor") && Worn("witchHat"));
+            Assert.True(Worn("orcHead") && Worn("leatherArmor") && Worn("witchHat"));
             Assert.Equal(60f, UIDndPropController.instance.witchHat.transform.localPosition.y);
             Assert.Equal(UIDndPropController.instance.blue, (Color32)UIDndPropController.instance.leatherArmor.GetComponent<MeshRenderer>().material.GetColor("_Color"));
             Assert.True(UIDndPropController.instance.hatCategoryGrid.Find("witchHat/selection").gameObject.activeSelf);
