@@ -702,7 +702,7 @@ namespace TeltaBex
                 }
 
                 selection.SetActive(false);
-                hideFaceProps();
+                propButton.GetComponent<DndProp>().targetProp.SetActive(false);
             }
             else
             {

@@ -117,10 +117,14 @@ namespace Program.Tests
             start.Wait(0.1f);
             CharacterProperties.Prop hat = ES3.Load<List<CharacterProperties.Character>>("_savedCharacters")[0].Props[1];
             Assert.Equal(("witchHat", 60), (hat.PropName, hat.PosY));
+            start.Do("click UIDndPropController.faceCategoryGrid.Find(beard).gameObject");
             start.Do("click UIDndPropController.faceCategoryGrid.Find(mustache).gameObject");
             start.Do("UIDndPropController.scaleSlider.value = 1.3");
             start.Do("UIDndPropController.onChangePropScaleSlider()");
             Assert.Equal(("mustache", 1.3f), (UIDndPropController.instance.selectedProps[2].PropName, UIDndPropController.instance.mustache.transform.localScale.x));
+            // Unticking the beard, still ticked, takes off only the beard.
+            start.Do("click UIDndPropController.faceCategoryGrid.Find(beard).gameObject");
+            Assert.True(Worn("mustache") && UIDndPropController.instance.selectedProps.Any(prop => prop.PropName == "mustache"));
             // With the camera off the body costume group hides, and the worn armour with it.
             start.Do("UIDndCameraController.enableCamera(false)");
             Assert.False(UIDndPropController.instance.leatherArmor.activeInHierarchy);
