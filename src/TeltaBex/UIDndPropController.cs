@@ -1282,9 +1282,9 @@ namespace TeltaBex
 
         /// <summary>
         /// Adds or removes one entry in selectedProps by PropName, so there is at most one entry
-        /// per name. It then recomputes the face mesh from the whole list. Each entry is checked in
-        /// order and the last one wins: a race entry hides the face mesh and freckles, and any
-        /// other entry shows the face mesh again. On an empty list the face mesh is not touched.
+        /// per name. It then recomputes the face mesh from the whole list. A race entry anywhere in
+        /// the list hides the face mesh and freckles; with no race entry, any other entry shows the
+        /// face mesh. On an empty list the face mesh is not touched.
         /// </summary>
         void setProp(bool isAdd, Prop propIn)
         {
@@ -1306,13 +1306,14 @@ namespace TeltaBex
                 }
             }
 
-            // The face mesh state depends on the order of entries. For example, with [orc, beard]
-            // the mesh ends up shown, but with [beard, orc] it ends up hidden.
+            // The loop stops at the first race entry, so the order of entries does not matter. For
+            // example, both [orc, beard] and [beard, orc] leave the mesh hidden.
             foreach (Prop prop in selectedProps)
             {
                 if (prop.PropName == "dragonborn" || prop.PropName == "orc")
                 {
                     turnOffAllFaceMeshes();
+                    break;
                 }
                 else
                 {

@@ -143,6 +143,10 @@ namespace Program.Tests
             Assert.Equal(60f, UIDndPropController.instance.witchHat.transform.localPosition.y);
             Assert.Equal(UIDndPropController.instance.blue, (Color32)UIDndPropController.instance.leatherArmor.GetComponent<MeshRenderer>().material.GetColor("_Color"));
             Assert.True(UIDndPropController.instance.hatCategoryGrid.Find("witchHat/selection").gameObject.activeSelf);
+            // A beard added after the loaded orc keeps the face mesh hidden under the race head.
+            start.Do("click UIDndPropController.faceCategoryGrid.Find(beard).gameObject");
+            Assert.True(Worn("beard"));
+            Assert.False(UIDndCharacterController.instance.facemesh.activeSelf);
         }
     }
 }
