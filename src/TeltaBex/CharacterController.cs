@@ -159,8 +159,8 @@ namespace TeltaBex
             resetInputFields();
             characterNameInputField.text = sheetNameInputField.text;
 
-            // The scalar fields are copied only when their text is non-empty; resetValues has
-            // already cleared them. The lists are passed by reference, so later edits to these
+            // AC and level are copied only when their text is non-empty; resetValues has already
+            // cleared them. The lists are passed by reference, so later edits to these
             // fields change the record's lists too.
             setPropertiesFromInputField();
             CharacterProperties.Character character = new CharacterProperties.Character(
@@ -437,30 +437,18 @@ namespace TeltaBex
                 _ac = tempAc;
             }
 
-            if (classInputField.text != "")
-            {
-                _characterClass = classInputField.text;
-            }
+            _characterClass = classInputField.text;
 
-            if (characterNameInputField.text != "")
-            {
-                _characterName = characterNameInputField.text;
-            }
+            _characterName = characterNameInputField.text;
 
-            if (initModifierInputField.text != "")
-            {
-                _initDiceModifier = tempInitModifier;
-            }
+            _initDiceModifier = tempInitModifier;
 
             if (levelInputField.text != "")
             {
                 _level = tempLevel;
             }
 
-            if (raceInputField.text != "")
-            {
-                _race = raceInputField.text;
-            }
+            _race = raceInputField.text;
 
             // An index of -1 here throws, so the dropdowns must have options and a valid value
             // before any save.

@@ -99,6 +99,15 @@ namespace Program.Tests
             Assert.Equal("+2", start.Do("? " + Sheet + "initModifierInputField"));
             Assert.Equal("STR", start.Do("? " + Ability + "abilityNameInputField"));
             Assert.Equal("-1", start.Do("? " + Ability + "abilityModifierInputField"));
+
+            // A class saved, then cleared, is saved cleared.
+            start.Do(Sheet + "classInputField = Bard");
+            start.Do(Sheet + "saveCharacterPropertiesOnEdit()");
+            start.Do(Sheet + "classInputField = ");
+            start.Do(Sheet + "saveCharacterPropertiesOnEdit()");
+            Back(start);
+            start.Do(Row(0) + "onTapSelectCharacter()");
+            Assert.Equal("", start.Do("? " + Sheet + "classInputField"));
         }
 
         [Fact]
