@@ -117,23 +117,36 @@ namespace Program.Tests
             start.Wait(0.1f);
             CharacterProperties.Prop hat = ES3.Load<List<CharacterProperties.Character>>("_savedCharacters")[0].Props[1];
             Assert.Equal(("witchHat", 60), (hat.PropName, hat.PosY));
+            start.Do("click UIDndPropController.faceCategoryGrid.Find(beard).gameObject");
             start.Do("click UIDndPropController.faceCategoryGrid.Find(mustache).gameObject");
             start.Do("UIDndPropController.scaleSlider.value = 1.3");
             start.Do("UIDndPropController.onChangePropScaleSlider()");
             Assert.Equal(("mustache", 1.3f), (UIDndPropController.instance.selectedProps[2].PropName, UIDndPropController.instance.mustache.transform.localScale.x));
+            // Unticking the beard, still ticked, takes off only the beard.
+            start.Do("click UIDndPropController.faceCategoryGrid.Find(beard).gameObject");
+            Assert.True(Worn("mustache") && UIDndPropController.instance.selectedProps.Any(prop => prop.PropName == "mustache"));
             // With the camera off the body costume group hides, and the worn armour with it.
             start.Do("UIDndCameraController.enableCamera(false)");
             Assert.False(UIDndPropController.instance.leatherArmor.activeInHierarchy);
+
+            // A race entry comes only from saved data; saved first, it keeps the props after it worn.
+            List<CharacterProperties.Character> saved = ES3.Load<List<CharacterProperties.Character>>("_savedCharacters");
+            saved[0].Props.Insert(0, new CharacterProperties.Prop("orc", 1, 0, 0, 0, 0, 0, 0, null));
+            ES3.Save("_savedCharacters", saved);
 
             start = SignUp(new Start("TeltaBex", start.Data));
             start.Do("UIDndGameController.onTapJoinEmptyRoom()");
             Assert.False(Worn("leatherArmor"));
             start.Do("CharacterController.characterContainer.GetChild(0).GetComponent(CharacterProperties).onTapSelectCharacter()");
             start.Wait(0.1f);
-            Assert.True(Worn("leatherArmor") && Worn("witchHat"));
+            Assert.True(Worn("orcHead") && Worn("leatherArmor") && Worn("witchHat"));
             Assert.Equal(60f, UIDndPropController.instance.witchHat.transform.localPosition.y);
             Assert.Equal(UIDndPropController.instance.blue, (Color32)UIDndPropController.instance.leatherArmor.GetComponent<MeshRenderer>().material.GetColor("_Color"));
             Assert.True(UIDndPropController.instance.hatCategoryGrid.Find("witchHat/selection").gameObject.activeSelf);
+            // A beard added after the loaded orc keeps the face mesh hidden under the race head.
+            start.Do("click UIDndPropController.faceCategoryGrid.Find(beard).gameObject");
+            Assert.True(Worn("beard"));
+            Assert.False(UIDndCharacterController.instance.facemesh.activeSelf);
         }
     }
 }
