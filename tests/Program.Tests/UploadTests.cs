@@ -214,6 +214,8 @@ namespace Program.Tests
             Upload(start, File("door.png"));
             Transform library = UIDndImagesController.instance.dmImagesContainer;
             Assert.True(PlayerLoop.RunUntil(() => library.childCount == 1, 5));
+            // The image is placed where the pointer is, here the screen's corner.
+            Input.mousePosition = Vector3.zero;
             library.GetChild(0).GetComponent<CustomImagePanel>().onTapCustomImage();
             start.Do("key Mouse0");
             start.Wait(0.1f);
